@@ -132,6 +132,7 @@ namespace ManikinCommunication.HighScore.Export
             #region Read xml/high-score file and insert to excel-book
             System.Xml.XmlReader xmlfile = System.Xml.XmlReader.Create(xmlSourceFile, new XmlReaderSettings());
             ds.ReadXml(xmlfile);
+            xmlfile.Close();
 
             // ReadXml can produce no table, for example from an empty root element.
             if (ds.Tables.Count < 1)

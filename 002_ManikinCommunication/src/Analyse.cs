@@ -532,6 +532,16 @@ namespace ManikinCommunication
         #endregion
 
         #region CprHandlerLib
+        private void InitCprObserver()
+        {
+            cprObserverManager = new CprObserver();
+            cprObserverManager.Attempted += cprObserver_Attempted;
+            cprObserverManager.Completed += cprObserver_Completed;
+            cprObserverManager.HandsOff += cprObserver_HandsOff;
+            cprObserverManager.RateUpdate += cprObserver_RateUpdate;
+            cprObserverManager.LevelMaxReached += cprObserver_LevelMaxReached;
+        }
+
         internal void CompleteCprObserverTest()
         {
             try

@@ -1,6 +1,5 @@
 using ManikinCommunication.HighScore;
-using ManikinCommunication.ResultCalculation;
-using ManikinCommunication.Utilities.Logging;
+using Utilities.Logging;
 using MANIKINCOM2Lib;
 using System;
 using System.Collections;
@@ -26,6 +25,10 @@ namespace ManikinCommunication
         /// Source tag attached to every trace line written by this class.
         /// </summary>
         private const string THIS_CLASS_STR = "ManikinCommunicationWrapper";
+        /// <summary>
+        /// Manikin id passed to ExceptionTrace when no single manikin is concerned.
+        /// </summary>
+        public const int DEBUG_LEVEL_DEFAULT = -1;
 
         /// <summary>
         /// Manikin factory object from the dll.
@@ -120,6 +123,15 @@ namespace ManikinCommunication
                 }
                 manikinFactory = null;
             }
+        }
+
+        /// <summary>
+        /// Creates the manikin factory and listens for the networked manikins it finds.
+        /// </summary>
+        void SetupManikinFactroy()
+        {
+            manikinFactory = new ManikinFactory();
+            manikinFactory.NetworkedManikinsFound += manikinFactory_NetworkedManikinsFound;
         }
 
         /// <summary>
@@ -330,8 +342,8 @@ namespace ManikinCommunication
         void LoadHighScoreList(params DateTime?[] testDt)
         {
             ArrayList highScoreList = new ArrayList();
-            ManikinCommunication.ResultCalculation.ScoringMode mode =
-                       (ResultCalculation.ScoringMode)ManikinSettings.Instance().GetSetting(SettingTables.Scoring, true);
+            ManikinCommunication.ScoringMode mode =
+                       (ScoringMode)ManikinSettings.Instance().GetSetting(SettingTables.Scoring, true);
             ResultFile.Instance().LoadHighscoreList(ref highScoreList, mode, testDt);
 
             if (UpdateTestResult != null)
@@ -892,8 +904,8 @@ namespace ManikinCommunication
             }
             // The high-score list is loaded and returned even when the id is out of range.
             ArrayList highScoreList = new ArrayList();
-            ManikinCommunication.ResultCalculation.ScoringMode mode =
-                       (ResultCalculation.ScoringMode)ManikinSettings.Instance().GetSetting(SettingTables.Scoring, true);
+            ManikinCommunication.ScoringMode mode =
+                       (ScoringMode)ManikinSettings.Instance().GetSetting(SettingTables.Scoring, true);
             ResultFile.Instance().LoadHighscoreList(ref highScoreList, mode);
             return highScoreList;      
         }
@@ -1048,8 +1060,8 @@ namespace ManikinCommunication
         public void LoadHighScoreList()
         {
             ArrayList highScoreList = new ArrayList();
-            ManikinCommunication.ResultCalculation.ScoringMode mode = 
-                        (ResultCalculation.ScoringMode)ManikinSettings.Instance().GetSetting(SettingTables.Scoring, true);
+            ManikinCommunication.ScoringMode mode = 
+                        (ScoringMode)ManikinSettings.Instance().GetSetting(SettingTables.Scoring, true);
             ResultFile.Instance().LoadHighscoreList(ref highScoreList, mode);
 
             if (UpdateTestResult != null)

@@ -18,7 +18,7 @@ namespace ManikinCommunication.HighScore
 	{
 		#region File constants
 		private static object syncRoot = new Object();
-		private static readonly string STORE_APPLICATION_FILES_PATH = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "ResusciAnneWirelessSkillReporter"); //HighScore and Settings
+		internal static readonly string STORE_APPLICATION_FILES_PATH = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "ResusciAnneWirelessSkillReporter"); //HighScore and Settings
 		private static readonly string HIGHSCORE_DIR_PATH = "HighScore";
 		private static readonly string HIGHSCORE_COMPETITION_FILENAME_PATH = Path.Combine(HIGHSCORE_DIR_PATH, "CompetitionScore.xml");
 		private static readonly string HIGHSCORE_CLASSROOM_FILENAME_PATH = Path.Combine(HIGHSCORE_DIR_PATH, "ClassroomScore.xml");

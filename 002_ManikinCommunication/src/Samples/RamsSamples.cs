@@ -1,4 +1,4 @@
-using ManikinCommunication.Utilities;
+using Utilities;
 
 namespace ManikinCommunication.Samples
 {

@@ -1,0 +1,155 @@
+// Stand-in for the C/C++ runtime that Module1 called through [DllImport("")] (operator new and
+// delete, ceil, the invalid-parameter handler, exception, start-up, atexit, lock and facet
+// plumbing). It is outside code, compiled into ScoringLibrary by ScoringLibrary.csproj as
+// another part of Module1.
+using System;
+using System.Runtime.InteropServices;
+using System.Threading;
+using ScoringLibrary;
+
+internal enum __enative_startup_state
+{
+    __uninitialized,
+    __initializing,
+    __initialized
+}
+
+internal partial class Module1
+{
+    // ---- memory: operator new / delete -------------------------------------------------------
+    // Module1 keeps pointers in 32-bit ints, and (T*)int sign-extends, so every block lies below
+    // 2 GiB. Each block is its own anonymous mapping placed with MAP_FIXED_NOREPLACE at a hint;
+    // its length sits in a 16-byte header so delete can unmap it. No MAP_32BIT (x86_64 only).
+
+    [DllImport("libc", SetLastError = true)]
+    private static extern IntPtr mmap(IntPtr addr, UIntPtr length, int prot, int flags, int fd, IntPtr offset);
+
+    [DllImport("libc", SetLastError = true)]
+    private static extern int munmap(IntPtr addr, UIntPtr length);
+
+    private const int PROT_READ_WRITE = 0x3;
+    private const int MAP_PRIVATE_ANONYMOUS = 0x02 | 0x20;
+    private const int MAP_FIXED_NOREPLACE = 0x100000;
+    private const long LowMemoryStart = 0x10000000;
+    private const long LowMemoryEnd = 0x80000000;
+    private const int BlockHeader = 16;
+
+    private static readonly object lowMemoryLock = new object();
+    private static long lowMemoryHint = LowMemoryStart;
+
+    public unsafe static void* @new(uint p0)
+    {
+        long page = Environment.SystemPageSize;
+        long length = (p0 + BlockHeader + page - 1) / page * page;
+        lock (lowMemoryLock)
+        {
+            // One pass from the hint to 2 GiB, then one from the start back to the hint.
+            for (int pass = 0; pass < 2; pass++)
+            {
+                long end = pass == 0 ? LowMemoryEnd : lowMemoryHint;
+                long hint = pass == 0 ? lowMemoryHint : LowMemoryStart;
+                while (hint + length <= end)
+                {
+                    IntPtr block = mmap(new IntPtr(hint), new UIntPtr((ulong)length), PROT_READ_WRITE,
+                        MAP_PRIVATE_ANONYMOUS | MAP_FIXED_NOREPLACE, -1, IntPtr.Zero);
+                    long address = block.ToInt64();
+                    if (address != -1 && address >= LowMemoryStart && address + length <= LowMemoryEnd)
+                    {
+                        lowMemoryHint = address + length;
+                        *(long*)block = length;
+                        return (byte*)block + BlockHeader;
+                    }
+
+                    // Taken (EEXIST), or a kernel without MAP_FIXED_NOREPLACE put it elsewhere.
+                    if (address != -1) munmap(block, new UIntPtr((ulong)length));
+                    hint += Math.Max(length, 0x100000);
+                }
+            }
+        }
+
+        throw new OutOfMemoryException("No memory left below 2 GiB.");
+    }
+
+    public unsafe static void delete(void* p0)
+    {
+        if (p0 == null) return;
+        byte* block = (byte*)p0 - BlockHeader;
+        munmap((IntPtr)block, new UIntPtr((ulong)*(long*)block));
+    }
+
+    // ---- maths and the invalid-parameter handler ----------------------------------------------
+
+    public static double ceil(double p0)
+    {
+        return Math.Ceiling(p0);
+    }
+
+    public static void _invalid_parameter_noinfo()
+    {
+        throw new ArgumentException("Invalid parameter passed to a C runtime function.");
+    }
+
+    // ---- everything below is plain: exception objects, module start-up, atexit, locks and
+    // facets. That plumbing stays in Module1 as written, but no job needs it started and none may
+    // call it (Mono aborts when it compiles a method handling delegate*<void>*), so these only
+    // let the code compile.
+
+    internal static bool ip;
+    internal static bool ir;
+    internal static bool iq;
+    internal static bool jb;
+    internal static int it;
+    internal static unsafe std._Fac_node* kg;
+    internal static unsafe delegate*<void>* ls;
+    internal static unsafe delegate*<void>* lt;
+    internal static uint lr;
+    internal static uint __native_dllmain_reason = uint.MaxValue;
+    internal static uint __native_vcclrit_reason = uint.MaxValue;
+    internal static __enative_startup_state __native_startup_state;
+    private static object lockObject;
+
+    public unsafe static void afb(void* p0) { }
+    public unsafe static std.exception* afc(std.exception* p0, std.exception* p1) { return p0; }
+    public unsafe static std.exception* afc(std.exception* p0, sbyte** p1) { return p0; }
+    public unsafe static std.exception* afc(std.exception* p0) { return p0; }
+    public unsafe static void afd(std.exception* p0) { }
+    public unsafe static std.j* afe(std.j* p0, std.j* p1) { return p0; }
+    public unsafe static std.j* afe(std.j* p0, sbyte* p1) { return p0; }
+    public unsafe static void aff(std.j* p0) { }
+    public unsafe static sbyte* afg(std.j* p0) { return null; }
+    public static int __CxxQueryExceptionSize() { return 0; }
+    public unsafe static int __CxxDetectRethrow(void* p0) { return 0; }
+    public unsafe static void _CxxThrowException(void* p0, _s__ThrowInfo* p1) { throw new SEHException(); }
+    public unsafe static void __CxxUnregisterExceptionObject(void* p0, int p1) { }
+    public unsafe static int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3) { return 0; }
+    public unsafe static int __CxxRegisterExceptionObject(void* p0, void* p1) { return 0; }
+    public unsafe static int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0) { return 0; }
+    public static void terminate() { }
+    public static void abort() { }
+    public static void _amsg_exit(int p0) { }
+    public static void Sleep(uint p0) { Thread.Sleep((int)p0); }
+    public static void afh(string p0, Exception p1) { }
+    public static void afh(string p0) { }
+    public static void afi() { }
+    public static void afj(Exception p0, Exception p1) { }
+    public static void afk(EventHandler p0) { }
+    public static void _cexit() { }
+    public unsafe static std.locale.facet* afm(std.locale.facet* p0) { return p0; }
+    public static void afn(int p0) { }
+    public static void afo(int p0) { }
+    public unsafe static void* _encode_pointer(void* p0) { return p0; }
+    public unsafe static void* _decode_pointer(void* p0) { return p0; }
+    public unsafe static void* _encoded_null() { return null; }
+    internal static bool acp() { return false; }
+    internal static bool acq() { return false; }
+    internal static void act() { }
+    internal unsafe static void adi(b.LanguageSupport* p0) { }
+    internal static void adl() { }
+    internal unsafe static void aeh(std._Fac_node* p0) { }
+    internal static void aen(object p0) { lockObject = p0; }
+    internal static object aeo() { return lockObject; }
+    internal static void aep() { lockObject = null; }
+    internal static void _app_exit_callback() { }
+    internal static void _exit_callback() { }
+    internal unsafe static int _atexit_m_appdomain(delegate*<void> p0) { return 0; }
+}

@@ -59,8 +59,8 @@ namespace ScoringLibrary
             ScoringManager* s = manager;
             bool compressionOnly = cprMode == CompressionMode;
             bool ventilationOnly = cprMode == VentilationMode;
-            *((byte*)s + 4) = (byte)(competition ? 0 : 1);
-            *((byte*)s + 7) = (byte)(compressionOnly ? 1 : 0);
+            *(byte*)((byte*)s + 4) = (byte)(competition ? 0 : 1);
+            *(byte*)((byte*)s + 7) = (byte)(compressionOnly ? 1 : 0);
 
             // Manager blocks: flow fraction at 12, compressions per set at 28, ventilations per
             // set at 60. RestoreGuidelines applies them with the weighting.
@@ -142,7 +142,7 @@ namespace ScoringLibrary
             *(float*)&ce = depth;
             *(float*)((byte*)&ce + 8) = rate;
             *(short*)((byte*)&ce + 12) = leaningDepth;
-            *((byte*)&ce + 15) = (byte)(handPositionError ? 1 : 0);
+            *(byte*)((byte*)&ce + 15) = (byte)(handPositionError ? 1 : 0);
             Module1.AddCompressionEvent(manager, &ce);
         }
 

@@ -82,10 +82,16 @@ namespace Tests.Utilities
 
             Assert.Contains("first", first);
             Assert.Contains("** Process info **", second);
-            Assert.Equal(Value(first, "VirtualMemorySize64"), Value(second, "previousVirtualMemory64"));
-            Assert.Equal(Value(first, "WorkingSet64"), Value(second, "previousWorkingSet64"));
-            Assert.Equal(Value(second, "WorkingSet64") - Value(second, "previousWorkingSet64"), Value(second, "Difference WS mem"));
-            Assert.Equal(Value(second, "VirtualMemorySize64") - Value(second, "previousVirtualMemory64"), Value(second, "Difference VR mem"));
+            // Mono reads the memory figures afresh at each access, so they may move a little within a report.
+            AssertClose(Value(first, "VirtualMemorySize64"), Value(second, "previousVirtualMemory64"));
+            AssertClose(Value(first, "WorkingSet64"), Value(second, "previousWorkingSet64"));
+            AssertClose(Value(second, "WorkingSet64") - Value(second, "previousWorkingSet64"), Value(second, "Difference WS mem"));
+            AssertClose(Value(second, "VirtualMemorySize64") - Value(second, "previousVirtualMemory64"), Value(second, "Difference VR mem"));
+        }
+
+        private static void AssertClose(long expected, long actual)
+        {
+            Assert.InRange(actual, expected - (8 << 20), expected + (8 << 20));
         }
 
         private static long Value(string report, string label)

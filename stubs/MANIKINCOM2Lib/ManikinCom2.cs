@@ -7,7 +7,8 @@
 //   manikin <type> <port> [<ip> [<variant> [<name>]]]   starts a manikin; '-' leaves a field empty.
 //       type: RAMS, BLS2010_Adult, BLS2010_Adult_TCP, BLS2010_Infant or BLS2010_Infant_TCP.
 //       port: 0 = USB, n = COMn, or the TCP port of a networked manikin.
-//       Without ip the manikin is found by every search; with ip it is a networked manikin, listed
+//       Without ip the manikin is found by a search once AllowManikin has named its type; with ip
+//       it is a networked manikin, listed
 //       by StartSearchForNetworkedManikins (id = name) and found only once AllowNetworkManikin
 //       names its id, ip and port.
 //   <msgid> <data> <time>   a message of the manikin above, sent <time> ms after ReStartTimeStamp:
@@ -60,6 +61,7 @@ namespace MANIKINCOM2Lib
         private readonly List<ZalrevelManikin> found = new List<ZalrevelManikin>();
         private List<ZalrevelManikin> networked = new List<ZalrevelManikin>();
         private readonly List<string> allowedNetworked = new List<string>();
+        private readonly List<string> allowedTypes = new List<string>();
         private int maxManikins = int.MaxValue;
         private int step = -1;
 
@@ -68,7 +70,7 @@ namespace MANIKINCOM2Lib
             found.Clear();
             foreach (ZalrevelManikin m in ReadSession())
             {
-                bool use = m.GetIpAddress().Length == 0 || allowedNetworked.Contains(m.NetworkKey);
+                bool use = m.GetIpAddress().Length == 0 ? allowedTypes.Contains(m.getType()) : allowedNetworked.Contains(m.NetworkKey);
                 if (use && found.Count < maxManikins)
                 {
                     found.Add(m);
@@ -121,8 +123,10 @@ namespace MANIKINCOM2Lib
 
         public void SetMaxNumberOfManikins(int max) { maxManikins = max; }
 
-        // Every manikin of the session file without ip is found, whatever type is allowed.
-        public void AllowManikin(string manikinType) { }
+        public void AllowManikin(string manikinType)
+        {
+            if (!allowedTypes.Contains(manikinType)) { allowedTypes.Add(manikinType); }
+        }
 
         public void ShowDebug(bool show) { }
 

@@ -26,6 +26,8 @@ namespace Example
             }
             // The scenario runs inside the message loop: the library's timers tick only there.
             After(100, Start);
+            // Ends the run even if a modal error box of the library waits for a click.
+            After(60000, Application.Exit);
             Application.Run();
             return gotResult ? 0 : 1;
         }

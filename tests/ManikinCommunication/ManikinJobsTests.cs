@@ -275,14 +275,17 @@ namespace Tests.ManikinCommunication
         [Fact]
         public void StopTestSendsTheScoredResultOfTheSessionSoFar()
         {
-            Connect(1, Manikin("BLS2010_Adult 0", Comps(20, 2), Comps(3600, 2), Vent(1400)));
+            // A RAMS manikin: its hand position goes through the observer into the result.
+            Connect(1, Manikin("RAMS 0", Comps(20, 2), Comps(3600, 2), Vent(1400), new[] { new[] { 1031, 2, 560 }, new[] { 1031, 0, 1000 } }));
             Poll();
             wrapper.StartTest(1);
             Pump(5000, () => Events(ManikinEvents.LM_COMP_COMPLETE).Count == 4);
             wrapper.StopTest(1);
 
             Assert.Contains(Events(ManikinEvents.LM_HANDSOFF), a => (int)a[2] >= 2);
+            Assert.Equal(new[] { true, false, true, true }, Events(ManikinEvents.LM_COMP_PEAK).Select(a => (bool)a[3]));
             Dictionary<string, object> result = TestResults().Single();
+            Assert.Equal(75.0, Convert.ToDouble(result["CorrectHandPosition"]));
             AssertScored(result, 4);
             Assert.Equal(1, (int)result["TotalVentilations"]);
             Assert.True(Convert.ToDouble(result["AverageHandsOffTime"]) >= 2);
@@ -292,13 +295,13 @@ namespace Tests.ManikinCommunication
         public void TestStoppedBeforeAnyAttemptOrCancelledSendsNoResult()
         {
             SetTestTime(3);
-            Connect(1, Manikin("RAMS 0", new[] { new[] { 1028, 0, 20 } }, Comps(800, 7)));
+            Connect(1, Manikin("RAMS 0", new[] { new[] { 1028, 0, 20 } }, Comps(1500, 6)));
             Poll();
             wrapper.StartTest(1);
             Pump(400);
             wrapper.StopTest(1);
             wrapper.StartTest(1);
-            Pump(3000, () => timer.Count > 2);
+            Pump(4000, () => timer.Count > 2);
             wrapper.CancelTest(1);
             int ticks = timer.Count;
             Pump(2500);

@@ -599,10 +599,11 @@ namespace ManikinCommunication.HighScore
 				{
 					try
 					{
-						// Steps inside the root element; ReadToNextSibling then walks only the
-						// entries directly under it.
-						reader.ReadStartElement();
-						while (reader.ReadToNextSibling(XML_HIGHSCORE_ENTRY))
+						// Stops on the root element; ReadToDescendant then finds the first entry
+						// and ReadToNextSibling walks the others directly under it, so the first entry
+						// is read also when no whitespace comes before it.
+						reader.MoveToContent();
+						while (reader.Name == XML_ROOT ? reader.ReadToDescendant(XML_HIGHSCORE_ENTRY) : reader.ReadToNextSibling(XML_HIGHSCORE_ENTRY))
 						{
 							string name = reader.GetAttribute(XML_NAME_ENTRY);
 							// Commas are turned into points before parsing, so a stored "87,5"

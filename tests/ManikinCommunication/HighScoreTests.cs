@@ -38,6 +38,7 @@ namespace Tests.ManikinCommunication
 
             Wrapper = new ManikinCommunicationWrapper(null, null, (r, e, id) => Results.Add(Tuple.Create(r, e, id)));
             Wrapper.ResetSettingsToDefault(false);
+            Wrapper.AddAllowedManikin("BLS2010_Adult");
             Assert.True(Wrapper.ConnectManikins(ManikinDetectMode.MAN_DETECT_FAST));
             Wrapper.StartPollingTheManikins();
             Wrapper.StartTest(1);

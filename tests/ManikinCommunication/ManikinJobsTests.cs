@@ -97,8 +97,9 @@ namespace Tests.ManikinCommunication
 
         private static void AssertScored(Dictionary<string, object> result, int minCompressions)
         {
-            double score = Convert.ToDouble(result["TotalCprScore"]);
-            Assert.InRange(score, 0, 100);
+            // Good compressions at 55 mm: ScoringLibrary gives a clearly positive score.
+            Assert.InRange(Convert.ToDouble(result["TotalCprScore"]), 50, 100);
+            Assert.InRange(Convert.ToDouble(result["CompressionScore"]), 50, 100);
             Assert.InRange((int)result["TotalCompressions"], minCompressions, 1000);
             Assert.Equal(55.0, Convert.ToDouble(result["CompressionMeanDepth"]));
         }

@@ -59,7 +59,7 @@ namespace Tests.ManikinCommunication
     [Collection("WinForms")]
     public class HighScoreTests : IClassFixture<FinishedTestRun>
     {
-        private static readonly string HighScoreDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ResusciAnneWirelessSkillReporter", "HighScore");
+        private static readonly string HighScoreDir = Path.Combine(Path.GetDirectoryName(ManikinSettings.Instance().AbsoluteSettingsFilePath), "HighScore");
         private static readonly string CompetitionList = Path.Combine(HighScoreDir, "CompetitionScore.xml");
         private static readonly string ClassroomList = Path.Combine(HighScoreDir, "ClassroomScore.xml");
         private static int count;

@@ -158,14 +158,22 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// A rate score from the base's two rate reductions; -1 without a rate setting or rate.
+    /// </summary>
+    private unsafe static float RateScore(ScoreBase* s, bool asPercentage)
+    {
+        if (*(int*)((byte*)s + 860) == 0 && *(int*)((byte*)s + 864) == 0 || *(ushort*)((byte*)s + 6) == 0) return -1f;
+        float factor = asPercentage ? 100f : 1f;
+        return (float)((1.0 - *(float*)((byte*)s + 832) - *(float*)((byte*)s + 836)) * factor);
+    }
+
+    /// <summary>
     /// The compression rate score from both rate reductions; -1 without a rate setting or rate.
     /// </summary>
     internal unsafe static float qu(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 860) == 0 && *(int*)((byte*)s + 864) == 0 || *(ushort*)((byte*)s + 6) == 0) return -1f;
-        float factor = asPercentage ? 100f : 1f;
-        return (float)((1.0 - *(float*)((byte*)s + 832) - *(float*)((byte*)s + 836)) * factor);
+        return RateScore((ScoreBase*)s, asPercentage);
     }
 
     /// <summary>
@@ -193,9 +201,7 @@ internal partial class Module1
     internal unsafe static float ry(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 860) == 0 && *(int*)((byte*)s + 864) == 0 || *(ushort*)((byte*)s + 6) == 0) return -1f;
-        float factor = asPercentage ? 100f : 1f;
-        return (float)((1.0 - *(float*)((byte*)s + 832) - *(float*)((byte*)s + 836)) * factor);
+        return RateScore((ScoreBase*)s, asPercentage);
     }
 
     /// <summary>

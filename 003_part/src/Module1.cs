@@ -1946,8 +1946,8 @@ internal partial class Module1
 
     /// <summary>
     /// The ventilation score lives at 1232. The byte at 8 of the event chooses between the two
-    /// branches. In the first, the release and volume counts rise and a release is scored.
-    /// Inflation time is scored only when the manager byte at 6 is set, and the volume only when
+    /// branches. In the first, the release count rises and a release is scored. Inflation time is
+    /// scored only when the manager byte at 6 is set, and the volume, with its count, only when
     /// the byte at 8 is set.
     /// </summary>
     internal unsafe static void AddVentilationEvent(ScoringManager* s, VentilationEvent_t* ve)
@@ -1956,7 +1956,6 @@ internal partial class Module1
         if (*(byte*)((byte*)ve + 8) != 0)
         {
             *(short*)((byte*)ventilation + 8) = (short)(*(ushort*)((byte*)ventilation + 8) + 1);
-            *(short*)((byte*)ventilation + 4) = (short)(*(ushort*)((byte*)ventilation + 4) + 1);
             AddVentilationRelease(ventilation);
             if (*(byte*)((byte*)s + 6) != 0)
             {
@@ -3737,13 +3736,14 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Clears the base and the two inflation reductions but not the inflation count at 900.
+    /// Clears the base, the two inflation reductions and the inflation count at 900.
     /// </summary>
     internal unsafe static void ResetVentilationScore(VentilationScore* s)
     {
         ResetScoreBase((ScoreBase*)s);
         *(float*)((byte*)s + 884) = 0f;
         *(float*)((byte*)s + 888) = 0f;
+        *(short*)((byte*)s + 900) = 0;
     }
 
     /// <summary>

@@ -98,6 +98,46 @@ namespace Tests.ScoringLibrary
         }
 
         [Fact]
+        public unsafe void ReleasedVentilationsCountTheirVolumeOnceAndAResetClearsTheInflationCount()
+        {
+            // Releases with the manager's volume flag weigh their volume as plain ventilations do;
+            // without the flag they add no volume.
+            ScoringManagerWrapper released = Session(2, true), plain = Session(2, true), noVolume = Session(2, true);
+            *((byte*)released.manager + 8) = 1;
+            for (int i = 0; i < 4; i++)
+            {
+                VentilationEvent_t ve;
+                Module1.ResetVentilationEvent(&ve);
+                *(short*)((byte*)&ve + 4) = 300;
+                *((byte*)&ve + 8) = 1;
+                Module1.AddVentilationEvent(released.manager, &ve);
+                Module1.AddVentilationEvent(noVolume.manager, &ve);
+                plain.updateScoringWithVentilation(300, -1);
+            }
+            Assert.Equal(*(float*)((byte*)plain.manager + 1232 + 824), *(float*)((byte*)released.manager + 1232 + 824));
+            Assert.Equal(0, *(ushort*)((byte*)noVolume.manager + 1232 + 4));
+
+            // Inflation time 0 under limits 40-50 costs the whole weight: after a reset the first
+            // one counts alone.
+            VentilationScore* v = (VentilationScore*)((byte*)plain.manager + 1232);
+            ScoringSettingLower_t block;
+            Module1.FillSettingBlock(&block, 40, 50, 1f);
+            *(int*)((byte*)v + 892) = Module1.oz((ScoreBase*)v, *(int*)((byte*)v + 892), &block);
+            for (int i = 0; i < 3; i++)
+            {
+                Module1.IncrementInflationCount(v);
+                Module1.AddInflationTime(v, 60);
+            }
+            Module1.ResetVentilationScore(v);
+            Module1.IncrementInflationCount(v);
+            Module1.AddInflationTime(v, 0);
+            Assert.Equal(1f, *(float*)((byte*)v + 888));
+            System.GC.KeepAlive(released);
+            System.GC.KeepAlive(plain);
+            System.GC.KeepAlive(noVolume);
+        }
+
+        [Fact]
         public unsafe void DisplayRoundingCapsAt99RoundsHalfDownAndKeepsMinusOneOnlyWithByte4()
         {
             foreach (bool competition in new[] { false, true })

@@ -71,30 +71,29 @@ namespace Utilities.Timers
         {
             try
             {
+                // If more than a day has passed since the start, or StartTimer was never
+                // called, the countdown restarts from now.
+                if ((DateTime.Now - m_startTime).Ticks > TimeSpan.TicksPerDay)
+                {
+                    m_startTime = DateTime.Now;
+                }
+                // Clamped at zero so an overdue tick shows "00:00" and not a negative time.
+                // With 90 seconds total and 30 elapsed, 60 seconds remain and display as
+                // "01:00".
+                long ticksLeft =  Math.Max( (m_totalTime.Ticks - (DateTime.Now - m_startTime).Ticks),0);
+
+                DateTime now = new DateTime(ticksLeft);
+                // Only minutes and seconds are shown, so durations of an hour or more wrap
+                // around; 3700 seconds shows as "01:40".
+                string result = now.ToString("mm:ss");
                 if (SetTimerText != null)
                 {
-                    // If more than a day has passed since the start, or StartTimer was never
-                    // called, the countdown restarts from now.
-                    if ((DateTime.Now - m_startTime).Ticks > TimeSpan.TicksPerDay)
-                    {
-                        m_startTime = DateTime.Now;
-                    }
-                    // Clamped at zero so an overdue tick shows "00:00" and not a negative time.
-                    // With 90 seconds total and 30 elapsed, 60 seconds remain and display as
-                    // "01:00".
-                    long ticksLeft =  Math.Max( (m_totalTime.Ticks - (DateTime.Now - m_startTime).Ticks),0);
-
-                    DateTime now = new DateTime(ticksLeft);
-                    // Only minutes and seconds are shown, so durations of an hour or more wrap
-                    // around; 3700 seconds shows as "01:40".
-                    string result = now.ToString("mm:ss");
                     SetTimerText.Invoke(result);
-                    // No text callback means this check never runs and the countdown never
-                    // finishes.
-                    if (ticksLeft == 0)
-                    {
-                        StopTheTick();
-                    }
+                }
+                // The countdown finishes with or without a text callback.
+                if (ticksLeft == 0)
+                {
+                    StopTheTick();
                 }
             }
             catch (Exception e)

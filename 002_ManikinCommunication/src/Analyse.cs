@@ -1343,6 +1343,8 @@ namespace ManikinCommunication
           catch(Exception e)
           {
             MessageBox.Show(e.Message + "\n\n\n Details: " + e.StackTrace, "Error 3");
+            // Passed on, so that PrepareTheTest leaves testReady unchanged.
+            throw;
           }
         }
         #endregion
@@ -2540,16 +2542,24 @@ namespace ManikinCommunication
             }
             else
             {
-                // Calculate the percentage of occurrence for each rate.
-                int slowRatePctCount = ( int ) Math.Round( 100f * ventilationTooSlowCount / ventRateSampleList.Count );
+                // Calculate the percentage of occurrence for each rate. They stay at -1, which
+                // marks "no data", when there are no rate samples.
+                int slowRatePctCount = -1;
                 // Despite its name, this holds the adequate-rate percentage. Too fast is the
                 // remainder.
-                int fastRatePctCount = ( int ) Math.Round( 100f * ventilationAdequateRateCount / ventRateSampleList.Count );
+                int fastRatePctCount = -1;
+                int tooFastRatePctCount = -1;
+                if (ventRateSampleList.Count > 0)
+                {
+                    slowRatePctCount = ( int ) Math.Round( 100f * ventilationTooSlowCount / ventRateSampleList.Count );
+                    fastRatePctCount = ( int ) Math.Round( 100f * ventilationAdequateRateCount / ventRateSampleList.Count );
+                    tooFastRatePctCount = 100 - slowRatePctCount - fastRatePctCount;
+                }
 
                 Dictionary<string, object> ventRatePercentageDictionary = new Dictionary<string, object>();
                 ventRatePercentageDictionary.Add("TooSlowPercentage", slowRatePctCount);
                 ventRatePercentageDictionary.Add("AdequateRatePercentage", fastRatePctCount);
-                ventRatePercentageDictionary.Add("TooFastPercentage", 100 - slowRatePctCount - fastRatePctCount);
+                ventRatePercentageDictionary.Add("TooFastPercentage", tooFastRatePctCount);
 
                 if (currentCprMode == CprMethodMode.VENTILATION)
                 {
@@ -2626,14 +2636,22 @@ namespace ManikinCommunication
             }
             else
             {
-                // Calculate the percentage of occurrence for each volume.
-                int tooLittlePctCount = (int)Math.Round(100f * ventilationTooLittleVolumeCount / numberOfVentilations);
-                int inLimitPctCount = (int)Math.Round(100f * ventilationAdequateVolumeCount / numberOfVentilations);
+                // Calculate the percentage of occurrence for each volume. They stay at -1, which
+                // marks "no data", when no ventilations were given.
+                int tooLittlePctCount = -1;
+                int inLimitPctCount = -1;
+                int tooMuchPctCount = -1;
+                if (numberOfVentilations > 0)
+                {
+                    tooLittlePctCount = (int)Math.Round(100f * ventilationTooLittleVolumeCount / numberOfVentilations);
+                    inLimitPctCount = (int)Math.Round(100f * ventilationAdequateVolumeCount / numberOfVentilations);
+                    tooMuchPctCount = 100 - tooLittlePctCount - inLimitPctCount;
+                }
 
                 Dictionary<string, object> ventVolumeDictinoary = new Dictionary<string, object>();
                 ventVolumeDictinoary.Add("TooLittleVolumePercentage", tooLittlePctCount);
                 ventVolumeDictinoary.Add("AdequateVolumePercentage", inLimitPctCount);
-                ventVolumeDictinoary.Add("TooMuchVolumePercentage", 100 - tooLittlePctCount - inLimitPctCount);
+                ventVolumeDictinoary.Add("TooMuchVolumePercentage", tooMuchPctCount);
 
                 if(currentCprMode != CprMethodMode.COMPRESSION)
                 {
@@ -2939,25 +2957,25 @@ namespace ManikinCommunication
 
         private float GetCompressionFlowTimeFraction()
         {
-            // The observer's hands-off total is divided by the span in milliseconds, so the two
-            // units must be kept in mind when this changes.
+            // The observer's hands-off total is in seconds and the span in milliseconds, so the
+            // total is turned into milliseconds before the division.
             float hansOffTimeInSeconds = cprObserverManager.HandsOffTimeTotalAll;
-            int totalTimeWithCompressionMillis;
-            if (handsOffTimeSampleList.Count > 0)
+            // A test without compression samples, such as a ventilation-only test, keeps 0 and
+            // gets no flow fraction below.
+            int totalTimeWithCompressionMillis = 0;
+            if (handsOffTimeSampleList.Count > 0 && comprSampleList.Count > 0)
             {
-                // comprSampleList is indexed without an empty check, so there must be at least one
-                // compression sample.
                 totalTimeWithCompressionMillis = Math.Max(handsOffTimeSampleList[handsOffTimeSampleList.Count - 1].MilliSeconds,
                                                                 comprSampleList[comprSampleList.Count - 1].MilliSeconds) - comprSampleList[0].MilliSeconds;
             }
-            else
+            else if (comprSampleList.Count > 0)
             {
                 totalTimeWithCompressionMillis = comprSampleList[comprSampleList.Count - 1].MilliSeconds;
             }
 
             if (comprSampleList.Count > 1)
             {
-                return 1f - (hansOffTimeInSeconds / totalTimeWithCompressionMillis);
+                return 1f - (hansOffTimeInSeconds * 1000f / totalTimeWithCompressionMillis);
             }
             else
             {

@@ -11,7 +11,8 @@ namespace ManikinCommunication
     {
         internal static Dictionary<string, Object> Convert(System.Collections.Hashtable hashtable)
         {
-            // A null input gives null, not an empty dictionary.
+            // A null input, or one whose values cannot all be converted, gives null, not an empty
+            // or partly filled dictionary.
             if (hashtable == null)
                 return null;
 
@@ -59,6 +60,7 @@ namespace ManikinCommunication
             {
                 // Log to code log
                 ManikinCommunicationWrapper.ExceptionTrace(e, -1);
+                retObject = null;
             }
 
             return retObject;

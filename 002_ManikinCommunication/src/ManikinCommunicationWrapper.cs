@@ -852,6 +852,12 @@ namespace ManikinCommunication
                         ramsManikinList.Remove(manikinToBeDisconnected);
                     }
                 }
+
+                // The manikins left are renumbered 1..n by position, as ids are list positions.
+                for (int i = 0; i < GetNumberOfManikinsConnected(); i++)
+                {
+                    ramsManikinList[i].ChangeTheIdNr(i + 1);
+                }
             }
             catch (Exception e)
             {
@@ -1051,6 +1057,7 @@ namespace ManikinCommunication
                     string message = string.Format ("Something went wrong with reading or finding the result file." +
                         "{0} Please contact Evlanor for support.", Environment.NewLine);
                     ManikinWrapperTrace(message);
+                    ShowMessage(message);
                 }
             }
         }

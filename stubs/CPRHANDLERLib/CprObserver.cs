@@ -73,11 +73,11 @@ namespace CPRHANDLERLib
         public bool HandsOffEnabled { get; set; }
 
         /// <summary>
-        /// Hands-off time of the session in milliseconds, the pause still going on included.
+        /// Hands-off time of the session in seconds, the pause still going on included.
         /// </summary>
-        public int HandsOffTimeTotalAll
+        public float HandsOffTimeTotalAll
         {
-            get { return handsOffTotal + (comp.Phase == Phase.Idle && pauseReported > 0 ? lastTimeStamp - pauseStart : 0); }
+            get { return (handsOffTotal + (comp.Phase == Phase.Idle && pauseReported > 0 ? lastTimeStamp - pauseStart : 0)) / 1000f; }
         }
 
         /// <summary>

@@ -70,6 +70,7 @@ namespace Microsoft.Office.Interop.Excel
         private readonly Worksheet sheet;
         private readonly int row, col;
         private readonly Font font = new Font();
+        private readonly Interior interior = new Interior();
 
         internal Range(Worksheet sheet, int row, int col)
         {
@@ -88,6 +89,7 @@ namespace Microsoft.Office.Interop.Excel
         public object VerticalAlignment { get; set; }
         public Range EntireColumn { get { return new Range(sheet, 0, col); } }
         public Font Font { get { return font; } }
+        public Interior Interior { get { return interior; } }
         public object AutoFit() { return true; }
     }
 
@@ -95,5 +97,10 @@ namespace Microsoft.Office.Interop.Excel
     {
         public object Bold { get; set; }
         public object Size { get; set; }
+    }
+
+    public class Interior
+    {
+        public object Color { get; set; }
     }
 }

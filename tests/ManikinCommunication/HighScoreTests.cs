@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -197,6 +198,35 @@ namespace Tests.ManikinCommunication
             wrapper.LoadCprResult(UniqueName("Missing"), "01.01.2000", "10:00");
 
             Assert.DoesNotContain(run.Results, r => r.Item2 == ManikinEvents.TEST_RESULT);
+        }
+
+        [Fact]
+        public void LoadCprResultDecodesAnOlderFileWithoutSamplesAndDotDecimalsUnderACommaCulture()
+        {
+            string old = UniqueName("Old");
+            string current = UniqueName("Dot");
+            string folder = Path.Combine(HighScoreDir, "CompetitionScore");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, old + ".xml"), "<result>\n  <TotalCprScore>80</TotalCprScore>\n</result>");
+            File.WriteAllText(Path.Combine(folder, current + "_01012000_1000.xml"),
+                "<result>\n  <TotalCprScore>81.5</TotalCprScore>\n  <Means>\n    <Depth>52.5</Depth>\n  </Means>\n</result>");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                wrapper.LoadCprResult(old, "01.01.2000", "10:00");
+                var result = (Dictionary<string, object>)LastResult(ManikinEvents.TEST_RESULT);
+                Assert.Equal(new object[] { old, 80f }, new[] { result["Name"], result["TotalCprScore"] });
+
+                wrapper.LoadCprResult(current, "01.01.2000", "10:00");
+                result = (Dictionary<string, object>)LastResult(ManikinEvents.TEST_RESULT);
+                Assert.Equal(81.5f, result["TotalCprScore"]);
+                Assert.Equal(52.5f, ((Dictionary<string, object>)result["Means"])["Depth"]);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

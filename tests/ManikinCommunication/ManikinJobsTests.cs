@@ -221,23 +221,38 @@ namespace Tests.ManikinCommunication
             Assert.Equal(new[] { "C", "A", "B" }, Enumerable.Range(1, 3).Select(wrapper.GetManikinUserdefinedName));
         }
 
-        [Fact]
-        public void InactiveManikinsAreTerminatedAndANewOrderRenumbersLaterCallbacks()
+        // The ids that the peaks of compressions to `depth` mm came with since the last Clear.
+        private IEnumerable<int> PeakIds(int depth)
         {
-            Connect(2, Manikin("RAMS 0 - - Idle", new[] { new[] { 1028, 0, 20 } }), Manikin("RAMS 0 - - Active", Comps(20, 6)));
+            return Events(ManikinEvents.LM_COMP_PEAK).Where(a => (short)a[2] == depth).Select(a => (int)a[0]).Distinct();
+        }
+
+        [Fact]
+        public void InactiveManikinsAreTerminatedTheRestRenumberedAndANewOrderRenumbersLaterCallbacks()
+        {
+            Connect(3, Manikin("RAMS 0 - - Idle", new[] { new[] { 1028, 0, 20 } }), Manikin("RAMS 0 - - Active", Comps(20, 12)),
+                Manikin("RAMS 0 - - Deep", Comps(20, 12, 60)));
             Poll();
-            Pump(2000, () => Events(ManikinEvents.LM_COMP_ATTEMPT).Count > 0);
+            Pump(2000, () => PeakIds(60).Any());
+            Assert.Equal(new[] { 2 }, PeakIds(55));
             wrapper.TerminateTheManikinsThatAreNotActivated();
 
-            Assert.Equal(1, wrapper.GetNumberOfManikinsConnected());
-            Assert.Equal("Active", wrapper.GetManikinUserdefinedName(1));
-            Assert.Equal(2, (int)Events(ManikinEvents.LM_COMP_ATTEMPT)[0][0]);
+            Assert.Equal(2, wrapper.GetNumberOfManikinsConnected());
+            Assert.Equal(new[] { "Active", "Deep" }, new[] { wrapper.GetManikinUserdefinedName(1), wrapper.GetManikinUserdefinedName(2) });
+            data.Clear();
+            Pump(1200);
+            Assert.Equal(new[] { 1 }, PeakIds(55));
+            Assert.Equal(new[] { 2 }, PeakIds(60));
+            wrapper.StartTest(2);
+            Pump(1200);
+            wrapper.StopTest(2);
+            Assert.Equal(60.0, Convert.ToDouble(TestResults(2).Single()["CompressionMeanDepth"]));
 
             wrapper.SetManikinsIdInSpecificOrder(new List<int> { 2 });
             data.Clear();
-            Pump(1500);
-            Assert.NotEmpty(Events(ManikinEvents.LM_COMP_ATTEMPT));
-            Assert.All(data, d => Assert.Equal(1, (int)d.Item2[0]));
+            Pump(1200);
+            Assert.Equal(new[] { 1 }, PeakIds(60));
+            Assert.Equal(new[] { 2 }, PeakIds(55));
         }
 
         [Fact]
@@ -271,6 +286,8 @@ namespace Tests.ManikinCommunication
             Assert.InRange(seconds.Count, 2, 3);
             Assert.Equal(Enumerable.Range(1, seconds.Count), seconds);
             AssertScored(TestResults().Single(), 3);
+            // No ventilations were given: their volume percentages say "no data".
+            Assert.Equal(new object[] { -1, -1, -1 }, ((Dictionary<string, object>)TestResults().Single()["VentilationVolumeStatsPercentage"]).Values);
         }
 
         [Fact]
@@ -290,6 +307,25 @@ namespace Tests.ManikinCommunication
             AssertScored(result, 4);
             Assert.Equal(1, (int)result["TotalVentilations"]);
             Assert.True(Convert.ToDouble(result["AverageHandsOffTime"]) >= 2);
+            // About 2.9 s of the 4.7 s between the first and the last compression are hands-off.
+            Assert.InRange(Convert.ToDouble(result["FlowFractionPercent"]), 30, 50);
+        }
+
+        [Fact]
+        public void VentilationOnlyTestIsScoredWithoutCompressionsAndRateSamples()
+        {
+            wrapper.SaveSettings(new Hashtable { { "Cpr", 2 } }, false);
+            Connect(1, Manikin("RAMS 0", new[] { new[] { 1028, 0, 20 } }, Vent(40)));
+            Poll();
+            wrapper.StartTest(1);
+            Pump(3000, () => Events(ManikinEvents.LM_VENT_COMPLETE).Count == 1);
+            wrapper.StopTest(1);
+
+            Dictionary<string, object> result = TestResults().Single();
+            Assert.InRange(Convert.ToDouble(result["TotalCprScore"]), 50, 100);
+            Assert.Equal(1, (int)result["TotalVentilations"]);
+            // One ventilation gives no rate: its percentages say "no data".
+            Assert.Equal(new object[] { -1, -1, -1 }, ((Dictionary<string, object>)result["VentilationRateStatsPercentage"]).Values);
         }
 
         [Fact]

@@ -81,7 +81,8 @@ namespace ManikinCommunication.HighScore
 
 			try
 			{
-				//Create all of the directories
+				//Create all of the directories, the new HighScore folder itself first
+				Directory.CreateDirectory(highScoreDirectoryPath);
 				foreach (string dirPath in Directory.GetDirectories(applicationDirectoryPath, "*", SearchOption.AllDirectories))
 				{
 					// Replacing the old root with the new one maps each subfolder to the same
@@ -89,11 +90,16 @@ namespace ManikinCommunication.HighScore
 					Directory.CreateDirectory(dirPath.Replace(applicationDirectoryPath, highScoreDirectoryPath));
 				}
 
-				//Copy all the files & Replaces any files with the same name
+				//Copy all the files that are not at the new location yet
 				foreach (string newPath in Directory.GetFiles(applicationDirectoryPath, "*", SearchOption.AllDirectories))
 				{
-					// Existing files at the new location are overwritten by the old ones.
-					File.Copy(newPath, newPath.Replace(applicationDirectoryPath, highScoreDirectoryPath), true);
+					// Files already at the new location are newer and kept: when the old folder
+					// cannot be deleted, this runs again at every start.
+					string targetPath = newPath.Replace(applicationDirectoryPath, highScoreDirectoryPath);
+					if (!File.Exists(targetPath))
+					{
+						File.Copy(newPath, targetPath);
+					}
 				}
 
 				//And remove the old files..

@@ -344,10 +344,10 @@ namespace ManikinCommunication.HighScore
                                 }
                                 else
                                 {
-                                    // Unlike the top-level values, this parse uses the current
-                                    // culture and does not replace commas.
+                                    // Parsed with the main culture that the writer uses. Unlike
+                                    // the top-level values, commas are not replaced.
                                     string value2 = reader.ReadString();
-                                    tempSubDict.Add(reader.Name, float.Parse(value2));
+                                    tempSubDict.Add(reader.Name, float.Parse(value2, ResultFile.CONSTANT_APP_MAIN_CULTURE));
                                 }
 
                                 reader.ReadEndElement(); // ends on sample element
@@ -534,7 +534,7 @@ namespace ManikinCommunication.HighScore
 
                                         if (!string.IsNullOrEmpty(millis))
                                         {
-                                            tempSubDict.Add(millis, float.Parse(reader.ReadString()));
+                                            tempSubDict.Add(millis, float.Parse(reader.ReadString(), ResultFile.CONSTANT_APP_MAIN_CULTURE));
                                         }
 
                                         reader.ReadEndElement(); // ends on sample element
@@ -544,8 +544,8 @@ namespace ManikinCommunication.HighScore
                                 else
                                 {
                                     // Samples without attributes are keyed by element name. They
-                                    // are parsed in the current culture.
-                                    tempSubDict.Add(reader.Name, float.Parse(reader.ReadString()));
+                                    // are parsed with the main culture.
+                                    tempSubDict.Add(reader.Name, float.Parse(reader.ReadString(), ResultFile.CONSTANT_APP_MAIN_CULTURE));
                                     reader.ReadEndElement(); // ends on sample element
                                     reader.Read(); // ends on end element of the type of sample i.e. "CompressionSamples"
                                 }
@@ -623,10 +623,16 @@ namespace ManikinCommunication.HighScore
             // update all new results
             FixMissingOrChangedValuesInPreVersion2ResultObj(ref tempDict);
 
-            // old result (version 2 in development and older)
-            tempDict["CompressionSamples"] = FixMissingStartPointForCompressionSamples(tempDict["CompressionSamples"]);
-            // Both sample keys must be present by now, because indexing a missing key throws.
-            tempDict["VentilationSamples"] = FixMissingStartPointForVentilationSamples(tempDict["VentilationSamples"]);
+            // old result (version 2 in development and older); a file without samples keeps none
+            if (tempDict.ContainsKey("CompressionSamples"))
+            {
+                tempDict["CompressionSamples"] = FixMissingStartPointForCompressionSamples(tempDict["CompressionSamples"]);
+            }
+
+            if (tempDict.ContainsKey("VentilationSamples"))
+            {
+                tempDict["VentilationSamples"] = FixMissingStartPointForVentilationSamples(tempDict["VentilationSamples"]);
+            }
         }
 
         /// <summary>

@@ -115,105 +115,116 @@ namespace ManikinCommunication.HighScore.Export
             }
 
             Microsoft.Office.Interop.Excel.Application oXL;
-            Microsoft.Office.Interop.Excel.Workbook oWB;
-            Microsoft.Office.Interop.Excel.Worksheet oSheet;
-            Microsoft.Office.Interop.Excel.Range oRng;
+            Microsoft.Office.Interop.Excel.Workbook oWB = null;
+            Microsoft.Office.Interop.Excel.Worksheet oSheet = null;
+            Microsoft.Office.Interop.Excel.Range oRng = null;
 
             object misValue = System.Reflection.Missing.Value;
             System.Data.DataSet ds = new DataSet();
 
-            // Starts an Excel instance; it is quit and released only if every step up to the end
-            // runs without throwing.
+            // Starts an Excel instance; the finally below closes, quits and releases it also when a
+            // step throws.
             oXL = new Microsoft.Office.Interop.Excel.Application();
-            oWB = oXL.Workbooks.Add(misValue);
-            oSheet = (Microsoft.Office.Interop.Excel.Worksheet)oWB.Worksheets[1];
-
-
-            #region Read xml/high-score file and insert to excel-book
-            System.Xml.XmlReader xmlfile = System.Xml.XmlReader.Create(xmlSourceFile, new XmlReaderSettings());
-            ds.ReadXml(xmlfile);
-            xmlfile.Close();
-
-            // ReadXml can produce no table, for example from an empty root element.
-            if (ds.Tables.Count < 1)
-                throw new Exception("Could not read XML file to dataset in function: ToExcel()");
-
-            int rowCount = ds.Tables[0].Rows.Count;
-            int colCount = ds.Tables[0].Columns.Count;
-
-
-            int row = 1;
-            Color theColor = System.Drawing.Color.CornflowerBlue;
-
-
-            #region Add header
-            // Header information - always in first row
-            row = 2;
-            theColor = System.Drawing.Color.LightSteelBlue;
-
-            // Header goes in row 2, below the title in row 1; Excel cells are 1-based, hence col +
-            // 1.
-            for (int col = 0; col < colCount; col++)
+            try
             {
-                // KEEP SWITCH ORDER - USED TO SET HEADER TO SPREADSHEET FORM!!!
-                switch (col)
+                oWB = oXL.Workbooks.Add(misValue);
+                oSheet = (Microsoft.Office.Interop.Excel.Worksheet)oWB.Worksheets[1];
+
+
+                #region Read xml/high-score file and insert to excel-book
+                using (System.Xml.XmlReader xmlfile = System.Xml.XmlReader.Create(xmlSourceFile, new XmlReaderSettings()))
                 {
-                    case 0: oSheet.Cells[row, col + 1] = NAME_STR; break;
-                    case 1: oSheet.Cells[row, col + 1] = SCORE_STR; break;
-                    case 2: oSheet.Cells[row, col + 1] = DATE_STR; break;
-                    case 3: oSheet.Cells[row, col + 1] = TIME_STR; break;
-                    default: oSheet.Cells[row, col + 1] = DEFAULT_STR; break; // Other unused fields like: color, comment, image and video
+                    ds.ReadXml(xmlfile);
                 }
-                SetCellsProperties(oSheet.get_Range(oSheet.Cells[row, col + 1], oSheet.Cells[row, col + 1]), theColor, 16);
+
+                // ReadXml can produce no table, for example from an empty root element.
+                if (ds.Tables.Count < 1)
+                    throw new Exception("Could not read XML file to dataset in function: ToExcel()");
+
+                int rowCount = ds.Tables[0].Rows.Count;
+                int colCount = ds.Tables[0].Columns.Count;
+
+
+                int row = 1;
+                Color theColor = System.Drawing.Color.CornflowerBlue;
+
+
+                #region Add header
+                // Header information - always in first row
+                row = 2;
+                theColor = System.Drawing.Color.LightSteelBlue;
+
+                // Header goes in row 2, below the title in row 1; Excel cells are 1-based, hence col +
+                // 1.
+                for (int col = 0; col < colCount; col++)
+                {
+                    // KEEP SWITCH ORDER - USED TO SET HEADER TO SPREADSHEET FORM!!!
+                    switch (col)
+                    {
+                        case 0: oSheet.Cells[row, col + 1] = NAME_STR; break;
+                        case 1: oSheet.Cells[row, col + 1] = SCORE_STR; break;
+                        case 2: oSheet.Cells[row, col + 1] = DATE_STR; break;
+                        case 3: oSheet.Cells[row, col + 1] = TIME_STR; break;
+                        default: oSheet.Cells[row, col + 1] = DEFAULT_STR; break; // Other unused fields like: color, comment, image and video
+                    }
+                    SetCellsProperties(oSheet.get_Range(oSheet.Cells[row, col + 1], oSheet.Cells[row, col + 1]), theColor, 16);
+                }
+                #endregion
+
+
+                #region Fill sheet with data
+                // Fill sheet with data 
+                row = 3; // 2 rows used for headers
+                for (int i = 0; i < rowCount; i++)
+                {
+                    for (int j = 0; j < colCount; j++)
+                    {
+                        // Commas become dots so decimal values read the same as in the CSV export.
+                        oSheet.Cells[i + row, j + 1] = ds.Tables[0].Rows[i].ItemArray[j].ToString().Replace(",", ".");
+
+                        // Center cells text
+                        oRng = oSheet.get_Range(oSheet.Cells[i + row, j + 1], oSheet.Cells[i + row, j + 1]);
+                        oRng.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignCenter;
+                    }
+                }
+                #endregion
+
+                // Last-thing (after fill sheet): resize columns to fit text, from the header row to the
+                // last data row
+                oRng = oSheet.get_Range(oSheet.Cells[2, 1], oSheet.Cells[rowCount + 2, colCount]);
+                oRng.EntireColumn.AutoFit();
+
+                #endregion
+
+                // Header information - always in first row
+                row = 1;
+                theColor = System.Drawing.Color.Transparent;
+                oSheet.Cells[row, 1] = "Results - SkillReporter";
+                SetCellsProperties(oSheet.get_Range(oSheet.Cells[row, 1], oSheet.Cells[row, 1]), theColor, 20);
+
+
+                #region Save workbook and clean up
+                // Add missing value before save internals - using "Missing.Value".
+                oWB.SaveAs(excelDestinationFile, Microsoft.Office.Interop.Excel.XlFileFormat.xlWorkbookNormal, misValue,
+                    misValue, misValue, misValue, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange,
+                    misValue, misValue, misValue, misValue, misValue);
             }
-            #endregion
-
-
-            #region Fill sheet with data
-            // Fill sheet with data 
-            row = 3; // 2 rows used for headers
-            for (int i = 0; i < rowCount; i++)
+            finally
             {
-                for (int j = 0; j < colCount; j++)
+                // Closing and quitting before releasing the COM references lets the Excel process
+                // end. The workbook is closed without a further save: SaveAs wrote it, and after a
+                // failure there is nothing to keep.
+                if (oWB != null)
                 {
-                    // Commas become dots so decimal values read the same as in the CSV export.
-                    oSheet.Cells[i + row, j + 1] = ds.Tables[0].Rows[i].ItemArray[j].ToString().Replace(",", ".");
-
-                    // Center cells text
-                    oRng = oSheet.get_Range(oSheet.Cells[i + row, j + 1], oSheet.Cells[i + row, j + 1]);
-                    oRng.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignCenter;
+                    oWB.Close(false, misValue, misValue);
                 }
+                oXL.Quit();
+
+                releaseObject(oXL);
+                releaseObject(oWB);
+                releaseObject(oSheet);
+                releaseObject(oRng);
             }
-            #endregion
-
-            // Last-thing (after fill sheet): resize columns to fit text
-            oRng = oSheet.get_Range(oSheet.Cells[2, 1], oSheet.Cells[rowCount, colCount]);
-            oRng.EntireColumn.AutoFit();
-
-            #endregion
-
-            // Header information - always in first row
-            row = 1;
-            theColor = System.Drawing.Color.Transparent;
-            oSheet.Cells[row, 1] = "Results - SkillReporter";
-            SetCellsProperties(oSheet.get_Range(oSheet.Cells[row, 1], oSheet.Cells[row, 1]), theColor, 20);
-
-
-            #region Save workbook and clean up
-            // Add missing value before save internals - using "Missing.Value".
-            oWB.SaveAs(excelDestinationFile, Microsoft.Office.Interop.Excel.XlFileFormat.xlWorkbookNormal, misValue,
-                misValue, misValue, misValue, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange,
-                misValue, misValue, misValue, misValue, misValue);
-
-
-            // Closing and quitting before releasing the COM references lets the Excel process end.
-            oWB.Close(true, misValue, misValue);
-            oXL.Quit();
-
-            releaseObject(oXL);
-            releaseObject(oWB);
-            releaseObject(oSheet);
-            releaseObject(oRng);
             #endregion
         }
 
@@ -255,6 +266,11 @@ namespace ManikinCommunication.HighScore.Export
             theRange.Font.Size = fontSize;
             theRange.VerticalAlignment = Microsoft.Office.Interop.Excel.XlVAlign.xlVAlignTop;
             theRange.HorizontalAlignment = Microsoft.Office.Interop.Excel.XlHAlign.xlHAlignLeft;
+            // A transparent colour leaves the cell without a fill.
+            if (backgroundColor.A != 0)
+            {
+                theRange.Interior.Color = System.Drawing.ColorTranslator.ToOle(backgroundColor);
+            }
         }
 
         /// <summary>

@@ -307,8 +307,9 @@ namespace Tests.ManikinCommunication
             AssertScored(result, 4);
             Assert.Equal(1, (int)result["TotalVentilations"]);
             Assert.True(Convert.ToDouble(result["AverageHandsOffTime"]) >= 2);
-            // About 2.9 s of the 4.7 s between the first and the last compression are hands-off.
-            Assert.InRange(Convert.ToDouble(result["FlowFractionPercent"]), 30, 50);
+            // The 2.9 s pause and the one going on at the stop leave about a third of the 4.7 s
+            // between the first and the last compression sample to the compressions.
+            Assert.InRange(Convert.ToDouble(result["FlowFractionPercent"]), 25, 45);
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 // Stand-in for CprObserver of the outside library CPRHANDLERLib (a CPR event detector that cannot be
-// had here). Written from the calls in 002_ManikinCommunication/src/Analyse.cs only: it turns the raw
+// had here). Written from the calls in ManikinCommunication/src/Analyse.cs only: it turns the raw
 // compression depth (mm) and ventilation volume (ml) samples into attempt, peak, release, rate,
 // hands-off and series events, raised synchronously from AddCompSample / AddVentSample, and keeps
 // the session averages that Analyse reads at the end of a test.

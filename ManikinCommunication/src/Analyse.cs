@@ -98,7 +98,7 @@ namespace ManikinCommunication
         private List<VentilationVolumeAndRate> ventVolumeList;
         private List<VentilationSet> ventSetsList;
 
-        private List<HandPositionSample> handpostitionSampleList;
+        private List<HandPositionSample> handPositionSampleList;
 
         private List<HandsoffTimeSample> handsOffTimeSampleList;
 
@@ -311,7 +311,7 @@ namespace ManikinCommunication
             ventVolumeList = new List<VentilationVolumeAndRate>();
             ventSetsList = new List<VentilationSet>();
 
-            handpostitionSampleList = new List<HandPositionSample>();
+            handPositionSampleList = new List<HandPositionSample>();
             handsOffTimeSampleList = new List<HandsoffTimeSample>();
 
             resultDictionary = new Dictionary<string, object>();
@@ -616,7 +616,7 @@ namespace ManikinCommunication
             }
             else
             {
-                SetStartVentialationFlag();
+                SetStartVentilationFlag();
 
                 UpdateTheSampleEvent(ManikinEvents.LM_VENT_ATTEMPT, timeStamp);
 
@@ -678,7 +678,7 @@ namespace ManikinCommunication
             }
         }
 
-        private void SetStartVentialationFlag()
+        private void SetStartVentilationFlag()
         {
             if (testReady == true)
             {
@@ -730,7 +730,7 @@ namespace ManikinCommunication
         {
             if(testReady == true)
             {
-                // Records the time of the last completed event so FileterIncompleteEvents can trim
+                // Records the time of the last completed event so FilterIncompleteEvents can trim
                 // samples that belong to an event that never completed.
                 lastCompletedEventTestTimeStamp = timeStamp;
             }
@@ -1000,12 +1000,12 @@ namespace ManikinCommunication
         /// <param name="millis">
         /// A <see cref="System.Int64"/>
         /// </param>
-        private void StoreCompressionDepthInListDuringTest(short levelMax, int timeStamp,int handPostition)
+        private void StoreCompressionDepthInListDuringTest(short levelMax, int timeStamp,int handPosition)
         {
           if (testReady == true)
             {
                 CompressionDepthAndRate tmpSample = new CompressionDepthAndRate(levelMax, currentCompressionRatePM,
-                                                                            currentCompressionDepthLeaningLevel, handPostition, timeStamp, false);
+                                                                            currentCompressionDepthLeaningLevel, handPosition, timeStamp, false);
                 comprDepthList.Add(tmpSample);
             }
         }
@@ -1185,7 +1185,7 @@ namespace ManikinCommunication
                 // Legg til ny verdi i listen
                 HandPositionSample tmpSample = new HandPositionSample(data, millis);
 
-                handpostitionSampleList.Add(tmpSample);
+                handPositionSampleList.Add(tmpSample);
             }
         }
 
@@ -1385,7 +1385,7 @@ namespace ManikinCommunication
             ventRateSampleList.Clear();
             ventVolumeList.Clear();
             ventSetsList.Clear();
-            handpostitionSampleList.Clear();
+            handPositionSampleList.Clear();
             handsOffTimeSampleList.Clear();
             resultDictionary.Clear();
         }
@@ -1648,11 +1648,11 @@ namespace ManikinCommunication
             // is computed. The totals then use cycle counts set by the compression and ventilation
             // steps, and the date is set last so that SaveResult returns it.
             CleanTheSampleLists();
-            FileterIncompleteEvents();
+            FilterIncompleteEvents();
             CalculateCompressionResult();
-            CaclulateHandpositionResult();
+            CalculateHandpositionResult();
             CalculateVentilationResult();
-            CaclulateTotalResult();
+            CalculateTotalResult();
             AddTheSamplesToResult();
             AddTimeAndDateToResult();
             AddManikinInfoToResult();
@@ -1751,14 +1751,14 @@ namespace ManikinCommunication
         {
             List<int> indexListToAddZeroValue = new List<int>();
 
-            int listLenght = comprSampleList.Count;
+            int listLength = comprSampleList.Count;
 
-            for (int i = 0; i < listLenght; i++)
+            for (int i = 0; i < listLength; i++)
             {
                 // After each zero (except the last sample) a zero is inserted 1 ms before the next
                 // sample. A compression then rises from an explicit zero at its own time, not from
                 // the older zero.
-                if (i < (listLenght - 1) && comprSampleList[i].Depth == 0)
+                if (i < (listLength - 1) && comprSampleList[i].Depth == 0)
                 {
                     indexListToAddZeroValue.Add(i + 1);
                 }
@@ -1774,7 +1774,7 @@ namespace ManikinCommunication
                 comprSampleList.Insert(index, newSample);
             }
 
-            if (listLenght > 0)
+            if (listLength > 0)
             {
                 int tmpMillis = 0;
                 // If the list does not start at zero, a leading zero 1 ms earlier is added.
@@ -1888,11 +1888,11 @@ namespace ManikinCommunication
         {
             List<int> indexListToAddZeroValue = new List<int>();
 
-            int listLenght = ventSampleList.Count;
+            int listLength = ventSampleList.Count;
 
-            for (int i = 0; i < listLenght; i++)
+            for (int i = 0; i < listLength; i++)
             {
-                if (i < (listLenght - 1) && ventSampleList[i].Volume == 0)
+                if (i < (listLength - 1) && ventSampleList[i].Volume == 0)
                 {
                     indexListToAddZeroValue.Add(i + 1);
                 }
@@ -1908,7 +1908,7 @@ namespace ManikinCommunication
                 ventSampleList.Insert(index, newSample);
             }
 
-            if (listLenght > 0)
+            if (listLength > 0)
             {
                 int tmpMillis = 0;
                 if (ventSampleList[0].Volume != 0)
@@ -1920,20 +1920,20 @@ namespace ManikinCommunication
             }
         }
 
-        private void FileterIncompleteEvents()
+        private void FilterIncompleteEvents()
         {
             if (compressionEventStartedFlag == true)
             {
-                FilterIncompelteCompressionsAndChangeVariables();
+                FilterIncompleteCompressionsAndChangeVariables();
             }
 
             if (ventilationEventStartedFlag == true)
             {
-                FilterIncompelteVentilationsAndChangeVariables();
+                FilterIncompleteVentilationsAndChangeVariables();
             }
         }
 
-        private void FilterIncompelteCompressionsAndChangeVariables()
+        private void FilterIncompleteCompressionsAndChangeVariables()
         {
             // Only samples and peaks after the last completed event of either kind are dropped,
             // because that timestamp is shared by compressions and ventilations.
@@ -1967,7 +1967,7 @@ namespace ManikinCommunication
             }
         }
 
-        private void FilterIncompelteVentilationsAndChangeVariables()
+        private void FilterIncompleteVentilationsAndChangeVariables()
         {
             int lastDepthValueMillis = 0;
 
@@ -2378,7 +2378,7 @@ namespace ManikinCommunication
         /// <summary>
         /// Calculate Hand position rates
         /// </summary>
-        private void CaclulateHandpositionResult()
+        private void CalculateHandpositionResult()
         {
             CalcCorrectHandpositionRate();
         }
@@ -2567,14 +2567,14 @@ namespace ManikinCommunication
                 }
             }
 
-            Dictionary<string, object> ventRateAmoundDictionary = new Dictionary<string, object>();
-            ventRateAmoundDictionary.Add("TooSlow", ventilationTooSlowCount);
-            ventRateAmoundDictionary.Add("AdequateRate", ventilationAdequateRateCount);
-            ventRateAmoundDictionary.Add("TooFast", ventilationTooFastCount);
+            Dictionary<string, object> ventRateAmountDictionary = new Dictionary<string, object>();
+            ventRateAmountDictionary.Add("TooSlow", ventilationTooSlowCount);
+            ventRateAmountDictionary.Add("AdequateRate", ventilationAdequateRateCount);
+            ventRateAmountDictionary.Add("TooFast", ventilationTooFastCount);
 
             if(currentCprMode == CprMethodMode.VENTILATION)
             {
-                resultDictionary[VENT_RATE_STATS] = ventRateAmoundDictionary;
+                resultDictionary[VENT_RATE_STATS] = ventRateAmountDictionary;
             }
         }
 
@@ -2624,14 +2624,14 @@ namespace ManikinCommunication
                     }
                 }
 
-                Dictionary<string, object> ventVolumeDictinoary = new Dictionary<string, object>();
-                ventVolumeDictinoary.Add("TooLittleVolumePercentage", guidelineDependentStatsFromManikin.volumeInsufficientPerformance);
-                ventVolumeDictinoary.Add("AdequateVolumePercentage", guidelineDependentStatsFromManikin.volumeAdequatePerformance);
-                ventVolumeDictinoary.Add("TooMuchVolumePercentage", 100 - (guidelineDependentStatsFromManikin.volumeAdequatePerformance + guidelineDependentStatsFromManikin.volumeInsufficientPerformance));
+                Dictionary<string, object> ventVolumeDictionary = new Dictionary<string, object>();
+                ventVolumeDictionary.Add("TooLittleVolumePercentage", guidelineDependentStatsFromManikin.volumeInsufficientPerformance);
+                ventVolumeDictionary.Add("AdequateVolumePercentage", guidelineDependentStatsFromManikin.volumeAdequatePerformance);
+                ventVolumeDictionary.Add("TooMuchVolumePercentage", 100 - (guidelineDependentStatsFromManikin.volumeAdequatePerformance + guidelineDependentStatsFromManikin.volumeInsufficientPerformance));
 
                 if(currentCprMode != CprMethodMode.COMPRESSION)
                 {
-                    resultDictionary[VENT_VOLUME_STATS_PERCENTAGE] = ventVolumeDictinoary;
+                    resultDictionary[VENT_VOLUME_STATS_PERCENTAGE] = ventVolumeDictionary;
                 }
             }
             else
@@ -2648,14 +2648,14 @@ namespace ManikinCommunication
                     tooMuchPctCount = 100 - tooLittlePctCount - inLimitPctCount;
                 }
 
-                Dictionary<string, object> ventVolumeDictinoary = new Dictionary<string, object>();
-                ventVolumeDictinoary.Add("TooLittleVolumePercentage", tooLittlePctCount);
-                ventVolumeDictinoary.Add("AdequateVolumePercentage", inLimitPctCount);
-                ventVolumeDictinoary.Add("TooMuchVolumePercentage", tooMuchPctCount);
+                Dictionary<string, object> ventVolumeDictionary = new Dictionary<string, object>();
+                ventVolumeDictionary.Add("TooLittleVolumePercentage", tooLittlePctCount);
+                ventVolumeDictionary.Add("AdequateVolumePercentage", inLimitPctCount);
+                ventVolumeDictionary.Add("TooMuchVolumePercentage", tooMuchPctCount);
 
                 if(currentCprMode != CprMethodMode.COMPRESSION)
                 {
-                    resultDictionary[VENT_VOLUME_STATS_PERCENTAGE] = ventVolumeDictinoary;
+                    resultDictionary[VENT_VOLUME_STATS_PERCENTAGE] = ventVolumeDictionary;
                 }
 
             }
@@ -2705,7 +2705,7 @@ namespace ManikinCommunication
         /// <summary>
         /// Calculate all the total parameters
         /// </summary>
-        private void CaclulateTotalResult()
+        private void CalculateTotalResult()
         {
             CalcSessionDuration();
             CalcNumVentCycles();
@@ -2959,7 +2959,7 @@ namespace ManikinCommunication
         {
             // The observer's hands-off total is in seconds and the span in milliseconds, so the
             // total is turned into milliseconds before the division.
-            float hansOffTimeInSeconds = cprObserverManager.HandsOffTimeTotalAll;
+            float handsOffTimeInSeconds = cprObserverManager.HandsOffTimeTotalAll;
             // A test without compression samples, such as a ventilation-only test, keeps 0 and
             // gets no flow fraction below.
             int totalTimeWithCompressionMillis = 0;
@@ -2975,7 +2975,7 @@ namespace ManikinCommunication
 
             if (comprSampleList.Count > 1)
             {
-                return 1f - (hansOffTimeInSeconds * 1000f / totalTimeWithCompressionMillis);
+                return 1f - (handsOffTimeInSeconds * 1000f / totalTimeWithCompressionMillis);
             }
             else
             {
@@ -3125,15 +3125,15 @@ namespace ManikinCommunication
                 // A ventilation peak before this compression also ends the cycle. The ventilation
                 // index is then advanced past it without moving compIndex, so the same compression
                 // is checked again.
-                bool compressionInterupted = ventIndex < ventVolumeList.Count && ventVolumeList[ventIndex].MilliSeconds < comprDepthList[compIndex].MilliSeconds;
-                if (comprDepthList[compIndex].MilliSeconds - previousCompressionMillis > maxCycleTimeSec || (compIndex > 0 && compressionInterupted == true))
+                bool compressionInterrupted = ventIndex < ventVolumeList.Count && ventVolumeList[ventIndex].MilliSeconds < comprDepthList[compIndex].MilliSeconds;
+                if (comprDepthList[compIndex].MilliSeconds - previousCompressionMillis > maxCycleTimeSec || (compIndex > 0 && compressionInterrupted == true))
                 {
                     numberOfCompCycles++;
                     lastCompCycleStart = (comprDepthList[compIndex].MilliSeconds + previousCompressionMillis) / 2;
                 }
                 previousCompressionMillis = comprDepthList[compIndex].MilliSeconds;
 
-                if (compressionInterupted == true)
+                if (compressionInterrupted == true)
                 {
                     for (; ventIndex < ventVolumeList.Count && ventVolumeList[ventIndex].MilliSeconds < comprDepthList[compIndex].MilliSeconds; ventIndex++) ;
                 }
@@ -3600,7 +3600,7 @@ namespace ManikinCommunication
         
         private void AddTheHandpositionSamplesToResult()
         {
-            Dictionary<string, object> handValues = handpostitionSampleList.ToDictionary(t => t.MilliSeconds.ToString(), d => (object)d.HandPosition);
+            Dictionary<string, object> handValues = handPositionSampleList.ToDictionary(t => t.MilliSeconds.ToString(), d => (object)d.HandPosition);
             string handPosKey = "HandpositionSamples";
             resultDictionary[handPosKey] = handValues;
         }

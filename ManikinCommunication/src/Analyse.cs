@@ -1403,8 +1403,8 @@ namespace ManikinCommunication
               return;
             }
 
-            int lastIndex = comprSampleList.Count;
-            CompressionSample lastSample = comprSampleList[lastIndex - 1];
+            int sampleCount = comprSampleList.Count;
+            CompressionSample lastSample = comprSampleList[sampleCount - 1];
             comprSampleList.Clear();
 
             // If the last sample is below the attempt depth, no compression is in progress and the
@@ -1427,8 +1427,8 @@ namespace ManikinCommunication
               return;
             }
 
-            int lastIndex = ventSampleList.Count;
-            VentilationSample lastSample = ventSampleList[lastIndex - 1];
+            int sampleCount = ventSampleList.Count;
+            VentilationSample lastSample = ventSampleList[sampleCount - 1];
             ventSampleList.Clear();
 
             if((lastSample.Volume) < this.selectedGuidelineStruct.InflationsLevelAttempt)
@@ -1675,16 +1675,16 @@ namespace ManikinCommunication
 
             // Starts at -1 so the first sample is never treated as a repeat. Consecutive samples
             // with equal depth are dropped, keeping only changes.
-            int tmpItt = -1;
+            int previousDepth = -1;
 
             foreach (CompressionSample element in comprSampleList)
             {
-                if (element.Depth == tmpItt)
+                if (element.Depth == previousDepth)
                 {
                     tmpSamplesToRemove.Add(element);
                 }
 
-                tmpItt = element.Depth;
+                previousDepth = element.Depth;
             }
 
             for (int i = 0; i < tmpSamplesToRemove.Count; i++)
@@ -1795,16 +1795,16 @@ namespace ManikinCommunication
 
             // Starting at 0 also drops leading zero volumes, unlike the compression cleaner, which
             // starts at -1.
-            int tmpItt = 0;
+            int previousVolume = 0;
 
             foreach (VentilationSample element in ventSampleList)
             {
-                if (element.Volume == tmpItt)
+                if (element.Volume == previousVolume)
                 {
                     tmpSamplesToRemove.Add(element);
                 }
 
-                tmpItt = element.Volume;
+                previousVolume = element.Volume;
             }
 
             for (int i = 0; i < tmpSamplesToRemove.Count; i++)
@@ -2034,11 +2034,11 @@ namespace ManikinCommunication
             // Ratio r is compression to relaxation. The shares are r/(r+1) and 1/(r+1). For
             // example, r = 1.00 gives "1.00 (50% / 50%)" and r = 0.5 gives "0.50 (33% / 67%)".
             ratio = (decimal)cprObserverManager.get_AverageCompRelaxRatio(false, 0);
-            decimal totalLenght = 1/(ratio + 1);
-            decimal ratioInPercent = totalLenght * ratio;
+            decimal relaxationShare = 1/(ratio + 1);
+            decimal compressionShare = relaxationShare * ratio;
 
             string ratioInProcentString =
-                string.Format("{0} ({1:00%} / {2:00%})", ratio.ToString("0.00", ManikinCommunication.HighScore.ResultFile.CONSTANT_APP_MAIN_CULTURE), ratioInPercent, totalLenght);
+                string.Format("{0} ({1:00%} / {2:00%})", ratio.ToString("0.00", ManikinCommunication.HighScore.ResultFile.CONSTANT_APP_MAIN_CULTURE), compressionShare, relaxationShare);
                 
             resultDictionary[COMPRESSION_MEAN_RATIO_STR] = ratioInProcentString;
         }
@@ -2545,20 +2545,18 @@ namespace ManikinCommunication
                 // Calculate the percentage of occurrence for each rate. They stay at -1, which
                 // marks "no data", when there are no rate samples.
                 int slowRatePctCount = -1;
-                // Despite its name, this holds the adequate-rate percentage. Too fast is the
-                // remainder.
-                int fastRatePctCount = -1;
+                int adequateRatePctCount = -1;
                 int tooFastRatePctCount = -1;
                 if (ventRateSampleList.Count > 0)
                 {
                     slowRatePctCount = ( int ) Math.Round( 100f * ventilationTooSlowCount / ventRateSampleList.Count );
-                    fastRatePctCount = ( int ) Math.Round( 100f * ventilationAdequateRateCount / ventRateSampleList.Count );
-                    tooFastRatePctCount = 100 - slowRatePctCount - fastRatePctCount;
+                    adequateRatePctCount = ( int ) Math.Round( 100f * ventilationAdequateRateCount / ventRateSampleList.Count );
+                    tooFastRatePctCount = 100 - slowRatePctCount - adequateRatePctCount;
                 }
 
                 Dictionary<string, object> ventRatePercentageDictionary = new Dictionary<string, object>();
                 ventRatePercentageDictionary.Add("TooSlowPercentage", slowRatePctCount);
-                ventRatePercentageDictionary.Add("AdequateRatePercentage", fastRatePctCount);
+                ventRatePercentageDictionary.Add("AdequateRatePercentage", adequateRatePctCount);
                 ventRatePercentageDictionary.Add("TooFastPercentage", tooFastRatePctCount);
 
                 if (currentCprMode == CprMethodMode.VENTILATION)
@@ -2848,8 +2846,8 @@ namespace ManikinCommunication
           }
           catch(Exception e)
           {
-            string utd = string.Format("Something went wrong calculating total cpr score.{0} Please contact Zalrevel for support."+e.Message+"\n\n\n"+e.StackTrace, Environment.NewLine);
-            ManikinCommunicationWrapper.ManikinWrapperTrace(utd);
+            string message = string.Format("Something went wrong calculating total cpr score.{0} Please contact Zalrevel for support."+e.Message+"\n\n\n"+e.StackTrace, Environment.NewLine);
+            ManikinCommunicationWrapper.ManikinWrapperTrace(message);
             ManikinCommunicationWrapper.ExceptionTrace(e, -1);
           }
         }
@@ -2865,8 +2863,8 @@ namespace ManikinCommunication
           }
           catch(Exception e)
           {
-            string utd = string.Format("Something went wrong getting total cpr score.{0} Please contact Zalrevel for support."+e.Message+"\n\n\n"+e.StackTrace, Environment.NewLine);
-            ManikinCommunicationWrapper.ManikinWrapperTrace(utd);
+            string message = string.Format("Something went wrong getting total cpr score.{0} Please contact Zalrevel for support."+e.Message+"\n\n\n"+e.StackTrace, Environment.NewLine);
+            ManikinCommunicationWrapper.ManikinWrapperTrace(message);
             ManikinCommunicationWrapper.ExceptionTrace(e, -1);
           }
 
@@ -2933,8 +2931,8 @@ namespace ManikinCommunication
             }
             catch(Exception e)
             {
-                string utd = string.Format("Something went getting total cpr score from module.{0} Please contact Zalrevel for support."+e.Message+"\n\n\n"+e.StackTrace, Environment.NewLine);
-                ManikinCommunicationWrapper.ManikinWrapperTrace(utd);
+                string message = string.Format("Something went getting total cpr score from module.{0} Please contact Zalrevel for support."+e.Message+"\n\n\n"+e.StackTrace, Environment.NewLine);
+                ManikinCommunicationWrapper.ManikinWrapperTrace(message);
                 ManikinCommunicationWrapper.ExceptionTrace(e, -1);
             }
 
@@ -3111,9 +3109,8 @@ namespace ManikinCommunication
 
         private float calculateAverageNumberOfCompressionPerSeries()
         {
-            // Despite its name, this value is in milliseconds: a gap over 3000 ms between
-            // compression peaks starts a new cycle.
-            double maxCycleTimeSec = 3000;
+            // A gap over 3000 ms between compression peaks starts a new cycle.
+            double maxCycleTimeMillis = 3000;
             int numberOfCompCycles = 1;
             int lastCompCycleStart = 0;
             int previousCompressionMillis = int.MaxValue;
@@ -3126,7 +3123,7 @@ namespace ManikinCommunication
                 // index is then advanced past it without moving compIndex, so the same compression
                 // is checked again.
                 bool compressionInterrupted = ventIndex < ventVolumeList.Count && ventVolumeList[ventIndex].MilliSeconds < comprDepthList[compIndex].MilliSeconds;
-                if (comprDepthList[compIndex].MilliSeconds - previousCompressionMillis > maxCycleTimeSec || (compIndex > 0 && compressionInterrupted == true))
+                if (comprDepthList[compIndex].MilliSeconds - previousCompressionMillis > maxCycleTimeMillis || (compIndex > 0 && compressionInterrupted == true))
                 {
                     numberOfCompCycles++;
                     lastCompCycleStart = (comprDepthList[compIndex].MilliSeconds + previousCompressionMillis) / 2;
@@ -3145,7 +3142,7 @@ namespace ManikinCommunication
 
             // If the last compression is within 3 s of the test end, the cycle it belongs to is
             // treated as unfinished and its compressions are left out of the average.
-            if (comprDepthList.Count > 0 && lastTestTimeStampMS - comprDepthList[comprDepthList.Count - 1].MilliSeconds < maxCycleTimeSec)
+            if (comprDepthList.Count > 0 && lastTestTimeStampMS - comprDepthList[comprDepthList.Count - 1].MilliSeconds < maxCycleTimeMillis)
             {
                 // Leave out the last, incomplete cycle
                 for (int i = 0; i < comprDepthList.Count; i++)

@@ -974,7 +974,7 @@ namespace ManikinCommunication
             }
             else
             {
-                if(manikinInfo.manikinType != "Infant")
+                if(manikinInfo.manikinType != ManikinInfoStruct.INFANT_STR)
                 {
                     // For non-infant manikins, ventilation peaks are rounded to the nearest 10.
                     // For example, 487 gives 490 and 485 gives 490, since Math.Round with a float
@@ -1014,10 +1014,10 @@ namespace ManikinCommunication
         {
             if (testReady == true)
             {
-                int compLittleLimit = (int)selectedGuidelineStruct.CompressionLevelLimitLow;
-                int compMuchLimit = (int)selectedGuidelineStruct.CompressionLevelLimitHigh;
+                int compLittleLimit = selectedGuidelineStruct.CompressionLevelLimitLow;
+                int compMuchLimit = selectedGuidelineStruct.CompressionLevelLimitHigh;
 
-                int leaningErrorLevel = (int)selectedGuidelineStruct.CompressionLevelLeaning;
+                int leaningErrorLevel = selectedGuidelineStruct.CompressionLevelLeaning;
 
                 CompressionDepthErrorSample tmpSample = new CompressionDepthErrorSample(timeStamp, levelMax, isTooLittle, isTooMuch, compLittleLimit, compMuchLimit, leaningErrorLevel);
                 comprDepthErrorList.Add(tmpSample);
@@ -1502,10 +1502,10 @@ namespace ManikinCommunication
             lastTestTimeStampMS = 0;
             lastCompletedEventTestTimeStamp = 0;
             testFinishedDt = null;
-            cprScore.overallScore = (float)0;
-            cprScore.compressionScore = (float)0;
-            cprScore.ventilationScore = (float)0;
-            cprScore.flowFractionPercentage = (float)0;
+            cprScore.overallScore = 0;
+            cprScore.compressionScore = 0;
+            cprScore.ventilationScore = 0;
+            cprScore.flowFractionPercentage = 0;
 
             useCprScoreFromManikin = false;
             useGuidelineIndependentStatsFromManikin = false;
@@ -1581,9 +1581,7 @@ namespace ManikinCommunication
         /// </returns>
         private int GetTheScheduledTestTimeInSeconds()
         {
-            int testTimeInSeconds = ManikinSettings.Instance().GetSetting(SettingTables.TestTime, true);
-
-            return testTimeInSeconds;
+            return ManikinSettings.Instance().GetSetting(SettingTables.TestTime, true);
         }
 
         /// <summary>
@@ -2444,7 +2442,7 @@ namespace ManikinCommunication
 
             if (ventVolumeList.Count > 0)
             {
-                volumeMeanValue = Math.Round((double)volumeMeanValue / ventVolumeList.Count, 0, MidpointRounding.AwayFromZero);
+                volumeMeanValue = Math.Round(volumeMeanValue / ventVolumeList.Count, 0, MidpointRounding.AwayFromZero);
             }
 
             if(useGuidelineIndependentStatsFromManikin)
@@ -2906,7 +2904,7 @@ namespace ManikinCommunication
                 // Setup must run before any data is added. AddCPRQualityToScoring feeds flow
                 // fraction, compressions, per-set counts and transition in that order.
                 scoringObj.Setup((int)currentCprMode,
-                                manikinInfo.manikinType == "Infant",
+                                manikinInfo.manikinType == ManikinInfoStruct.INFANT_STR,
                                 currentScoringMode == ScoringMode.COMPETITION,
                                 selectedGuidelineStruct.CompressionLevelLimitLow,
                                 selectedGuidelineStruct.CompressionLevelLimitHigh,
@@ -2947,10 +2945,7 @@ namespace ManikinCommunication
         /// </returns>
         private float CalculateFlowFraction()
         {
-          bool isInfant = manikinInfo.manikinType == "Infant";
-          float flowFraction = this.GetCompressionFlowTimeFraction();
-
-          return flowFraction;
+          return this.GetCompressionFlowTimeFraction();
         }
 
         private float GetCompressionFlowTimeFraction()
@@ -3029,7 +3024,7 @@ namespace ManikinCommunication
                 {
                     vpm = ventVolumeList[index].RatePerMinute;
                 }
-                so.updateScoringWithVentilation((int)ventVolumeList[index].MaxVolume, vpm);
+                so.updateScoringWithVentilation(ventVolumeList[index].MaxVolume, vpm);
             }
 
             //Add ventilations per set
@@ -3400,15 +3395,13 @@ namespace ManikinCommunication
             // Integer division first truncates the test time to whole seconds. A test shorter than
             // 1 s divides by zero and gives infinity as a float.
             float testTime = (float)((lastTestTimeStampMS - firstTestTimeStamp) / 1000);
-            float totalVentilationSetQuality = 100f * (totalTransitionTimeBetweenCompAndVent / testTime);
 
-            return totalVentilationSetQuality;
+            return 100f * (totalTransitionTimeBetweenCompAndVent / testTime);
         }
 
         private void SetGradeOnScore()
         {
-            string legend = GetGrade();
-            resultDictionary[SCORE_LEVEL] = legend;
+            resultDictionary[SCORE_LEVEL] = GetGrade();
         }
 
         private string GetGrade()
@@ -3667,9 +3660,7 @@ namespace ManikinCommunication
                 stringBuilder.AppendFormat("{0}, ", sample.MilliSeconds.ToString());
             }
 
-            string val = stringBuilder.ToString();
-
-            MessageBox.Show(val);
+            MessageBox.Show(stringBuilder.ToString());
         }
 
         /// <summary>

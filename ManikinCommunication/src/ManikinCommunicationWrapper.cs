@@ -95,7 +95,7 @@ namespace ManikinCommunication
             UpdateTestResult = newUpdateTestResult;
             ShowMessage = showMessage;
 
-            SetupManikinFactroy();
+            SetupManikinFactory();
 
             ramsManikinList = new List<RamsManikin>();
             allowedManikinsList = new List<string>();
@@ -128,7 +128,7 @@ namespace ManikinCommunication
         /// <summary>
         /// Creates the manikin factory and listens for the networked manikins it finds.
         /// </summary>
-        void SetupManikinFactroy()
+        void SetupManikinFactory()
         {
             manikinFactory = new ManikinFactory();
             manikinFactory.NetworkedManikinsFound += manikinFactory_NetworkedManikinsFound;

@@ -127,7 +127,7 @@ namespace ManikinCommunication
             // manually and needs to be cleared when restarting
             // the timestamp
             ResetLastCompressionTimeStamp();
-            ResetLastVentialtionTimeStamp();
+            ResetLastVentilationTimeStamp();
             CompVentSamplesOn();
 
             // Poll data:
@@ -563,7 +563,7 @@ namespace ManikinCommunication
             lastCompTimestamp = 0;
         }
 
-        private void ResetLastVentialtionTimeStamp()
+        private void ResetLastVentilationTimeStamp()
         {
             lastVentTimestamp = 0;
         }

@@ -241,7 +241,7 @@ namespace ManikinCommunication.HighScore
 
 		internal bool DeleteHighScoreEntry(string name, string dateStr, string timeStr)
 		{
-			bool successfullDelete = false;
+			bool successfulDelete = false;
 			
 			try
 			{
@@ -255,14 +255,14 @@ namespace ManikinCommunication.HighScore
 
 				DeleteResultFile(name, dateStr, timeStr, scoringMode);
 
-				successfullDelete = true;
+				successfulDelete = true;
 			}
 			catch (Exception ex)
 			{
 				ManikinCommunicationWrapper.ExceptionTrace(ex, ManikinCommunicationWrapper.DEBUG_LEVEL_DEFAULT);
 			}
 
-			return successfullDelete;
+			return successfulDelete;
 		}
 
 		/// <summary>
@@ -414,12 +414,12 @@ namespace ManikinCommunication.HighScore
 				//save to highscore file... (in the order of the list)
 				foreach (HighScoreClass hscore in highscoreList)
 				{
-					XmlElement higscoreEl = highscoreXml.CreateElement(XML_HIGHSCORE_ENTRY);
-					higscoreEl.SetAttribute(XML_NAME_ENTRY, hscore.name);
-					higscoreEl.SetAttribute(XML_SCORE_ENTRY, hscore.score.ToString(CONSTANT_APP_MAIN_CULTURE));
-					higscoreEl.SetAttribute(XML_DATE_ENTRY, hscore.dateStr.ToString());
-					higscoreEl.SetAttribute(XML_TIME_ENTRY, hscore.timeStr.ToString());
-					root.AppendChild(higscoreEl);
+					XmlElement highscoreEl = highscoreXml.CreateElement(XML_HIGHSCORE_ENTRY);
+					highscoreEl.SetAttribute(XML_NAME_ENTRY, hscore.name);
+					highscoreEl.SetAttribute(XML_SCORE_ENTRY, hscore.score.ToString(CONSTANT_APP_MAIN_CULTURE));
+					highscoreEl.SetAttribute(XML_DATE_ENTRY, hscore.dateStr.ToString());
+					highscoreEl.SetAttribute(XML_TIME_ENTRY, hscore.timeStr.ToString());
+					root.AppendChild(highscoreEl);
 				}
 
 				//save xml doc
@@ -834,7 +834,7 @@ namespace ManikinCommunication.HighScore
 			LoadHighscoreFromFile(ref highscoreList, scoringMode);
 
 			//find highscore in list
-			HighScoreClass higscoreThatNeedRemove = null;
+			HighScoreClass highscoreThatNeedRemove = null;
 
 			foreach (HighScoreClass hscore in highscoreList)
 			{
@@ -844,15 +844,15 @@ namespace ManikinCommunication.HighScore
 					hscore.dateStr.Equals(dateStr) &&
 					hscore.timeStr.Equals(timeStr))
 				{
-					higscoreThatNeedRemove = hscore;
+					highscoreThatNeedRemove = hscore;
 					break;
 				}
 			}
 
 			//found highscore and removed it from list
-			if (higscoreThatNeedRemove != null)
+			if (highscoreThatNeedRemove != null)
 			{
-				highscoreList.Remove(higscoreThatNeedRemove);
+				highscoreList.Remove(highscoreThatNeedRemove);
 			}
 			else
 			{

@@ -32,19 +32,19 @@ namespace ManikinCommunication
                     // converted the same way but deeper tables become their ToString text.
                     if (entry.Value is System.Collections.Hashtable)
                     {
-                        Dictionary<string, Object> submarkedDict = new Dictionary<string, Object>();
+                        Dictionary<string, Object> subDict = new Dictionary<string, Object>();
 
                         foreach (System.Collections.DictionaryEntry subentry in (entry.Value as System.Collections.Hashtable))
                         {
                             // A null subentry value throws here and is caught below.
                             valueIsInt = Int32.TryParse(subentry.Value.ToString(), out intValue);
                             if (valueIsInt)
-                                submarkedDict.Add(subentry.Key.ToString(), intValue);
+                                subDict.Add(subentry.Key.ToString(), intValue);
                             else
-                                submarkedDict.Add(subentry.Key.ToString(), subentry.Value.ToString());
+                                subDict.Add(subentry.Key.ToString(), subentry.Value.ToString());
                         }
 
-                        retObject.Add(entry.Key.ToString(), submarkedDict);
+                        retObject.Add(entry.Key.ToString(), subDict);
                     }
                     else
                     {

@@ -82,10 +82,10 @@ namespace Utilities.Timers
                 // "01:00".
                 long ticksLeft =  Math.Max( (m_totalTime.Ticks - (DateTime.Now - m_startTime).Ticks),0);
 
-                DateTime now = new DateTime(ticksLeft);
+                DateTime timeLeft = new DateTime(ticksLeft);
                 // Only minutes and seconds are shown, so durations of an hour or more wrap
                 // around; 3700 seconds shows as "01:40".
-                string result = now.ToString("mm:ss");
+                string result = timeLeft.ToString("mm:ss");
                 if (SetTimerText != null)
                 {
                     SetTimerText.Invoke(result);

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Collections;
 using System.Globalization;
-using MessageBoxLDS = System.Windows.Forms.MessageBox;
 using System.Linq;
 
 
@@ -299,7 +298,7 @@ namespace ManikinCommunication.HighScore
 				string caption = "Could not save to file, you may try another file format in the save dialog." + Environment.NewLine + Environment.NewLine;
 				caption += "The exception message: " + Environment.NewLine + ex.Message;
 
-				MessageBoxLDS.Show(caption, "ExportHighScoreList", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show(caption, "ExportHighScoreList", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 

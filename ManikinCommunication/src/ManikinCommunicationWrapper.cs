@@ -1000,7 +1000,7 @@ namespace ManikinCommunication
         {
             Dictionary<string, object> keyNameDic = HashtableToDictionaryConverter.Convert(keyNameObj as Hashtable);
             // The slot is the id minus 1; six slots match the largest allowed id.
-            DateTime?[] testDts = new DateTime?[6];
+            DateTime?[] testDts = new DateTime?[MAX_NUMBER_MANIKINS];
             if (keyNameDic != null)
             {
                 int result = 0;
@@ -1113,7 +1113,7 @@ namespace ManikinCommunication
         public bool isInfantSetting(){
             // Only the stored ventilation attempt volume setting is compared here; any value other
             // than 7 returns false.
-            if (ManikinSettings.Instance().GetSetting(SettingTables.VentilationAttemptVolume, false) == (int)7) return true;
+            if (ManikinSettings.Instance().GetSetting(SettingTables.VentilationAttemptVolume, false) == RamsManikin.VENTILATION_ATTEMPT_LIMIT_INFANT) return true;
             return false;
         }
         ///<summary>

@@ -521,7 +521,7 @@ namespace ManikinCommunication
                 return;
             }
             mdata[0].manikinid = 0x01;
-            mdata[0].msgid = 1028; // ManikinEvents.LM_COMP;
+            mdata[0].msgid = (int)ManikinEvents.LM_COMP;
             mdata[0].data = 0;
             mdata[0].timestamp = countTime++;
             mdata[0].fromlog = 0;

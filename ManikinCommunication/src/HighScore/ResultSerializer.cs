@@ -797,7 +797,7 @@ namespace ManikinCommunication.HighScore
                 ArrayList sample = (ArrayList)ventSamples[i];
 
                 // Volume must be a boxed int, or this cast throws.
-                if ((int)sample[1] == 0)
+                if ((int)sample[(int)SamplesEnum.VALUE] == 0)
                 {
                     zeroElementIndexPos.Add(i + 1);
                 }
@@ -808,7 +808,7 @@ namespace ManikinCommunication.HighScore
 
             foreach (int index in zeroElementIndexPos)
             {
-                int currentMilliSecond = (int)((ArrayList)ventSamples[index])[0];
+                int currentMilliSecond = (int)((ArrayList)ventSamples[index])[(int)SamplesEnum.TIMESTAMP];
 
                 int newMilliSecond = currentMilliSecond - 1;
                 ArrayList zeroElement = new ArrayList();
@@ -820,9 +820,9 @@ namespace ManikinCommunication.HighScore
 
             // The listSize check keeps an empty list from being indexed. Index 0 is still the
             // original first sample here.
-            if (listSize > 0 && (int)((ArrayList)ventSamples[0])[1] != 0)
+            if (listSize > 0 && (int)((ArrayList)ventSamples[0])[(int)SamplesEnum.VALUE] != 0)
             {
-                int currentMilliSecond = (int)((ArrayList)ventSamples[0])[0];
+                int currentMilliSecond = (int)((ArrayList)ventSamples[0])[(int)SamplesEnum.TIMESTAMP];
 
                 int newMilliSecond = currentMilliSecond - 1;
                 ArrayList zeroElement = new ArrayList();

@@ -199,7 +199,7 @@ namespace ManikinCommunication.HighScore.Export
                 // Header information - always in first row
                 row = 1;
                 theColor = System.Drawing.Color.Transparent;
-                oSheet.Cells[row, 1] = "Results - SkillReporter";
+                oSheet.Cells[row, 1] = RESULT_HEADER_STR;
                 SetCellsProperties(oSheet.get_Range(oSheet.Cells[row, 1], oSheet.Cells[row, 1]), theColor, 20);
 
 

@@ -388,7 +388,7 @@ namespace ManikinCommunication
             cprScore.overallScore = -1;
             // Up to 10 tries, or 30 when the manikin has an IP address, 100 ms apart, so a
             // networked manikin may block for about 3 s.
-            int noOfAttempts = COMPRESSION_ATTEMPT_LIMIT;
+            int noOfAttempts = 10;
 
             if (GetIpAddress().Length != 0)
             {

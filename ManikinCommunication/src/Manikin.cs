@@ -60,9 +60,7 @@ namespace ManikinCommunication
         {
             // ManikinDescription is shown under the ManikinType label. For example, Id 3 gives "Id
             // =3", then the two description lines, each ended by a newline.
-            string info = string.Format("Id      ={1}{0}Location     ={2}{0}ManikinType  ={3}{0}", Environment.NewLine, Id, LocationDescription, ManikinDescription);
-
-            return info;
+            return string.Format("Id      ={1}{0}Location     ={2}{0}ManikinType  ={3}{0}", Environment.NewLine, Id, LocationDescription, ManikinDescription);
         }
     }
 }

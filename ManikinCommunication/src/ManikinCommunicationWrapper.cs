@@ -537,10 +537,8 @@ namespace ManikinCommunication
         /// <returns>True if it was allowed, false if it wasn't.</returns>
         public bool AddAllowedNetworkedManikin(NetworkedManikinInfo manikinInfo)
         {
-            bool wasAllowed = (manikinFactory as IManikinFactory).AllowNetworkManikin
+            return (manikinFactory as IManikinFactory).AllowNetworkManikin
                 (manikinInfo.Id, manikinInfo.Ip, manikinInfo.Port);
-
-            return wasAllowed;
         }
 
         /// <summary>
@@ -1136,8 +1134,7 @@ namespace ManikinCommunication
         /// </summary>
         public object ResetSettingsToDefault(bool infant)
         {
-            object result = null;
-            result = ManikinSettings.Instance().ResetToDefaultValues(infant);
+            object result = ManikinSettings.Instance().ResetToDefaultValues(infant);
             ReloadCprObserverForAllManikins();
             return result;
         }

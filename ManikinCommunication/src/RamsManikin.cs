@@ -286,8 +286,7 @@ namespace ManikinCommunication
         {
             try
             {
-                string retVal = ManikinObj.GetIpAddress();
-                return retVal;
+                return ManikinObj.GetIpAddress();
             }
             catch (Exception e)
             {
@@ -300,8 +299,7 @@ namespace ManikinCommunication
         {
             try
             {
-                string retVal = ManikinObj.getType();
-                return retVal;
+                return ManikinObj.getType();
             }
             catch (Exception e)
             {
@@ -314,8 +312,7 @@ namespace ManikinCommunication
         {
             try
             {
-                string retVal = ManikinObj.getVariant();
-                return retVal;
+                return ManikinObj.getVariant();
             }
             catch (Exception e)
             {
@@ -328,8 +325,7 @@ namespace ManikinCommunication
         {
             try
             {
-                string retVal = ManikinObj.GetManikinUserDefinedName();
-                return retVal;
+                return ManikinObj.GetManikinUserDefinedName();
             }
             catch (Exception e)
             {
@@ -670,9 +666,9 @@ namespace ManikinCommunication
                         2500,
                         guideline.CompressionLevelAttempt,
                         guideline.CompressionLevelLimitLow,
-                        (short)Math.Min((short)255, guideline.CompressionLevelLimitHigh),
+                        Math.Min((short)255, guideline.CompressionLevelLimitHigh),
                         guideline.CompressionPrMinMin,
-                        (short)Math.Min((short)255, guideline.CompressionPrMinMax),
+                        Math.Min((short)255, guideline.CompressionPrMinMax),
                         guideline.CompressionsCountNomOneRescuer,
                         guideline.CompressionsCountNomTwoRescuer,
                         guideline.FlowFractionPercentCompressionsOnly,

@@ -510,8 +510,7 @@ namespace ManikinCommunication.HighScore
 				return;
 			}
 
-			Dictionary<string, object> settingsDict = new Dictionary<string, object>();
-			settingsDict = ManikinSettings.Instance().LoadSettingsFromResultFile(fileNamePath);
+			Dictionary<string, object> settingsDict = ManikinSettings.Instance().LoadSettingsFromResultFile(fileNamePath);
 
 			if (settingsDict.Count > 0)
 			{
@@ -889,8 +888,7 @@ namespace ManikinCommunication.HighScore
 		/// <returns></returns>
 		private static string GetHighScoreClassroomFilePath()
 		{
-			string fileNamePath = Path.Combine(STORE_APPLICATION_FILES_PATH, HIGHSCORE_CLASSROOM_FILENAME_PATH);
-			return fileNamePath;
+			return Path.Combine(STORE_APPLICATION_FILES_PATH, HIGHSCORE_CLASSROOM_FILENAME_PATH);
 		}
 
 		/// <summary>
@@ -899,8 +897,7 @@ namespace ManikinCommunication.HighScore
 		/// <returns></returns>
 		private static string GetHighScoreCompetitionFilePath()
 		{
-			string fileNamePath = Path.Combine(STORE_APPLICATION_FILES_PATH, HIGHSCORE_COMPETITION_FILENAME_PATH);			
-			return fileNamePath;
+			return Path.Combine(STORE_APPLICATION_FILES_PATH, HIGHSCORE_COMPETITION_FILENAME_PATH);
 		}
 
 		private static string GetHighScoreFilePath(ScoringMode mode)
@@ -935,8 +932,7 @@ namespace ManikinCommunication.HighScore
 		public override string ToString()
 		{
 			// Same shape as FILENAME_FORMAT but with the date and time separators kept.
-			string fn = string.Format("{0}_{1}_{2}", name, dateStr, timeStr);
-			return fn;
+			return string.Format("{0}_{1}_{2}", name, dateStr, timeStr);
 		}
 	}
 }

@@ -95,7 +95,7 @@ namespace ManikinCommunication
             UpdateTestResult = newUpdateTestResult;
             ShowMessage = showMessage;
 
-            SetupManikinFactroy();
+            SetupManikinFactory();
 
             ramsManikinList = new List<RamsManikin>();
             allowedManikinsList = new List<string>();
@@ -128,7 +128,7 @@ namespace ManikinCommunication
         /// <summary>
         /// Creates the manikin factory and listens for the networked manikins it finds.
         /// </summary>
-        void SetupManikinFactroy()
+        void SetupManikinFactory()
         {
             manikinFactory = new ManikinFactory();
             manikinFactory.NetworkedManikinsFound += manikinFactory_NetworkedManikinsFound;
@@ -537,10 +537,8 @@ namespace ManikinCommunication
         /// <returns>True if it was allowed, false if it wasn't.</returns>
         public bool AddAllowedNetworkedManikin(NetworkedManikinInfo manikinInfo)
         {
-            bool wasAllowed = (manikinFactory as IManikinFactory).AllowNetworkManikin
+            return (manikinFactory as IManikinFactory).AllowNetworkManikin
                 (manikinInfo.Id, manikinInfo.Ip, manikinInfo.Port);
-
-            return wasAllowed;
         }
 
         /// <summary>
@@ -1000,7 +998,7 @@ namespace ManikinCommunication
         {
             Dictionary<string, object> keyNameDic = HashtableToDictionaryConverter.Convert(keyNameObj as Hashtable);
             // The slot is the id minus 1; six slots match the largest allowed id.
-            DateTime?[] testDts = new DateTime?[6];
+            DateTime?[] testDts = new DateTime?[MAX_NUMBER_MANIKINS];
             if (keyNameDic != null)
             {
                 int result = 0;
@@ -1113,7 +1111,7 @@ namespace ManikinCommunication
         public bool isInfantSetting(){
             // Only the stored ventilation attempt volume setting is compared here; any value other
             // than 7 returns false.
-            if (ManikinSettings.Instance().GetSetting(SettingTables.VentilationAttemptVolume, false) == (int)7) return true;
+            if (ManikinSettings.Instance().GetSetting(SettingTables.VentilationAttemptVolume, false) == RamsManikin.VENTILATION_ATTEMPT_LIMIT_INFANT) return true;
             return false;
         }
         ///<summary>
@@ -1136,8 +1134,7 @@ namespace ManikinCommunication
         /// </summary>
         public object ResetSettingsToDefault(bool infant)
         {
-            object result = null;
-            result = ManikinSettings.Instance().ResetToDefaultValues(infant);
+            object result = ManikinSettings.Instance().ResetToDefaultValues(infant);
             ReloadCprObserverForAllManikins();
             return result;
         }

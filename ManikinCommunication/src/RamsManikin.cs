@@ -127,7 +127,7 @@ namespace ManikinCommunication
             // manually and needs to be cleared when restarting
             // the timestamp
             ResetLastCompressionTimeStamp();
-            ResetLastVentialtionTimeStamp();
+            ResetLastVentilationTimeStamp();
             CompVentSamplesOn();
 
             // Poll data:
@@ -286,8 +286,7 @@ namespace ManikinCommunication
         {
             try
             {
-                string retVal = ManikinObj.GetIpAddress();
-                return retVal;
+                return ManikinObj.GetIpAddress();
             }
             catch (Exception e)
             {
@@ -300,8 +299,7 @@ namespace ManikinCommunication
         {
             try
             {
-                string retVal = ManikinObj.getType();
-                return retVal;
+                return ManikinObj.getType();
             }
             catch (Exception e)
             {
@@ -314,8 +312,7 @@ namespace ManikinCommunication
         {
             try
             {
-                string retVal = ManikinObj.getVariant();
-                return retVal;
+                return ManikinObj.getVariant();
             }
             catch (Exception e)
             {
@@ -328,8 +325,7 @@ namespace ManikinCommunication
         {
             try
             {
-                string retVal = ManikinObj.GetManikinUserDefinedName();
-                return retVal;
+                return ManikinObj.GetManikinUserDefinedName();
             }
             catch (Exception e)
             {
@@ -388,7 +384,7 @@ namespace ManikinCommunication
             cprScore.overallScore = -1;
             // Up to 10 tries, or 30 when the manikin has an IP address, 100 ms apart, so a
             // networked manikin may block for about 3 s.
-            int noOfAttempts = COMPRESSION_ATTEMPT_LIMIT;
+            int noOfAttempts = 10;
 
             if (GetIpAddress().Length != 0)
             {
@@ -521,7 +517,7 @@ namespace ManikinCommunication
                 return;
             }
             mdata[0].manikinid = 0x01;
-            mdata[0].msgid = 1028; // ManikinEvents.LM_COMP;
+            mdata[0].msgid = (int)ManikinEvents.LM_COMP;
             mdata[0].data = 0;
             mdata[0].timestamp = countTime++;
             mdata[0].fromlog = 0;
@@ -563,7 +559,7 @@ namespace ManikinCommunication
             lastCompTimestamp = 0;
         }
 
-        private void ResetLastVentialtionTimeStamp()
+        private void ResetLastVentilationTimeStamp()
         {
             lastVentTimestamp = 0;
         }
@@ -670,9 +666,9 @@ namespace ManikinCommunication
                         2500,
                         guideline.CompressionLevelAttempt,
                         guideline.CompressionLevelLimitLow,
-                        (short)Math.Min((short)255, guideline.CompressionLevelLimitHigh),
+                        Math.Min((short)255, guideline.CompressionLevelLimitHigh),
                         guideline.CompressionPrMinMin,
-                        (short)Math.Min((short)255, guideline.CompressionPrMinMax),
+                        Math.Min((short)255, guideline.CompressionPrMinMax),
                         guideline.CompressionsCountNomOneRescuer,
                         guideline.CompressionsCountNomTwoRescuer,
                         guideline.FlowFractionPercentCompressionsOnly,

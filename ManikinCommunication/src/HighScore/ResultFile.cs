@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Collections;
 using System.Globalization;
-using MessageBoxLDS = System.Windows.Forms.MessageBox;
 using System.Linq;
 
 
@@ -241,7 +240,7 @@ namespace ManikinCommunication.HighScore
 
 		internal bool DeleteHighScoreEntry(string name, string dateStr, string timeStr)
 		{
-			bool successfullDelete = false;
+			bool successfulDelete = false;
 			
 			try
 			{
@@ -255,14 +254,14 @@ namespace ManikinCommunication.HighScore
 
 				DeleteResultFile(name, dateStr, timeStr, scoringMode);
 
-				successfullDelete = true;
+				successfulDelete = true;
 			}
 			catch (Exception ex)
 			{
 				ManikinCommunicationWrapper.ExceptionTrace(ex, ManikinCommunicationWrapper.DEBUG_LEVEL_DEFAULT);
 			}
 
-			return successfullDelete;
+			return successfulDelete;
 		}
 
 		/// <summary>
@@ -299,7 +298,7 @@ namespace ManikinCommunication.HighScore
 				string caption = "Could not save to file, you may try another file format in the save dialog." + Environment.NewLine + Environment.NewLine;
 				caption += "The exception message: " + Environment.NewLine + ex.Message;
 
-				MessageBoxLDS.Show(caption, "ExportHighScoreList", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show(caption, "ExportHighScoreList", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -414,12 +413,12 @@ namespace ManikinCommunication.HighScore
 				//save to highscore file... (in the order of the list)
 				foreach (HighScoreClass hscore in highscoreList)
 				{
-					XmlElement higscoreEl = highscoreXml.CreateElement(XML_HIGHSCORE_ENTRY);
-					higscoreEl.SetAttribute(XML_NAME_ENTRY, hscore.name);
-					higscoreEl.SetAttribute(XML_SCORE_ENTRY, hscore.score.ToString(CONSTANT_APP_MAIN_CULTURE));
-					higscoreEl.SetAttribute(XML_DATE_ENTRY, hscore.dateStr.ToString());
-					higscoreEl.SetAttribute(XML_TIME_ENTRY, hscore.timeStr.ToString());
-					root.AppendChild(higscoreEl);
+					XmlElement highscoreEl = highscoreXml.CreateElement(XML_HIGHSCORE_ENTRY);
+					highscoreEl.SetAttribute(XML_NAME_ENTRY, hscore.name);
+					highscoreEl.SetAttribute(XML_SCORE_ENTRY, hscore.score.ToString(CONSTANT_APP_MAIN_CULTURE));
+					highscoreEl.SetAttribute(XML_DATE_ENTRY, hscore.dateStr.ToString());
+					highscoreEl.SetAttribute(XML_TIME_ENTRY, hscore.timeStr.ToString());
+					root.AppendChild(highscoreEl);
 				}
 
 				//save xml doc
@@ -511,8 +510,7 @@ namespace ManikinCommunication.HighScore
 				return;
 			}
 
-			Dictionary<string, object> settingsDict = new Dictionary<string, object>();
-			settingsDict = ManikinSettings.Instance().LoadSettingsFromResultFile(fileNamePath);
+			Dictionary<string, object> settingsDict = ManikinSettings.Instance().LoadSettingsFromResultFile(fileNamePath);
 
 			if (settingsDict.Count > 0)
 			{
@@ -834,7 +832,7 @@ namespace ManikinCommunication.HighScore
 			LoadHighscoreFromFile(ref highscoreList, scoringMode);
 
 			//find highscore in list
-			HighScoreClass higscoreThatNeedRemove = null;
+			HighScoreClass highscoreThatNeedRemove = null;
 
 			foreach (HighScoreClass hscore in highscoreList)
 			{
@@ -844,15 +842,15 @@ namespace ManikinCommunication.HighScore
 					hscore.dateStr.Equals(dateStr) &&
 					hscore.timeStr.Equals(timeStr))
 				{
-					higscoreThatNeedRemove = hscore;
+					highscoreThatNeedRemove = hscore;
 					break;
 				}
 			}
 
 			//found highscore and removed it from list
-			if (higscoreThatNeedRemove != null)
+			if (highscoreThatNeedRemove != null)
 			{
-				highscoreList.Remove(higscoreThatNeedRemove);
+				highscoreList.Remove(highscoreThatNeedRemove);
 			}
 			else
 			{
@@ -890,8 +888,7 @@ namespace ManikinCommunication.HighScore
 		/// <returns></returns>
 		private static string GetHighScoreClassroomFilePath()
 		{
-			string fileNamePath = Path.Combine(STORE_APPLICATION_FILES_PATH, HIGHSCORE_CLASSROOM_FILENAME_PATH);
-			return fileNamePath;
+			return Path.Combine(STORE_APPLICATION_FILES_PATH, HIGHSCORE_CLASSROOM_FILENAME_PATH);
 		}
 
 		/// <summary>
@@ -900,8 +897,7 @@ namespace ManikinCommunication.HighScore
 		/// <returns></returns>
 		private static string GetHighScoreCompetitionFilePath()
 		{
-			string fileNamePath = Path.Combine(STORE_APPLICATION_FILES_PATH, HIGHSCORE_COMPETITION_FILENAME_PATH);			
-			return fileNamePath;
+			return Path.Combine(STORE_APPLICATION_FILES_PATH, HIGHSCORE_COMPETITION_FILENAME_PATH);
 		}
 
 		private static string GetHighScoreFilePath(ScoringMode mode)
@@ -936,8 +932,7 @@ namespace ManikinCommunication.HighScore
 		public override string ToString()
 		{
 			// Same shape as FILENAME_FORMAT but with the date and time separators kept.
-			string fn = string.Format("{0}_{1}_{2}", name, dateStr, timeStr);
-			return fn;
+			return string.Format("{0}_{1}_{2}", name, dateStr, timeStr);
 		}
 	}
 }

@@ -24,7 +24,7 @@ internal partial class Module1
     /// Builds, or rebuilds in place, the setting of a lower block: 0 at or below the low limit,
     /// 1 at or above the high one. A disabled block frees the old setting and gives 0.
     /// </summary>
-    internal unsafe static int oz(ScoreBase* s, int setting, ScoringSettingLower_t* block)
+    internal unsafe static int ConstructLowerSetting(ScoreBase* s, int setting, ScoringSettingLower_t* block)
     {
         return ConstructSetting(setting, (byte*)block, true);
     }
@@ -32,7 +32,7 @@ internal partial class Module1
     /// <summary>
     /// The same for an upper block: 1 at or below the low limit, 0 at or above the high one.
     /// </summary>
-    internal unsafe static int pa(ScoreBase* s, int setting, ScoringSettingUpper_t* block)
+    internal unsafe static int ConstructUpperSetting(ScoreBase* s, int setting, ScoringSettingUpper_t* block)
     {
         return ConstructSetting(setting, (byte*)block, false);
     }
@@ -56,24 +56,24 @@ internal partial class Module1
     /// <summary>
     /// Copy-assigns a setting into a 4-byte slot, allocating the slot's setting when it has none.
     /// </summary>
-    internal unsafe static void abm(uint source, ScoringSetting** slot)
+    internal unsafe static void AssignSetting(uint source, ScoringSetting** slot)
     {
         int* target = (int*)slot;
         if (*target == 0) *target = (int)@new(40U);
         *(ScoringSetting*)*target = *(ScoringSetting*)source;
     }
 
-    internal unsafe static void mw(CompressionScore* s, ScoringSettingLower_t flowFraction)
+    internal unsafe static void ApplyFlowFractionSetting(CompressionScore* s, ScoringSettingLower_t flowFraction)
     {
-        *(int*)((byte*)s + 924) = oz((ScoreBase*)s, *(int*)((byte*)s + 924), &flowFraction);
+        *(int*)((byte*)s + 924) = ConstructLowerSetting((ScoreBase*)s, *(int*)((byte*)s + 924), &flowFraction);
     }
 
-    internal unsafe static void my(CompressionScore* s, ScoringSettingFull_t compressionsPerSet)
+    internal unsafe static void ApplyCompressionSetSettings(CompressionScore* s, ScoringSettingFull_t compressionsPerSet)
     {
         ApplySetSettings((ScoreBase*)s, &compressionsPerSet);
     }
 
-    internal unsafe static void abx(VentilationScore* s, ScoringSettingFull_t ventilationsPerSet)
+    internal unsafe static void ApplyVentilationSetSettings(VentilationScore* s, ScoringSettingFull_t ventilationsPerSet)
     {
         ApplySetSettings((ScoreBase*)s, &ventilationsPerSet);
     }
@@ -82,24 +82,24 @@ internal partial class Module1
     /// Compression-only evaluation: all weight on compressions, the compression-only flow fraction
     /// limits, and no per-set settings. RestoreGuidelines undoes it.
     /// </summary>
-    internal unsafe static void tu(ScoringManager* s)
+    internal unsafe static void ApplyCompressionOnlyGuidelines(ScoringManager* s)
     {
         *(float*)s = 1f;
         ScoringSettingLower_t flowFraction;
         FillSettingBlock(&flowFraction, ScoringConstants.FlowFractionCompressionOnlyLow,
             ScoringConstants.FlowFractionCompressionOnlyHigh, ScoringConstants.FlowFractionWeight);
-        mw((CompressionScore*)((byte*)s + 92), flowFraction);
+        ApplyFlowFractionSetting((CompressionScore*)((byte*)s + 92), flowFraction);
         ScoringSettingFull_t none;
         ResetFullSetting(&none);
-        my((CompressionScore*)((byte*)s + 92), none);
-        abx((VentilationScore*)((byte*)s + 1232), none);
+        ApplyCompressionSetSettings((CompressionScore*)((byte*)s + 92), none);
+        ApplyVentilationSetSettings((VentilationScore*)((byte*)s + 1232), none);
     }
 
     /// <summary>
     /// Per-event quality: the leaning depth at 12 of the event (-1 when none) against quality
     /// setting A, or B when A is not set, as a running mean over the depth count.
     /// </summary>
-    internal unsafe static void nh(CompressionScore* s, CompressionEvent_t ce)
+    internal unsafe static void AddCompressionQuality(CompressionScore* s, CompressionEvent_t ce)
     {
         int setting = *(int*)((byte*)s + 916);
         if (setting == 0) setting = *(int*)((byte*)s + 920);
@@ -107,7 +107,7 @@ internal partial class Module1
             *(ushort*)((byte*)s + 4), *(short*)((byte*)&ce + 12));
     }
 
-    internal unsafe static void ng(CompressionScore* s, std.k* bins, float mean, float stdDev)
+    internal unsafe static void AddDepthSummary(CompressionScore* s, std.k* bins, float mean, float stdDev)
     {
         ushort count = *(ushort*)((byte*)s + 4);
         *(float*)((byte*)s + 824) = BinnedReduction((ScoringSetting*)*(int*)((byte*)s + 852), *(float*)((byte*)s + 824),
@@ -116,7 +116,7 @@ internal partial class Module1
             count, bins, mean, stdDev);
     }
 
-    internal unsafe static void ni(CompressionScore* s, std.k* bins, float mean, float stdDev)
+    internal unsafe static void AddRateSummary(CompressionScore* s, std.k* bins, float mean, float stdDev)
     {
         ushort count = *(ushort*)((byte*)s + 6);
         *(float*)((byte*)s + 832) = BinnedReduction((ScoringSetting*)*(int*)((byte*)s + 860), *(float*)((byte*)s + 832),
@@ -170,7 +170,7 @@ internal partial class Module1
     /// <summary>
     /// The compression rate score from both rate reductions; -1 without a rate setting or rate.
     /// </summary>
-    internal unsafe static float qu(CompressionScore* s,
+    internal unsafe static float GetCompressionRateScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
         return RateScore((ScoreBase*)s, asPercentage);
@@ -180,7 +180,7 @@ internal partial class Module1
     /// The compression total: 1 less every reduction. Each reduction is at most its weight and
     /// the weights add up to 1. The transition reduction at 900 is scored on its own.
     /// </summary>
-    internal unsafe static float rc(CompressionScore* s,
+    internal unsafe static float GetCompressionOverallScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
         if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
@@ -198,7 +198,7 @@ internal partial class Module1
     /// <summary>
     /// The ventilation rate score from both rate reductions; -1 without a rate setting or rate.
     /// </summary>
-    internal unsafe static float ry(VentilationScore* s,
+    internal unsafe static float GetVentilationRateScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
         return RateScore((ScoreBase*)s, asPercentage);
@@ -207,7 +207,7 @@ internal partial class Module1
     /// <summary>
     /// The volume score from both volume reductions, gated like GetVolumeLowerScore.
     /// </summary>
-    internal unsafe static float sh(VentilationScore* s,
+    internal unsafe static float GetVolumeScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
         if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
@@ -220,7 +220,7 @@ internal partial class Module1
     /// <summary>
     /// The ventilation total: 1 less every reduction, the two inflation ones included.
     /// </summary>
-    internal unsafe static float se(VentilationScore* s,
+    internal unsafe static float GetVentilationOverallScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
         if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
@@ -235,20 +235,20 @@ internal partial class Module1
         return (float)((1.0 - reductions) * factor);
     }
 
-    internal unsafe static float tr(ScoringManager* s)
+    internal unsafe static float GetCompressionOverallRaw(ScoringManager* s)
     {
-        return rc((CompressionScore*)((byte*)s + 92), true);
+        return GetCompressionOverallScore((CompressionScore*)((byte*)s + 92), true);
     }
 
-    internal unsafe static float tq(ScoringManager* s)
+    internal unsafe static float GetVentilationOverallRaw(ScoringManager* s)
     {
-        return se((VentilationScore*)((byte*)s + 1232), true);
+        return GetVentilationOverallScore((VentilationScore*)((byte*)s + 1232), true);
     }
 
     /// <summary>
     /// Frees every setting the two scores hold and clears their slots.
     /// </summary>
-    internal unsafe static void tb(ScoringManager* s)
+    internal unsafe static void DestroyScoringManager(ScoringManager* s)
     {
         int[] compressionSlots = { 852, 856, 860, 864, 868, 872, 876, 880, 916, 920, 924, 928, 932 };
         int[] ventilationSlots = { 852, 856, 860, 864, 868, 872, 876, 880, 892, 896 };

@@ -187,12 +187,12 @@ internal partial class Module1
     {
         if (*(byte*)((byte*)gl + 44) != 0)
         {
-            *(int*)((byte*)s + 916) = pa((ScoreBase*)s, *(int*)((byte*)s + 916), (ScoringSettingUpper_t*)((byte*)gl + 32));
+            *(int*)((byte*)s + 916) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 916), (ScoringSettingUpper_t*)((byte*)gl + 32));
             return;
         }
 
         if (*(byte*)((byte*)gl + 60) == 0) return;
-        *(int*)((byte*)s + 920) = pa((ScoreBase*)s, *(int*)((byte*)s + 920), (ScoringSettingUpper_t*)((byte*)gl + 48));
+        *(int*)((byte*)s + 920) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 920), (ScoringSettingUpper_t*)((byte*)gl + 48));
     }
 
     internal unsafe static void ApplyRateGuideline(CompressionScore* s, ScoringCompressionGuideline_t* gl)
@@ -207,7 +207,7 @@ internal partial class Module1
 
     internal unsafe static void ApplyHandPositionGuideline(CompressionScore* s, ScoringCompressionGuideline_t* gl)
     {
-        *(int*)((byte*)s + 932) = oz((ScoreBase*)s, *(int*)((byte*)s + 932), (ScoringSettingLower_t*)((byte*)gl + 192));
+        *(int*)((byte*)s + 932) = ConstructLowerSetting((ScoreBase*)s, *(int*)((byte*)s + 932), (ScoringSettingLower_t*)((byte*)gl + 192));
     }
 
     /// <summary>
@@ -624,9 +624,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Copies scalar state and, for each non-null setting pointer in rhs, passes it to abm with
-    /// this object's slot. Where rhs has no setting, this object's pointer is left unchanged, not
-    /// cleared. The ring buffers at 16..815 are not copied.
+    /// Copies scalar state and, for each non-null setting pointer in rhs, passes it to AssignSetting
+    /// with this object's slot. Where rhs has no setting, this object's pointer is left unchanged,
+    /// not cleared. The ring buffers at 16..815 are not copied.
     /// </summary>
     internal unsafe static ScoreBase* AssignScoreBase(ScoreBase* s, ScoreBase* rhs)
     {
@@ -649,49 +649,49 @@ internal partial class Module1
             uint depthLower = (uint)*(int*)((byte*)rhs + 852);
             if (depthLower != 0U)
             {
-                abm(depthLower, (ScoringSetting**)((byte*)s + 852));
+                AssignSetting(depthLower, (ScoringSetting**)((byte*)s + 852));
             }
 
             uint depthUpper = (uint)*(int*)((byte*)rhs + 856);
             if (depthUpper != 0U)
             {
-                abm(depthUpper, (ScoringSetting**)((byte*)s + 856));
+                AssignSetting(depthUpper, (ScoringSetting**)((byte*)s + 856));
             }
 
             uint rateLower = (uint)*(int*)((byte*)rhs + 860);
             if (rateLower != 0U)
             {
-                abm(rateLower, (ScoringSetting**)((byte*)s + 860));
+                AssignSetting(rateLower, (ScoringSetting**)((byte*)s + 860));
             }
 
             uint rateUpper = (uint)*(int*)((byte*)rhs + 864);
             if (rateUpper != 0U)
             {
-                abm(rateUpper, (ScoringSetting**)((byte*)s + 864));
+                AssignSetting(rateUpper, (ScoringSetting**)((byte*)s + 864));
             }
 
             uint releaseLower = (uint)*(int*)((byte*)rhs + 868);
             if (releaseLower != 0U)
             {
-                abm(releaseLower, (ScoringSetting**)((byte*)s + 868));
+                AssignSetting(releaseLower, (ScoringSetting**)((byte*)s + 868));
             }
 
             uint releaseUpper = (uint)*(int*)((byte*)rhs + 872);
             if (releaseUpper != 0U)
             {
-                abm(releaseUpper, (ScoringSetting**)((byte*)s + 872));
+                AssignSetting(releaseUpper, (ScoringSetting**)((byte*)s + 872));
             }
 
             uint setLower = (uint)*(int*)((byte*)rhs + 876);
             if (setLower != 0U)
             {
-                abm(setLower, (ScoringSetting**)((byte*)s + 876));
+                AssignSetting(setLower, (ScoringSetting**)((byte*)s + 876));
             }
 
             uint setUpper = (uint)*(int*)((byte*)rhs + 880);
             if (setUpper != 0U)
             {
-                abm(setUpper, (ScoringSetting**)((byte*)s + 880));
+                AssignSetting(setUpper, (ScoringSetting**)((byte*)s + 880));
             }
         }
 
@@ -700,26 +700,26 @@ internal partial class Module1
 
     internal unsafe static void ApplyDepthSettings(ScoreBase* t, ScoringSettingFull_t* s)
     {
-        *(int*)((byte*)t + 852) = oz(t, *(int*)((byte*)t + 852), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 856) = pa(t, *(int*)((byte*)t + 856), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)t + 852) = ConstructLowerSetting(t, *(int*)((byte*)t + 852), (ScoringSettingLower_t*)s);
+        *(int*)((byte*)t + 856) = ConstructUpperSetting(t, *(int*)((byte*)t + 856), (ScoringSettingUpper_t*)((byte*)s + 16));
     }
 
     internal unsafe static void ApplyRateSettings(ScoreBase* t, ScoringSettingFull_t* s)
     {
-        *(int*)((byte*)t + 860) = oz(t, *(int*)((byte*)t + 860), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 864) = pa(t, *(int*)((byte*)t + 864), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)t + 860) = ConstructLowerSetting(t, *(int*)((byte*)t + 860), (ScoringSettingLower_t*)s);
+        *(int*)((byte*)t + 864) = ConstructUpperSetting(t, *(int*)((byte*)t + 864), (ScoringSettingUpper_t*)((byte*)s + 16));
     }
 
     internal unsafe static void ApplyReleaseSettings(ScoreBase* t, ScoringSettingFull_t* s)
     {
-        *(int*)((byte*)t + 868) = oz(t, *(int*)((byte*)t + 868), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 872) = pa(t, *(int*)((byte*)t + 872), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)t + 868) = ConstructLowerSetting(t, *(int*)((byte*)t + 868), (ScoringSettingLower_t*)s);
+        *(int*)((byte*)t + 872) = ConstructUpperSetting(t, *(int*)((byte*)t + 872), (ScoringSettingUpper_t*)((byte*)s + 16));
     }
 
     internal unsafe static void ApplySetSettings(ScoreBase* t, ScoringSettingFull_t* s)
     {
-        *(int*)((byte*)t + 876) = oz(t, *(int*)((byte*)t + 876), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 880) = pa(t, *(int*)((byte*)t + 880), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)t + 876) = ConstructLowerSetting(t, *(int*)((byte*)t + 876), (ScoringSettingLower_t*)s);
+        *(int*)((byte*)t + 880) = ConstructUpperSetting(t, *(int*)((byte*)t + 880), (ScoringSettingUpper_t*)((byte*)s + 16));
     }
 
     /// <summary>
@@ -1891,7 +1891,7 @@ internal partial class Module1
         CompressionScore* compression = (CompressionScore*)((byte*)s + 92);
         *(short*)((byte*)compression + 4) = (short)(*(ushort*)((byte*)compression + 4) + 1);
         AddCompressionDepth(compression, *(float*)ce);
-        nh(compression, *ce);
+        AddCompressionQuality(compression, *ce);
         // The rate at 8 is counted only when it is 0 or more. ResetCompressionEvent sets it to -1,
         // so an event with no rate leaves the rate count and averages alone.
         if (*(float*)((byte*)ce + 8) >= 0f)
@@ -2004,11 +2004,11 @@ internal partial class Module1
         {
             if (*(byte*)((byte*)s + 7) != 0 || *(byte*)((byte*)s + 1004) == 0)
             {
-                // The weighting at 0 is read before tu runs because RestoreGuidelines writes it
-                // back afterward. The flow fraction is re-scored between the two, while tu's
-                // changes are in effect.
+                // The weighting at 0 is read before ApplyCompressionOnlyGuidelines runs because
+                // RestoreGuidelines writes it back afterward. The flow fraction is re-scored between
+                // the two, while the compression-only guidelines are in effect.
                 float oldWeighting = *(float*)s;
-                tu(s);
+                ApplyCompressionOnlyGuidelines(s);
                 RecalculateFlowFraction((CompressionScore*)((byte*)s + 92));
                 RestoreGuidelines(s, oldWeighting);
                 return;
@@ -2021,15 +2021,15 @@ internal partial class Module1
     /// <summary>
     /// Re-applies the guideline blocks held at 12 and 28 to the compression score and the block at
     /// 60 to the ventilation score, and puts back the weighting. It must run after any
-    /// recalculation that relies on tu's state.
+    /// recalculation that relies on the state ApplyCompressionOnlyGuidelines leaves.
     /// </summary>
     internal unsafe static void RestoreGuidelines(ScoringManager* s, float old_weighting)
     {
         CompressionScore* compression = (CompressionScore*)((byte*)s + 92);
-        mw(compression, *(ScoringSettingLower_t*)((byte*)s + 12));
-        my(compression, *(ScoringSettingFull_t*)((byte*)s + 28));
+        ApplyFlowFractionSetting(compression, *(ScoringSettingLower_t*)((byte*)s + 12));
+        ApplyCompressionSetSettings(compression, *(ScoringSettingFull_t*)((byte*)s + 28));
         *(float*)s = old_weighting;
-        abx((VentilationScore*)((byte*)s + 1232), *(ScoringSettingFull_t*)((byte*)s + 60));
+        ApplyVentilationSetSettings((VentilationScore*)((byte*)s + 1232), *(ScoringSettingFull_t*)((byte*)s + 60));
     }
 
     internal unsafe static float GetFlowFractionResult(ScoringManager* s)
@@ -2074,8 +2074,8 @@ internal partial class Module1
         }
 
         if (*(byte*)((byte*)s + 4) == 0) return result;
-        // Under the rounding flag, a result just under 100 shows as 99 whatever the value tr
-        // returns.
+        // Under the rounding flag, a result just under 100 shows as 99 whatever the value
+        // GetCompressionOverallRaw returns.
         if (result > 99f && result < 100.0) return 99f;
         float rounded;
         if (result < 0f)
@@ -2299,7 +2299,7 @@ internal partial class Module1
 
     internal unsafe static float GetRateResult(ScoringManager* s)
     {
-        return RoundCompressionScore(s, qu((CompressionScore*)((byte*)s + 92), true));
+        return RoundCompressionScore(s, GetCompressionRateScore((CompressionScore*)((byte*)s + 92), true));
     }
 
     internal unsafe static float GetDepthLowerResult(ScoringManager* s)
@@ -2535,7 +2535,7 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationResult(ScoringManager* s)
     {
-        return RoundVentilationScore(s, sh((VentilationScore*)((byte*)s + 1232), true));
+        return RoundVentilationScore(s, GetVolumeScore((VentilationScore*)((byte*)s + 1232), true));
     }
 
     internal unsafe static float GetInflationUpperResult(ScoringManager* s)
@@ -2584,7 +2584,7 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationRateResult(ScoringManager* s)
     {
-        return RoundVentilationScore(s, ry((VentilationScore*)((byte*)s + 1232), true));
+        return RoundVentilationScore(s, GetVentilationRateScore((VentilationScore*)((byte*)s + 1232), true));
     }
 
     internal unsafe static float GetVolumeLowerResult(ScoringManager* s)
@@ -2662,7 +2662,7 @@ internal partial class Module1
 
             if (ventilationOnly == 0)
             {
-                return RoundCompressionScore(s, rc((CompressionScore*)((byte*)s + 92), true));
+                return RoundCompressionScore(s, GetCompressionOverallScore((CompressionScore*)((byte*)s + 92), true));
             }
         }
 
@@ -2691,7 +2691,7 @@ internal partial class Module1
 
             if (ventilationOnly == 0)
             {
-                return RoundVentilationScore(s, se((VentilationScore*)((byte*)s + 1232), true));
+                return RoundVentilationScore(s, GetVentilationOverallScore((VentilationScore*)((byte*)s + 1232), true));
             }
         }
 
@@ -2851,24 +2851,24 @@ internal partial class Module1
     {
         CompressionScore* compression = (CompressionScore*)((byte*)s + 92);
         *(short*)((byte*)compression + 4) = (short)(*(ushort*)((byte*)compression + 4) + 1);
-        ng(compression, percentageOfCompressionsWithinEachDepthBin, depthMean, depthStd);
+        AddDepthSummary(compression, percentageOfCompressionsWithinEachDepthBin, depthMean, depthStd);
         *(short*)((byte*)compression + 6) = (short)(*(ushort*)((byte*)compression + 6) + 1);
-        ni(compression, percentageOfCompressionsWithinEachRateBin, rateMean, rateStd);
+        AddRateSummary(compression, percentageOfCompressionsWithinEachRateBin, rateMean, rateStd);
         *(short*)((byte*)compression + 10) = (short)(*(ushort*)((byte*)compression + 10) + 1);
         AddCompressionsPerSet(compression, numAvgCompPerSet);
         AddFlowFraction(compression, flowFraction);
     }
 
     /// <summary>
-    /// Rounds a reduction percentage under the same byte at 4. While tr's value lies between 97 and
-    /// 100, a reduction above 0 and below 1 shows as 1, so a small nonzero deduction never displays
-    /// as 0.
+    /// Rounds a reduction percentage under the same byte at 4. While the value
+    /// GetCompressionOverallRaw returns lies between 97 and 100, a reduction above 0 and below 1
+    /// shows as 1, so a small nonzero deduction never displays as 0.
     /// </summary>
     internal unsafe static float RoundCompressionReduction(ScoringManager* s, float value)
     {
         if (*(byte*)((byte*)s + 4) != 0)
         {
-            float total = tr(s);
+            float total = GetCompressionOverallRaw(s);
             if (total > 97f && total < 100.0 && value < 1f && value > 0f) return 1f;
             float result;
             if (value < 0f)
@@ -2887,12 +2887,12 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same rule as RoundCompressionReduction, but gated on the value tq returns.
+    /// Same rule as RoundCompressionReduction, but gated on the value GetVentilationOverallRaw returns.
     /// </summary>
     internal unsafe static float RoundVentilationReduction(ScoringManager* s, float value)
     {
         if (*(byte*)((byte*)s + 4) == 0) return value;
-        float total = tq(s);
+        float total = GetVentilationOverallRaw(s);
         if (total > 97f && total < 100.0 && value < 1f && value > 0f) return 1f;
         float result;
         if (value < 0f)
@@ -2909,14 +2909,14 @@ internal partial class Module1
 
     /// <summary>
     /// Rounds a 0..100 score for display only when the byte at 4 of the manager is set; otherwise
-    /// the raw value is returned. While the value tr returns lies strictly between 97 and 100, a
-    /// score just under 100 is shown as 99, never 100.
+    /// the raw value is returned. While the value GetCompressionOverallRaw returns lies strictly
+    /// between 97 and 100, a score just under 100 is shown as 99, never 100.
     /// </summary>
     internal unsafe static float RoundCompressionScore(ScoringManager* s, float value)
     {
         if (*(byte*)((byte*)s + 4) != 0)
         {
-            float total = tr(s);
+            float total = GetCompressionOverallRaw(s);
             if (total > 97f && total < 100.0 && value > 99f && value < 100.0) return 99f;
             float result;
             if (value < 0f)
@@ -2938,13 +2938,13 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same rule as RoundCompressionScore, but gated on the value tq returns.
+    /// Same rule as RoundCompressionScore, but gated on the value GetVentilationOverallRaw returns.
     /// </summary>
     internal unsafe static float RoundVentilationScore(ScoringManager* s, float value)
     {
         if (*(byte*)((byte*)s + 4) != 0)
         {
-            float total = tq(s);
+            float total = GetVentilationOverallRaw(s);
             if (total > 97f && total < 100.0 && value > 99f && value < 100.0) return 99f;
             float result;
             if (value < 0f)
@@ -3761,13 +3761,13 @@ internal partial class Module1
             uint inflationLower = (uint)*(int*)((byte*)rhs + 892);
             if (inflationLower != 0U)
             {
-                abm(inflationLower, (ScoringSetting**)((byte*)s + 892));
+                AssignSetting(inflationLower, (ScoringSetting**)((byte*)s + 892));
             }
 
             uint inflationUpper = (uint)*(int*)((byte*)rhs + 896);
             if (inflationUpper != 0U)
             {
-                abm(inflationUpper, (ScoringSetting**)((byte*)s + 896));
+                AssignSetting(inflationUpper, (ScoringSetting**)((byte*)s + 896));
             }
         }
 
@@ -3791,8 +3791,8 @@ internal partial class Module1
 
     internal unsafe static void ApplyInflationGuideline(VentilationScore* s, ScoringVentilationGuideline_t* gl)
     {
-        *(int*)((byte*)s + 892) = oz((ScoreBase*)s, *(int*)((byte*)s + 892), (ScoringSettingLower_t*)((byte*)gl + 128));
-        *(int*)((byte*)s + 896) = pa((ScoreBase*)s, *(int*)((byte*)s + 896), (ScoringSettingUpper_t*)((byte*)gl + 144));
+        *(int*)((byte*)s + 892) = ConstructLowerSetting((ScoreBase*)s, *(int*)((byte*)s + 892), (ScoringSettingLower_t*)((byte*)gl + 128));
+        *(int*)((byte*)s + 896) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 896), (ScoringSettingUpper_t*)((byte*)gl + 144));
     }
 
     internal unsafe static void AddVolume(VentilationScore* s, short volume)
@@ -3865,11 +3865,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Bit 0 of t decides whether the manager's memory is freed after tb runs.
+    /// Bit 0 of t decides whether the manager's memory is freed after DestroyScoringManager runs.
     /// </summary>
     internal unsafe static void* DeleteScoringManager(ScoringManager* s, uint t)
     {
-        tb(s);
+        DestroyScoringManager(s);
         if ((t & 1U) != 0U)
         {
             delete((void*)s);

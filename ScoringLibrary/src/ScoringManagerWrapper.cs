@@ -109,7 +109,7 @@ namespace ScoringLibrary
             ScoringSettingUpper_t transition;
             Module1.FillSettingBlock(&transition, ScoringConstants.TransitionLow, ScoringConstants.TransitionHigh,
                 ScoringConstants.TransitionWeight);
-            *(int*)((byte*)Compression + 928) = Module1.pa((ScoreBase*)Compression, *(int*)((byte*)Compression + 928),
+            *(int*)((byte*)Compression + 928) = Module1.ConstructUpperSetting((ScoreBase*)Compression, *(int*)((byte*)Compression + 928),
                 &transition);
 
             ScoringVentilationGuideline_t ventilation;
@@ -180,23 +180,24 @@ namespace ScoringLibrary
 
         /// <summary>
         /// A ventilation-only session scores ventilations alone; a compression-only one is scored
-        /// under tu, which puts all weight on compressions; otherwise the weighting at 0 shares it.
+        /// under ApplyCompressionOnlyGuidelines, which puts all weight on compressions; otherwise the
+        /// weighting at 0 shares it.
         /// </summary>
         public float getCPRScore()
         {
             ScoringManager* s = manager;
             if (Module1.IsVentilationOnlySession(s) != 0f)
             {
-                return Module1.RoundVentilationScore(s, Module1.se(Ventilation, true));
+                return Module1.RoundVentilationScore(s, Module1.GetVentilationOverallScore(Ventilation, true));
             }
 
             float oldWeighting = *(float*)s;
             bool compressionOnly = Module1.IsCompressionOnlySession(s) != 0f;
-            if (compressionOnly) Module1.tu(s);
+            if (compressionOnly) Module1.ApplyCompressionOnlyGuidelines(s);
             Module1.RecalculateFlowFraction(Compression);
             float weighting = *(float*)s;
-            float compression = Module1.rc(Compression, true);
-            float ventilation = Module1.se(Ventilation, true);
+            float compression = Module1.GetCompressionOverallScore(Compression, true);
+            float ventilation = Module1.GetVentilationOverallScore(Ventilation, true);
             if (compressionOnly) Module1.RestoreGuidelines(s, oldWeighting);
             if (compression < 0f && ventilation < 0f) return -1f;
             float score = weighting * Math.Max(compression, 0f) + (1f - weighting) * Math.Max(ventilation, 0f);

@@ -49,8 +49,8 @@ namespace Tests.ScoringLibrary
         {
             ScoringSettingLower_t block;
             Module1.FillSettingBlock(&block, 40, 50, 1f);
-            ScoringSetting* lower = (ScoringSetting*)Module1.oz(null, 0, &block);
-            ScoringSetting* upper = (ScoringSetting*)Module1.pa(null, 0, (ScoringSettingUpper_t*)&block);
+            ScoringSetting* lower = (ScoringSetting*)Module1.ConstructLowerSetting(null, 0, &block);
+            ScoringSetting* upper = (ScoringSetting*)Module1.ConstructUpperSetting(null, 0, (ScoringSettingUpper_t*)&block);
 
             Assert.Equal(0f, Module1.EvaluateSetting(lower, 30f));
             Assert.Equal(0f, Module1.EvaluateSetting(lower, 40f));
@@ -78,7 +78,7 @@ namespace Tests.ScoringLibrary
             {
                 ScoreBase scores = default(ScoreBase);
                 ScoreBase* s = &scores;
-                *(int*)((byte*)s + 852) = Module1.oz(s, 0, &block);
+                *(int*)((byte*)s + 852) = Module1.ConstructLowerSetting(s, 0, &block);
                 Module1.SetMovingAverage(s, window);
                 Assert.Equal(0.25f, Module1.UpdateReduction(s, null, 0.25f, 3, 0f));
                 Assert.Equal(0.25f, Module1.UpdateReduction(s, (ScoringSetting*)*(int*)((byte*)s + 852), 0.25f, 0, 0f));
@@ -122,7 +122,7 @@ namespace Tests.ScoringLibrary
             VentilationScore* v = (VentilationScore*)((byte*)plain.manager + 1232);
             ScoringSettingLower_t block;
             Module1.FillSettingBlock(&block, 40, 50, 1f);
-            *(int*)((byte*)v + 892) = Module1.oz((ScoreBase*)v, *(int*)((byte*)v + 892), &block);
+            *(int*)((byte*)v + 892) = Module1.ConstructLowerSetting((ScoreBase*)v, *(int*)((byte*)v + 892), &block);
             for (int i = 0; i < 3; i++)
             {
                 Module1.IncrementInflationCount(v);

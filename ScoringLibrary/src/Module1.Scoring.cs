@@ -107,7 +107,7 @@ internal partial class Module1
             *(ushort*)((byte*)s + 4), *(short*)((byte*)&ce + 12));
     }
 
-    internal unsafe static void AddDepthSummary(CompressionScore* s, std.k* bins, float mean, float stdDev)
+    internal unsafe static void AddDepthSummary(CompressionScore* s, std.ByteVector* bins, float mean, float stdDev)
     {
         ushort count = *(ushort*)((byte*)s + 4);
         *(float*)((byte*)s + 824) = BinnedReduction((ScoringSetting*)*(int*)((byte*)s + 852), *(float*)((byte*)s + 824),
@@ -116,7 +116,7 @@ internal partial class Module1
             count, bins, mean, stdDev);
     }
 
-    internal unsafe static void AddRateSummary(CompressionScore* s, std.k* bins, float mean, float stdDev)
+    internal unsafe static void AddRateSummary(CompressionScore* s, std.ByteVector* bins, float mean, float stdDev)
     {
         ushort count = *(ushort*)((byte*)s + 6);
         *(float*)((byte*)s + 832) = BinnedReduction((ScoringSetting*)*(int*)((byte*)s + 860), *(float*)((byte*)s + 832),
@@ -130,13 +130,13 @@ internal partial class Module1
     /// mean over the bins, bin i of n standing for mean + std * (4 * (i + 0.5) / n - 2), so the
     /// bins span mean +- 2 std. With no percentages the mean alone is scored.
     /// </summary>
-    internal unsafe static float BinnedReduction(ScoringSetting* setting, float oldReduction, ushort count, std.k* bins,
-        float mean, float stdDev)
+    internal unsafe static float BinnedReduction(ScoringSetting* setting, float oldReduction, ushort count,
+        std.ByteVector* bins, float mean, float stdDev)
     {
         if (setting == null || count == 0) return oldReduction;
         float weight = *(float*)((byte*)setting + 4);
-        std.f first;
-        std.f last;
+        std.ByteIterator first;
+        std.ByteIterator last;
         int total = Accumulate(UncheckedBase(ByteVectorBegin(bins, &first)), UncheckedBase(ByteVectorEnd(bins, &last)), 0);
         uint binCount = ByteVectorSize(bins);
         double reduction;
@@ -265,14 +265,14 @@ internal partial class Module1
         }
     }
 
-    internal static void xr()
+    internal static void ThrowVectorTooLong()
     {
         throw new InvalidOperationException("vector<T> too long");
     }
 
-    internal unsafe static ErrorValuePair_t* xw(std.bl* s, uint count)
+    internal unsafe static ErrorValuePair_t* Allocate(std.ErrorPairAllocator* s, uint count)
     {
-        if (count > AllocatorMaxSize(s)) xr();
+        if (count > AllocatorMaxSize(s)) ThrowVectorTooLong();
         return (ErrorValuePair_t*)@new(count * 8U);
     }
 
@@ -280,7 +280,7 @@ internal partial class Module1
     /// Moves an error-pair iterator by off pairs. Its proxy points back at the vector, and the
     /// result must stay from begin up to and including end.
     /// </summary>
-    internal unsafe static std.bc* yk(std.bc* s, int off)
+    internal unsafe static std.ErrorPairConstIterator* AdvanceIterator(std.ErrorPairConstIterator* s, int off)
     {
         int proxy = *(int*)s;
         if (proxy == 0) _invalid_parameter_noinfo();
@@ -295,23 +295,24 @@ internal partial class Module1
     /// Inserts the pairs first..last before where, growing the block by half when it is full.
     /// The range is copied aside first because it may lie in this vector.
     /// </summary>
-    internal unsafe static void zh(std.bh* s, std.bc _Where, std.bb _First, std.bb _Last, std.forward_iterator_tag tag)
+    internal unsafe static void InsertErrorPairs(std.ErrorPairVector* s, std.ErrorPairConstIterator _Where,
+        std.ErrorPairIterator _First, std.ErrorPairIterator _Last, std.forward_iterator_tag tag)
     {
         ErrorValuePair_t* first = IteratorPointer(&_First);
         uint count = (uint)(IteratorPointer(&_Last) - first);
         if (count == 0U) return;
         uint size = ErrorPairCount(s);
-        if (ErrorPairMaxSize(s) - size < count) xr();
-        std.bl* allocator = (std.bl*)((byte*)s + 8);
+        if (ErrorPairMaxSize(s) - size < count) ThrowVectorTooLong();
+        std.ErrorPairAllocator* allocator = (std.ErrorPairAllocator*)((byte*)s + 8);
         ErrorValuePair_t* begin = (ErrorValuePair_t*)*(int*)((byte*)s + 12);
         uint position = begin == null ? 0U : (uint)(IteratorPointer(&_Where) - begin);
-        ErrorValuePair_t* inserted = xw(allocator, count);
+        ErrorValuePair_t* inserted = Allocate(allocator, count);
         Buffer.MemoryCopy(first, inserted, count * 8L, count * 8L);
         uint capacity = ErrorPairCapacity(s);
         if (size + count > capacity)
         {
             capacity = Math.Max(size + count, capacity + capacity / 2);
-            ErrorValuePair_t* pairs = xw(allocator, capacity);
+            ErrorValuePair_t* pairs = Allocate(allocator, capacity);
             if (begin != null)
             {
                 Buffer.MemoryCopy(begin, pairs, position * 8L, position * 8L);

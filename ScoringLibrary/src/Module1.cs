@@ -187,12 +187,14 @@ internal partial class Module1
     {
         if (*(byte*)((byte*)gl + 44) != 0)
         {
-            *(int*)((byte*)s + 916) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 916), (ScoringSettingUpper_t*)((byte*)gl + 32));
+            *(int*)((byte*)s + 916) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 916),
+                (ScoringSettingUpper_t*)((byte*)gl + 32));
             return;
         }
 
         if (*(byte*)((byte*)gl + 60) == 0) return;
-        *(int*)((byte*)s + 920) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 920), (ScoringSettingUpper_t*)((byte*)gl + 48));
+        *(int*)((byte*)s + 920) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 920),
+            (ScoringSettingUpper_t*)((byte*)gl + 48));
     }
 
     internal unsafe static void ApplyRateGuideline(CompressionScore* s, ScoringCompressionGuideline_t* gl)
@@ -207,7 +209,8 @@ internal partial class Module1
 
     internal unsafe static void ApplyHandPositionGuideline(CompressionScore* s, ScoringCompressionGuideline_t* gl)
     {
-        *(int*)((byte*)s + 932) = ConstructLowerSetting((ScoreBase*)s, *(int*)((byte*)s + 932), (ScoringSettingLower_t*)((byte*)gl + 192));
+        *(int*)((byte*)s + 932) = ConstructLowerSetting((ScoreBase*)s, *(int*)((byte*)s + 932),
+            (ScoringSettingLower_t*)((byte*)gl + 192));
     }
 
     /// <summary>
@@ -305,7 +308,7 @@ internal partial class Module1
     /// Vector layout: proxy at 0, begin at 12, end at 16. An iterator stores the proxy and then the
     /// element pointer. Begin above end goes to the invalid-parameter handler.
     /// </summary>
-    internal unsafe static std.f* ByteVectorBegin(std.k* s, std.f* t)
+    internal unsafe static std.ByteIterator* ByteVectorBegin(std.ByteVector* s, std.ByteIterator* t)
     {
         byte* first = (byte*)*(int*)((byte*)s + 12);
         *(int*)t = 0;
@@ -315,7 +318,7 @@ internal partial class Module1
         return t;
     }
 
-    internal unsafe static std.f* ByteVectorEnd(std.k* s, std.f* t)
+    internal unsafe static std.ByteIterator* ByteVectorEnd(std.ByteVector* s, std.ByteIterator* t)
     {
         byte* last = (byte*)*(int*)((byte*)s + 16);
         *(int*)t = 0;
@@ -325,7 +328,7 @@ internal partial class Module1
         return t;
     }
 
-    internal unsafe static uint ByteVectorSize(std.k* s)
+    internal unsafe static uint ByteVectorSize(std.ByteVector* s)
     {
         return unchecked((uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12)));
     }
@@ -333,7 +336,7 @@ internal partial class Module1
     /// <summary>
     /// Positions at or past the size go to the invalid-parameter handler.
     /// </summary>
-    internal unsafe static byte* ByteVectorAt(std.k* s, uint _Pos)
+    internal unsafe static byte* ByteVectorAt(std.ByteVector* s, uint _Pos)
     {
         if (_Pos >= unchecked((uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12))))
         {
@@ -347,7 +350,8 @@ internal partial class Module1
     /// The pointer must lie from begin up to and including end, so a one-past-the-end iterator is
     /// allowed.
     /// </summary>
-    internal unsafe static std.f* ConstructByteIterator(std.f* s, byte* _Ptr, std._Container_base_aux* _Pvector)
+    internal unsafe static std.ByteIterator* ConstructByteIterator(std.ByteIterator* s, byte* _Ptr,
+        std._Container_base_aux* _Pvector)
     {
         *(int*)s = 0;
         if (_Pvector == null || (uint)*(int*)((byte*)_Pvector + 12) > (uint)_Ptr ||
@@ -409,7 +413,7 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static byte* UncheckedBase(std.f* _It)
+    internal unsafe static byte* UncheckedBase(std.ByteIterator* _It)
     {
         return (byte*)*(int*)((byte*)_It + 4);
     }
@@ -431,12 +435,12 @@ internal partial class Module1
         return _Val;
     }
 
-    internal unsafe static byte* UncheckedBase(std.f* _It, std._Different_checked_iterator_base_type_tag tag)
+    internal unsafe static byte* UncheckedBase(std.ByteIterator* _It, std._Different_checked_iterator_base_type_tag tag)
     {
         return (byte*)*(int*)((byte*)_It + 4);
     }
 
-    internal unsafe static byte* IteratorPointer(std.f* s)
+    internal unsafe static byte* IteratorPointer(std.ByteIterator* s)
     {
         return (byte*)*(int*)((byte*)s + 4);
     }
@@ -969,7 +973,7 @@ internal partial class Module1
 
     internal unsafe static sbyte* LogicErrorWhat(std.logic_error* s)
     {
-        return afg((std.j*)((byte*)s + 12));
+        return afg((std.basic_string*)((byte*)s + 12));
     }
 
     /// <summary>
@@ -2845,8 +2849,8 @@ internal partial class Module1
     /// Each counter is raised before its matching update so every update sees a count of at least
     /// 1.
     /// </summary>
-    internal unsafe static void AddCompressionSummary(ScoringManager* s, std.k* percentageOfCompressionsWithinEachDepthBin,
-        std.k* percentageOfCompressionsWithinEachRateBin, float flowFraction, float numAvgCompPerSet, float depthMean,
+    internal unsafe static void AddCompressionSummary(ScoringManager* s, std.ByteVector* percentageOfCompressionsWithinEachDepthBin,
+        std.ByteVector* percentageOfCompressionsWithinEachRateBin, float flowFraction, float numAvgCompPerSet, float depthMean,
         float depthStd, float rateMean, float rateStd)
     {
         CompressionScore* compression = (CompressionScore*)((byte*)s + 92);
@@ -2966,12 +2970,12 @@ internal partial class Module1
     /// <summary>
     /// Shifting right by 4 gives the element count from a byte span of 16-byte events.
     /// </summary>
-    internal unsafe static uint CompressionEventCount(std.be* s)
+    internal unsafe static uint CompressionEventCount(std.CompressionEventVector* s)
     {
         return (uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 4);
     }
 
-    internal unsafe static CompressionEvent_t* CompressionEventAt(std.be* s, uint _Pos)
+    internal unsafe static CompressionEvent_t* CompressionEventAt(std.CompressionEventVector* s, uint _Pos)
     {
         if (_Pos >= (uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 4)) _invalid_parameter_noinfo();
         return (CompressionEvent_t*)((int)(_Pos * 16u) + *(int*)((byte*)s + 12));
@@ -2980,29 +2984,29 @@ internal partial class Module1
     /// <summary>
     /// Ventilation events are 12 bytes, so the span is divided, not shifted.
     /// </summary>
-    internal unsafe static uint VentilationEventCount(std.bf* s)
+    internal unsafe static uint VentilationEventCount(std.VentilationEventVector* s)
     {
         return (uint)((*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12)) / 12);
     }
 
-    internal unsafe static VentilationEvent_t* VentilationEventAt(std.bf* s, uint _Pos)
+    internal unsafe static VentilationEvent_t* VentilationEventAt(std.VentilationEventVector* s, uint _Pos)
     {
         if (_Pos >= (uint)((*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12)) / 12)) _invalid_parameter_noinfo();
         return (VentilationEvent_t*)((int)(_Pos * 12u) + *(int*)((byte*)s + 12));
     }
 
-    internal unsafe static uint FloatCount(std.bg* s)
+    internal unsafe static uint FloatCount(std.FloatVector* s)
     {
         return (uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 2);
     }
 
-    internal unsafe static float* FloatAt(std.bg* s, uint _Pos)
+    internal unsafe static float* FloatAt(std.FloatVector* s, uint _Pos)
     {
         if (_Pos >= (uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 2)) _invalid_parameter_noinfo();
         return (float*)((int)(_Pos * 4u) + *(int*)((byte*)s + 12));
     }
 
-    internal unsafe static std.bb* ErrorPairsBegin(std.bh* s, std.bb* t)
+    internal unsafe static std.ErrorPairIterator* ErrorPairsBegin(std.ErrorPairVector* s, std.ErrorPairIterator* t)
     {
         ErrorValuePair_t* first = (ErrorValuePair_t*)*(int*)((byte*)s + 12);
         *(int*)t = 0;
@@ -3012,7 +3016,7 @@ internal partial class Module1
         return t;
     }
 
-    internal unsafe static std.bb* ErrorPairsEnd(std.bh* s, std.bb* t)
+    internal unsafe static std.ErrorPairIterator* ErrorPairsEnd(std.ErrorPairVector* s, std.ErrorPairIterator* t)
     {
         ErrorValuePair_t* last = (ErrorValuePair_t*)*(int*)((byte*)s + 16);
         *(int*)t = 0;
@@ -3025,12 +3029,12 @@ internal partial class Module1
     /// <summary>
     /// Error pairs are 8 bytes: an int error type and a float score.
     /// </summary>
-    internal unsafe static uint ErrorPairCount(std.bh* s)
+    internal unsafe static uint ErrorPairCount(std.ErrorPairVector* s)
     {
         return unchecked((uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 3));
     }
 
-    internal unsafe static ErrorValuePair_t* ErrorPairAt(std.bh* s, uint _Pos)
+    internal unsafe static ErrorValuePair_t* ErrorPairAt(std.ErrorPairVector* s, uint _Pos)
     {
         if (_Pos >= (uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 3)) _invalid_parameter_noinfo();
         return (ErrorValuePair_t*)((int)(_Pos * 8u) + *(int*)((byte*)s + 12));
@@ -3051,7 +3055,7 @@ internal partial class Module1
         delete((void*)*(int*)s);
     }
 
-    internal unsafe static void DestroyProxy(std.bo* s)
+    internal unsafe static void DestroyProxy(std.ErrorPairVectorBase* s)
     {
         delete((void*)*(int*)s);
     }
@@ -3060,7 +3064,7 @@ internal partial class Module1
     /// Frees the block at begin when there is one and then zeroes all three pointers, so a second
     /// call finds begin null and frees nothing.
     /// </summary>
-    internal unsafe static void ClearVector(std.be* s)
+    internal unsafe static void ClearVector(std.CompressionEventVector* s)
     {
         uint first = (uint)*(int*)((byte*)s + 12);
         if (first != 0U) delete((void*)first);
@@ -3074,7 +3078,7 @@ internal partial class Module1
         delete((void*)*(int*)s);
     }
 
-    internal unsafe static void ClearVector(std.bf* s)
+    internal unsafe static void ClearVector(std.VentilationEventVector* s)
     {
         uint first = (uint)*(int*)((byte*)s + 12);
         if (first != 0U) delete((void*)first);
@@ -3088,7 +3092,7 @@ internal partial class Module1
         delete((void*)*(int*)s);
     }
 
-    internal unsafe static void ClearVector(std.bg* s)
+    internal unsafe static void ClearVector(std.FloatVector* s)
     {
         uint first = (uint)*(int*)((byte*)s + 12);
         if (first != 0U) delete((void*)first);
@@ -3102,7 +3106,7 @@ internal partial class Module1
         delete((void*)*(int*)s);
     }
 
-    internal unsafe static uint ErrorPairCapacity(std.bh* s)
+    internal unsafe static uint ErrorPairCapacity(std.ErrorPairVector* s)
     {
         uint first = (uint)*(int*)((byte*)s + 12);
         int result;
@@ -3119,7 +3123,7 @@ internal partial class Module1
         return (uint)result;
     }
 
-    internal unsafe static std.bc* ErrorPairsBegin(std.bh* s, std.bc* t)
+    internal unsafe static std.ErrorPairConstIterator* ErrorPairsBegin(std.ErrorPairVector* s, std.ErrorPairConstIterator* t)
     {
         ErrorValuePair_t* first = (ErrorValuePair_t*)*(int*)((byte*)s + 12);
         *(int*)t = 0;
@@ -3129,7 +3133,7 @@ internal partial class Module1
         return t;
     }
 
-    internal unsafe static std.bc* ErrorPairsEnd(std.bh* s, std.bc* t)
+    internal unsafe static std.ErrorPairConstIterator* ErrorPairsEnd(std.ErrorPairVector* s, std.ErrorPairConstIterator* t)
     {
         ErrorValuePair_t* last = (ErrorValuePair_t*)*(int*)((byte*)s + 16);
         *(int*)t = 0;
@@ -3143,41 +3147,41 @@ internal partial class Module1
     /// 536870911 is the largest element count whose byte size, at 8 bytes per pair, fits in 32
     /// bits.
     /// </summary>
-    internal unsafe static uint ErrorPairMaxSize(std.bh* s)
+    internal unsafe static uint ErrorPairMaxSize(std.ErrorPairVector* s)
     {
         return 536870911U;
     }
 
     /// <summary>
-    /// The pointers are cleared first so a zero request, or an exception from xr or xw, leaves an
-    /// empty vector. Begin sits at 12, end at 16 and capacity end at 20. A request of 0 allocates
-    /// nothing and returns false.
+    /// The pointers are cleared first so a zero request, or an exception from ThrowVectorTooLong or
+    /// Allocate, leaves an empty vector. Begin sits at 12, end at 16 and capacity end at 20. A
+    /// request of 0 allocates nothing and returns false.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool ReserveErrorPairs(std.bh* s, uint _Capacity)
+    internal unsafe static bool ReserveErrorPairs(std.ErrorPairVector* s, uint _Capacity)
     {
         *(int*)((byte*)s + 12) = 0;
         *(int*)((byte*)s + 16) = 0;
         *(int*)((byte*)s + 20) = 0;
         if (_Capacity == 0U) return false;
-        // Above the maximum, xr is called before any allocation.
+        // Above the maximum, ThrowVectorTooLong is called before any allocation.
         if (536870911U < _Capacity)
         {
-            xr();
+            ThrowVectorTooLong();
         }
 
-        ErrorValuePair_t* pairs = xw((std.bl*)((byte*)s + 8), _Capacity);
+        ErrorValuePair_t* pairs = Allocate((std.ErrorPairAllocator*)((byte*)s + 8), _Capacity);
         *(int*)((byte*)s + 12) = (int)pairs;
         *(int*)((byte*)s + 16) = (int)pairs;
         *(int*)((byte*)s + 20) = (int)_Capacity * 8 + (int)pairs;
         return true;
     }
 
-    internal unsafe static void DestroyVectorRange(std.bh* s, ErrorValuePair_t* _First, ErrorValuePair_t* _Last)
+    internal unsafe static void DestroyVectorRange(std.ErrorPairVector* s, ErrorValuePair_t* _First, ErrorValuePair_t* _Last)
     {
     }
 
-    internal unsafe static void ClearVector(std.bh* s)
+    internal unsafe static void ClearVector(std.ErrorPairVector* s)
     {
         uint first = (uint)*(int*)((byte*)s + 12);
         if (first != 0U) delete((void*)first);
@@ -3186,7 +3190,7 @@ internal partial class Module1
         *(int*)((byte*)s + 20) = 0;
     }
 
-    internal unsafe static std.bo* ConstructProxy(std.bo* s, std.bl* _Al)
+    internal unsafe static std.ErrorPairVectorBase* ConstructProxy(std.ErrorPairVectorBase* s, std.ErrorPairAllocator* _Al)
     {
         void* memory = @new(4U);
         std._Aux_cont* result;
@@ -3224,23 +3228,23 @@ internal partial class Module1
         delete((void*)*(int*)s);
     }
 
-    internal unsafe static std.bl* ConstructAllocator(std.bl* s)
+    internal unsafe static std.ErrorPairAllocator* ConstructAllocator(std.ErrorPairAllocator* s)
     {
         return s;
     }
 
     [SpecialName]
-    internal unsafe static std.bl* AssignAllocator(std.bl* s, std.bl* t)
+    internal unsafe static std.ErrorPairAllocator* AssignAllocator(std.ErrorPairAllocator* s, std.ErrorPairAllocator* t)
     {
         return s;
     }
 
-    internal unsafe static void Deallocate(std.bl* s, ErrorValuePair_t* _Ptr, uint count)
+    internal unsafe static void Deallocate(std.ErrorPairAllocator* s, ErrorValuePair_t* _Ptr, uint count)
     {
         delete((void*)_Ptr);
     }
 
-    internal unsafe static std.bb* ConstructErrorPairIterator(std.bb* s, ErrorValuePair_t* _Ptr,
+    internal unsafe static std.ErrorPairIterator* ConstructErrorPairIterator(std.ErrorPairIterator* s, ErrorValuePair_t* _Ptr,
         std._Container_base_aux* _Pvector)
     {
         *(int*)s = 0;
@@ -3255,45 +3259,47 @@ internal partial class Module1
         return s;
     }
 
-    internal unsafe static std.bb* AdvanceIterator(std.bb* s, int _Off)
+    internal unsafe static std.ErrorPairIterator* AdvanceIterator(std.ErrorPairIterator* s, int _Off)
     {
-        yk((std.bc*)s, _Off);
+        AdvanceIterator((std.ErrorPairConstIterator*)s, _Off);
         return s;
     }
 
-    internal unsafe static void DestroyVectorRange(std.be* s, CompressionEvent_t* _First, CompressionEvent_t* _Last)
+    internal unsafe static void DestroyVectorRange(std.CompressionEventVector* s, CompressionEvent_t* _First,
+        CompressionEvent_t* _Last)
     {
     }
 
-    internal unsafe static void Deallocate(std.bt* s, CompressionEvent_t* _Ptr, uint count)
-    {
-        delete((void*)_Ptr);
-    }
-
-    internal unsafe static void Deallocate(std.bw* s, std._Aux_cont* _Ptr, uint count)
+    internal unsafe static void Deallocate(std.CompressionEventAllocator* s, CompressionEvent_t* _Ptr, uint count)
     {
         delete((void*)_Ptr);
     }
 
-    internal unsafe static void DestroyVectorRange(std.bf* s, VentilationEvent_t* _First, VentilationEvent_t* _Last)
-    {
-    }
-
-    internal unsafe static void Deallocate(std.bx* s, VentilationEvent_t* _Ptr, uint count)
+    internal unsafe static void Deallocate(std.AuxContainerAllocator* s, std._Aux_cont* _Ptr, uint count)
     {
         delete((void*)_Ptr);
     }
 
-    internal unsafe static void DestroyVectorRange(std.bg* s, float* _First, float* _Last)
+    internal unsafe static void DestroyVectorRange(std.VentilationEventVector* s, VentilationEvent_t* _First,
+        VentilationEvent_t* _Last)
     {
     }
 
-    internal unsafe static void Deallocate(std.cb* s, float* _Ptr, uint count)
+    internal unsafe static void Deallocate(std.VentilationEventAllocator* s, VentilationEvent_t* _Ptr, uint count)
     {
         delete((void*)_Ptr);
     }
 
-    internal unsafe static std.bs* ConstructProxy(std.bs* s, std.bl* _Al)
+    internal unsafe static void DestroyVectorRange(std.FloatVector* s, float* _First, float* _Last)
+    {
+    }
+
+    internal unsafe static void Deallocate(std.FloatAllocator* s, float* _Ptr, uint count)
+    {
+        delete((void*)_Ptr);
+    }
+
+    internal unsafe static std.bs* ConstructProxy(std.bs* s, std.ErrorPairAllocator* _Al)
     {
         void* memory = @new(4U);
         std._Aux_cont* result;
@@ -3325,13 +3331,13 @@ internal partial class Module1
         return s;
     }
 
-    internal unsafe static uint AllocatorMaxSize(std.bl* s)
+    internal unsafe static uint AllocatorMaxSize(std.ErrorPairAllocator* s)
     {
         return 536870911U;
     }
 
-    internal unsafe static std.bc* ConstructErrorPairIterator(std.bc* s, ErrorValuePair_t* _Ptr,
-        std._Container_base_aux* _Pvector)
+    internal unsafe static std.ErrorPairConstIterator* ConstructErrorPairIterator(std.ErrorPairConstIterator* s,
+        ErrorValuePair_t* _Ptr, std._Container_base_aux* _Pvector)
     {
         *(int*)s = 0;
         if (_Pvector == null || (uint)*(int*)((byte*)_Pvector + 12) > (uint)_Ptr ||
@@ -3350,7 +3356,7 @@ internal partial class Module1
     /// the invalid-parameter handler is called. The byte difference shifted right by 3 gives a
     /// count of 8-byte pairs.
     /// </summary>
-    internal unsafe static int IteratorDistance(std.bc* s, std.bc* _Right)
+    internal unsafe static int IteratorDistance(std.ErrorPairConstIterator* s, std.ErrorPairConstIterator* _Right)
     {
         uint container = (uint)*(int*)s;
         int hasContainer;
@@ -3398,9 +3404,10 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void InsertErrorPairs(std.bh* s, std.bc _Where, std.bb _First, std.bb _Last)
+    internal unsafe static void InsertErrorPairs(std.ErrorPairVector* s, std.ErrorPairConstIterator _Where,
+        std.ErrorPairIterator _First, std.ErrorPairIterator _Last)
     {
-        zh(s, _Where, _First, _Last, default(std.forward_iterator_tag));
+        InsertErrorPairs(s, _Where, _First, _Last, default(std.forward_iterator_tag));
     }
 
     internal unsafe static ushort* MinUShort(ushort* _Left, ushort* _Right)
@@ -3418,28 +3425,31 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void DestroyRange(ErrorValuePair_t* _First, ErrorValuePair_t* _Last, std.bl* _Al)
+    internal unsafe static void DestroyRange(ErrorValuePair_t* _First, ErrorValuePair_t* _Last, std.ErrorPairAllocator* _Al)
     {
     }
 
-    internal unsafe static void DestroyRange(CompressionEvent_t* _First, CompressionEvent_t* _Last, std.bt* _Al)
+    internal unsafe static void DestroyRange(CompressionEvent_t* _First, CompressionEvent_t* _Last,
+        std.CompressionEventAllocator* _Al)
     {
     }
 
-    internal unsafe static void DestroyRange(VentilationEvent_t* _First, VentilationEvent_t* _Last, std.bx* _Al)
+    internal unsafe static void DestroyRange(VentilationEvent_t* _First, VentilationEvent_t* _Last,
+        std.VentilationEventAllocator* _Al)
     {
     }
 
-    internal unsafe static void DestroyRange(float* _First, float* _Last, std.cb* _Al)
+    internal unsafe static void DestroyRange(float* _First, float* _Last, std.FloatAllocator* _Al)
     {
     }
 
-    internal unsafe static std.bw* ConvertAllocator(std.bw* s, std.bl* t)
+    internal unsafe static std.AuxContainerAllocator* ConvertAllocator(std.AuxContainerAllocator* s, std.ErrorPairAllocator* t)
     {
         return s;
     }
 
-    internal unsafe static std.random_access_iterator_tag* IteratorCategory(std.random_access_iterator_tag* s, std.bb* t)
+    internal unsafe static std.random_access_iterator_tag* IteratorCategory(std.random_access_iterator_tag* s,
+        std.ErrorPairIterator* t)
     {
         return s;
     }
@@ -3461,7 +3471,7 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void DestroyRange(ErrorValuePair_t* _First, ErrorValuePair_t* _Last, std.bl* _Al,
+    internal unsafe static void DestroyRange(ErrorValuePair_t* _First, ErrorValuePair_t* _Last, std.ErrorPairAllocator* _Al,
         std._Nonscalar_ptr_iterator_tag tag)
     {
     }
@@ -3472,8 +3482,8 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void DestroyRange(CompressionEvent_t* _First, CompressionEvent_t* _Last, std.bt* _Al,
-        std._Nonscalar_ptr_iterator_tag tag)
+    internal unsafe static void DestroyRange(CompressionEvent_t* _First, CompressionEvent_t* _Last,
+        std.CompressionEventAllocator* _Al, std._Nonscalar_ptr_iterator_tag tag)
     {
     }
 
@@ -3483,8 +3493,8 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void DestroyRange(VentilationEvent_t* _First, VentilationEvent_t* _Last, std.bx* _Al,
-        std._Nonscalar_ptr_iterator_tag tag)
+    internal unsafe static void DestroyRange(VentilationEvent_t* _First, VentilationEvent_t* _Last,
+        std.VentilationEventAllocator* _Al, std._Nonscalar_ptr_iterator_tag tag)
     {
     }
 
@@ -3494,7 +3504,7 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void DestroyRange(float* _First, float* _Last, std.cb* _Al, std._Scalar_ptr_iterator_tag tag)
+    internal unsafe static void DestroyRange(float* _First, float* _Last, std.FloatAllocator* _Al, std._Scalar_ptr_iterator_tag tag)
     {
     }
 
@@ -3504,30 +3514,30 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void DestroyElement(std.bt* s, CompressionEvent_t* _Ptr)
+    internal unsafe static void DestroyElement(std.CompressionEventAllocator* s, CompressionEvent_t* _Ptr)
     {
     }
 
-    internal unsafe static void DestroyElement(std.bx* s, VentilationEvent_t* _Ptr)
+    internal unsafe static void DestroyElement(std.VentilationEventAllocator* s, VentilationEvent_t* _Ptr)
     {
     }
 
-    internal unsafe static void DestroyElement(std.bl* s, ErrorValuePair_t* _Ptr)
+    internal unsafe static void DestroyElement(std.ErrorPairAllocator* s, ErrorValuePair_t* _Ptr)
     {
     }
 
-    internal unsafe static ErrorValuePair_t* UncheckedBase(std.bc* _It)
+    internal unsafe static ErrorValuePair_t* UncheckedBase(std.ErrorPairConstIterator* _It)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)_It + 4);
     }
 
-    internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(std.bc* s, ErrorValuePair_t** t)
+    internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(std.ErrorPairConstIterator* s, ErrorValuePair_t** t)
     {
         std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
         return result;
     }
 
-    internal unsafe static ErrorValuePair_t* UncheckedBase(std.bb* _It)
+    internal unsafe static ErrorValuePair_t* UncheckedBase(std.ErrorPairIterator* _It)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)_It + 4);
     }
@@ -3550,24 +3560,24 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static ErrorValuePair_t* UncheckedBase(std.bc* _It,
+    internal unsafe static ErrorValuePair_t* UncheckedBase(std.ErrorPairConstIterator* _It,
         std._Different_checked_iterator_base_type_tag tag)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)_It + 4);
     }
 
-    internal unsafe static ErrorValuePair_t* UncheckedBase(std.bb* _It,
+    internal unsafe static ErrorValuePair_t* UncheckedBase(std.ErrorPairIterator* _It,
         std._Different_checked_iterator_base_type_tag tag)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)_It + 4);
     }
 
-    internal unsafe static ErrorValuePair_t* IteratorPointer(std.bb* s)
+    internal unsafe static ErrorValuePair_t* IteratorPointer(std.ErrorPairIterator* s)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)s + 4);
     }
 
-    internal unsafe static int IteratorDistance(std.bb* s, std.bc* _Right)
+    internal unsafe static int IteratorDistance(std.ErrorPairIterator* s, std.ErrorPairConstIterator* _Right)
     {
         uint container = (uint)*(int*)s;
         int hasContainer;
@@ -3584,12 +3594,12 @@ internal partial class Module1
         return *(int*)((byte*)s + 4) - *(int*)((byte*)_Right + 4) >> 3;
     }
 
-    internal unsafe static ErrorValuePair_t* IteratorPointer(std.bc* s)
+    internal unsafe static ErrorValuePair_t* IteratorPointer(std.ErrorPairConstIterator* s)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)s + 4);
     }
 
-    internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(std.bb* s, ErrorValuePair_t** t)
+    internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(std.ErrorPairIterator* s, ErrorValuePair_t** t)
     {
         std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
         return result;
@@ -3791,8 +3801,10 @@ internal partial class Module1
 
     internal unsafe static void ApplyInflationGuideline(VentilationScore* s, ScoringVentilationGuideline_t* gl)
     {
-        *(int*)((byte*)s + 892) = ConstructLowerSetting((ScoreBase*)s, *(int*)((byte*)s + 892), (ScoringSettingLower_t*)((byte*)gl + 128));
-        *(int*)((byte*)s + 896) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 896), (ScoringSettingUpper_t*)((byte*)gl + 144));
+        *(int*)((byte*)s + 892) = ConstructLowerSetting((ScoreBase*)s, *(int*)((byte*)s + 892),
+            (ScoringSettingLower_t*)((byte*)gl + 128));
+        *(int*)((byte*)s + 896) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 896),
+            (ScoringSettingUpper_t*)((byte*)gl + 144));
     }
 
     internal unsafe static void AddVolume(VentilationScore* s, short volume)
@@ -4176,7 +4188,7 @@ internal partial class Module1
 
     internal unsafe static sbyte* RuntimeErrorWhat(std.runtime_error* s)
     {
-        return afg((std.j*)((byte*)s + 12));
+        return afg((std.basic_string*)((byte*)s + 12));
     }
 
     /// <summary>

@@ -176,16 +176,16 @@ namespace ScoringLibrary
     }
 
     /// <summary>
-    /// The standard-library types, 32-bit. Vectors (k, be, bf, bg, bh) hold the proxy at 0, the
-    /// allocator at 8 and begin, end and capacity end at 12, 16 and 20; iterators (f, bb, bc) hold
-    /// the proxy and the element pointer.
+    /// The standard-library types, 32-bit. Vectors hold the proxy at 0, the allocator at 8 and
+    /// begin, end and capacity end at 12, 16 and 20; iterators hold the proxy and the element
+    /// pointer.
     /// </summary>
     internal static class std
     {
         [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct exception { }
         [StructLayout(LayoutKind.Sequential, Size = 40)] internal struct logic_error { }
         [StructLayout(LayoutKind.Sequential, Size = 40)] internal struct runtime_error { }
-        [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct j { }
+        [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct basic_string { }
 
         internal static class locale
         {
@@ -197,20 +197,20 @@ namespace ScoringLibrary
         [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _Container_base_aux { }
         [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _Iterator_base_aux { }
 
-        [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct k { }
-        [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct be { }
-        [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct bf { }
-        [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct bg { }
-        [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct bh { }
+        [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ByteVector { }
+        [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct CompressionEventVector { }
+        [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct VentilationEventVector { }
+        [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct FloatVector { }
+        [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct ErrorPairVector { }
 
-        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct f { }
-        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct bb { }
-        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct bc { }
+        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ByteIterator { }
+        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ErrorPairIterator { }
+        [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ErrorPairConstIterator { }
 
         [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct bi { }
         [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct bj { }
         [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct bk { }
-        [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct bo { }
+        [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ErrorPairVectorBase { }
         [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct bp { }
         [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct bq { }
         [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct br { }
@@ -221,11 +221,11 @@ namespace ScoringLibrary
         [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct cf { }
         [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct cg { }
 
-        internal struct bl { }
-        internal struct bt { }
-        internal struct bw { }
-        internal struct bx { }
-        internal struct cb { }
+        internal struct ErrorPairAllocator { }
+        internal struct CompressionEventAllocator { }
+        internal struct AuxContainerAllocator { }
+        internal struct VentilationEventAllocator { }
+        internal struct FloatAllocator { }
         internal struct forward_iterator_tag { }
         internal struct random_access_iterator_tag { }
         internal struct _Different_checked_iterator_base_type_tag { }

@@ -255,8 +255,8 @@ namespace ScoringLibrary
             CompressionScore* c = Compression;
             VentilationScore* v = Ventilation;
             Module1.RefreshFlowFraction(s);
-            std.bh* errors = (std.bh*)Module1.@new((uint)sizeof(std.bh));
-            Module1.ConstructProxy((std.bo*)errors, (std.bl*)((byte*)errors + 8));
+            std.ErrorPairVector* errors = (std.ErrorPairVector*)Module1.@new((uint)sizeof(std.ErrorPairVector));
+            Module1.ConstructProxy((std.ErrorPairVectorBase*)errors, (std.ErrorPairAllocator*)((byte*)errors + 8));
             try
             {
                 Module1.ReserveErrorPairs(errors, 15U);
@@ -300,7 +300,7 @@ namespace ScoringLibrary
             finally
             {
                 Module1.ClearVector(errors);
-                Module1.DestroyProxy((std.bo*)errors);
+                Module1.DestroyProxy((std.ErrorPairVectorBase*)errors);
                 Module1.delete(errors);
             }
         }
@@ -308,7 +308,7 @@ namespace ScoringLibrary
         /// <summary>
         /// Appends a pair within the reserved capacity when the part is scored and lost points.
         /// </summary>
-        private static void AddError(std.bh* errors, ErrorTypeEnum error, float score)
+        private static void AddError(std.ErrorPairVector* errors, ErrorTypeEnum error, float score)
         {
             if (score < 0f || score >= 100f) return;
             Module1.ConstructErrorValuePair((ErrorValuePair_t*)*(int*)((byte*)errors + 16), error, score);

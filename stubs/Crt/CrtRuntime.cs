@@ -113,10 +113,10 @@ internal partial class Module1
     public unsafe static std.exception* afc(std.exception* p0, sbyte** p1) { return p0; }
     public unsafe static std.exception* afc(std.exception* p0) { return p0; }
     public unsafe static void afd(std.exception* p0) { }
-    public unsafe static std.j* afe(std.j* p0, std.j* p1) { return p0; }
-    public unsafe static std.j* afe(std.j* p0, sbyte* p1) { return p0; }
-    public unsafe static void aff(std.j* p0) { }
-    public unsafe static sbyte* afg(std.j* p0) { return null; }
+    public unsafe static std.basic_string* afe(std.basic_string* p0, std.basic_string* p1) { return p0; }
+    public unsafe static std.basic_string* afe(std.basic_string* p0, sbyte* p1) { return p0; }
+    public unsafe static void aff(std.basic_string* p0) { }
+    public unsafe static sbyte* afg(std.basic_string* p0) { return null; }
     public static int __CxxQueryExceptionSize() { return 0; }
     public unsafe static int __CxxDetectRethrow(void* p0) { return 0; }
     public unsafe static void _CxxThrowException(void* p0, _s__ThrowInfo* p1) { throw new SEHException(); }

@@ -18,22 +18,22 @@ internal partial class Module1
     internal static int exitCallbackRun;
 
     [FixedAddressValueType]
-    internal static b.Progress.State nativeInitState;
+    internal static CrtImplementationDetails.Progress.State nativeInitState;
 
     [FixedAddressValueType]
     internal static bool domainEntered;
 
     [FixedAddressValueType]
-    internal static b.Progress.State vtableInitState;
+    internal static CrtImplementationDetails.Progress.State vtableInitState;
 
     [FixedAddressValueType]
     internal static int moduleInitialized;
 
     [FixedAddressValueType]
-    internal static b.Progress.State appDomainInitState;
+    internal static CrtImplementationDetails.Progress.State appDomainInitState;
 
     [FixedAddressValueType]
-    internal static b.Progress.State processInitState;
+    internal static CrtImplementationDetails.Progress.State processInitState;
 
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
@@ -973,7 +973,7 @@ internal partial class Module1
 
     internal unsafe static sbyte* LogicErrorWhat(std.logic_error* s)
     {
-        return afg((std.basic_string*)((byte*)s + 12));
+        return GetStringChars((std.basic_string*)((byte*)s + 12));
     }
 
     /// <summary>
@@ -3877,12 +3877,12 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Bit 0 of t decides whether the manager's memory is freed after DestroyScoringManager runs.
+    /// Bit 0 of flags decides whether the manager's memory is freed after DestroyScoringManager runs.
     /// </summary>
-    internal unsafe static void* DeleteScoringManager(ScoringManager* s, uint t)
+    internal unsafe static void* DeleteScoringManager(ScoringManager* s, uint flags)
     {
         DestroyScoringManager(s);
-        if ((t & 1U) != 0U)
+        if ((flags & 1U) != 0U)
         {
             delete((void*)s);
         }
@@ -3957,9 +3957,10 @@ internal partial class Module1
     internal static bool NeedsInitialization()
     {
         int needed;
-        // Initialisation is needed when acp holds and ip is clear, or when acq holds, ir is clear
-        // and native startup has not begun.
-        if ((acp() && !ip) || (acq() && !ir && __native_startup_state == __enative_startup_state.__uninitialized))
+        // Initialisation is needed when per-process initializers have not run yet, or when native
+        // ones have not run yet and native startup has not begun.
+        if ((HasPerProcessInitializers() && !perProcessInitialized) ||
+            (HasNativeInitializers() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
         {
             needed = 1;
         }
@@ -3974,7 +3975,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsInitialized()
     {
-        return iq;
+        return defaultDomainEntered;
     }
 
     internal static void ResetModuleInitialized()
@@ -3994,35 +3995,35 @@ internal partial class Module1
 
     internal static void ResetAppDomainInitState()
     {
-        appDomainInitState = b.Progress.State.Uninitialized;
+        appDomainInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetVtableInitState()
     {
-        vtableInitState = b.Progress.State.Uninitialized;
+        vtableInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetProcessInitState()
     {
-        processInitState = b.Progress.State.Uninitialized;
+        processInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetNativeInitState()
     {
-        nativeInitState = b.Progress.State.Uninitialized;
+        nativeInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
-    internal unsafe static void InitializeDefaultDomain(b.LanguageSupport* s)
+    internal unsafe static void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* s)
     {
-        SetHandleMessage((cu*)s, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        act();
+        SetHandleMessage((gcroot*)s, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        DefaultDomainInitialize();
     }
 
     [DebuggerStepThrough]
-    internal unsafe static void RegisterUnloadEvents(b.LanguageSupport* s)
+    internal unsafe static void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* s)
     {
-        SetHandleMessage((cu*)s, "The C++ module failed to load during registration for the unload events.\n");
-        afk(new EventHandler(DomainUnload));
+        SetHandleMessage((gcroot*)s, "The C++ module failed to load during registration for the unload events.\n");
+        AddUnloadHandler(new EventHandler(DomainUnload));
     }
 
     internal static void RunAppExitCallback()
@@ -4032,20 +4033,20 @@ internal partial class Module1
 
     /// <summary>
     /// Clears the startup flags. _cexit runs and the startup state returns to uninitialised only
-    /// when jb was set.
+    /// when nativeInitializedFromCctor was set.
     /// </summary>
     internal unsafe static int ExitCallback(void* cookie)
     {
         _exit_callback();
-        ip = false;
-        if (jb)
+        perProcessInitialized = false;
+        if (nativeInitializedFromCctor)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            jb = false;
+            nativeInitializedFromCctor = false;
         }
 
-        ir = false;
+        nativeInitialized = false;
         return 0;
     }
 
@@ -4059,36 +4060,37 @@ internal partial class Module1
     {
         if (moduleInitialized != 0 && Interlocked.Exchange(ref exitCallbackRun, 1) == 0)
         {
-            // The decrement comes first, but adl runs after the exit callback and only for the
-            // caller that brought the count to zero.
-            bool lastReference = Interlocked.Decrement(ref it) == 0;
+            // The decrement comes first, but DefaultDomainUninitialize runs after the exit callback
+            // and only for the caller that brought the count to zero.
+            bool lastReference = Interlocked.Decrement(ref domainCount) == 0;
             _app_exit_callback();
             if (lastReference)
             {
-                adl();
+                DefaultDomainUninitialize();
             }
         }
     }
 
     /// <summary>
-    /// A failure during cleanup goes to afj together with the exception that started it.
+    /// A failure during cleanup goes to ThrowNestedModuleLoadException together with the exception
+    /// that started it.
     /// </summary>
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal unsafe static void Cleanup(b.LanguageSupport* s, Exception innerException)
+    internal unsafe static void Cleanup(CrtImplementationDetails.LanguageSupport* s, Exception innerException)
     {
         try
         {
-            bool lastReference = Interlocked.Decrement(ref it) == 0;
+            bool lastReference = Interlocked.Decrement(ref domainCount) == 0;
             RunAppExitCallback();
             if (lastReference)
             {
-                adl();
+                DefaultDomainUninitialize();
             }
         }
         catch (Exception exception)
         {
-            afj(innerException, exception);
+            ThrowNestedModuleLoadException(innerException, exception);
         }
     }
 
@@ -4098,13 +4100,13 @@ internal partial class Module1
     /// </summary>
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal unsafe static void InitializeLanguageSupport(b.LanguageSupport* s)
+    internal unsafe static void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* s)
     {
         bool incremented = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            SetHandleMessage((cu*)s, "The C++ module failed to load.\n");
+            SetHandleMessage((gcroot*)s, "The C++ module failed to load.\n");
             // The increment sits in a finally of an empty try, so an asynchronous abort cannot
             // fall between the increment and the flag. Cleanup undoes the increment only when it
             // really happened.
@@ -4114,11 +4116,11 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref it);
+                Interlocked.Increment(ref domainCount);
                 incremented = true;
             }
 
-            adi(s);
+            RunInitializationStages(s);
         }
         catch (Exception exception)
         {
@@ -4127,20 +4129,22 @@ internal partial class Module1
                 Cleanup(s, exception);
             }
 
-            // afh receives the stage message last stored on the handle and the exception.
-            afh(GetHandleMessage((cu*)s), exception);
+            // ThrowModuleLoadException receives the stage message last stored on the handle and the
+            // exception.
+            ThrowModuleLoadException(GetHandleMessage((gcroot*)s), exception);
         }
     }
 
-    internal unsafe static b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* s)
+    internal unsafe static CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(
+        CrtImplementationDetails.LanguageSupport* s)
     {
-        AllocHandle((cu*)s);
+        AllocHandle((gcroot*)s);
         return s;
     }
 
-    internal unsafe static void DestroyLanguageSupport(b.LanguageSupport* s)
+    internal unsafe static void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport* s)
     {
-        FreeHandle((cu*)s);
+        FreeHandle((gcroot*)s);
     }
 
     /// <summary>
@@ -4148,7 +4152,7 @@ internal partial class Module1
     /// assumes a 32-bit process.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static cu* AllocHandle(cu* s)
+    internal unsafe static gcroot* AllocHandle(gcroot* s)
     {
         IntPtr handle = (IntPtr)GCHandle.Alloc(null);
         *(int*)s = (int)handle.ToPointer();
@@ -4159,7 +4163,7 @@ internal partial class Module1
     /// The handle must come from AllocHandle and be freed once; the field is zeroed afterwards.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static void FreeHandle(cu* s)
+    internal unsafe static void FreeHandle(gcroot* s)
     {
         IntPtr value = new IntPtr(*(int*)s);
         GCHandle gcHandle = (GCHandle)value;
@@ -4171,7 +4175,7 @@ internal partial class Module1
     /// Requires AllocHandle to have run, since it reads the handle back from the field.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static cu* SetHandleMessage(cu* s, string message)
+    internal unsafe static gcroot* SetHandleMessage(gcroot* s, string message)
     {
         IntPtr value = new IntPtr(*(int*)s);
         GCHandle gcHandle = (GCHandle)value;
@@ -4179,7 +4183,7 @@ internal partial class Module1
         return s;
     }
 
-    internal unsafe static string GetHandleMessage(cu* s)
+    internal unsafe static string GetHandleMessage(gcroot* s)
     {
         IntPtr value = new IntPtr(*(int*)s);
         GCHandle gcHandle = (GCHandle)value;
@@ -4188,7 +4192,7 @@ internal partial class Module1
 
     internal unsafe static sbyte* RuntimeErrorWhat(std.runtime_error* s)
     {
-        return afg((std.basic_string*)((byte*)s + 12));
+        return GetStringChars((std.basic_string*)((byte*)s + 12));
     }
 
     /// <summary>
@@ -4227,15 +4231,15 @@ internal partial class Module1
             }
             finally
             {
-                afn(lockId);
+                EnterRuntimeLock(lockId);
                 locked = true;
             }
 
-            while (kg != null)
+            while (facetListHead != null)
             {
-                std._Fac_node* node = kg;
+                std._Fac_node* node = facetListHead;
                 // The next pointer is read before the node is deleted.
-                kg = (std._Fac_node*)*(int*)kg;
+                facetListHead = (std._Fac_node*)*(int*)facetListHead;
                 DeleteFacetNode(node, 1U);
             }
         }
@@ -4243,18 +4247,18 @@ internal partial class Module1
         {
             if (locked)
             {
-                afo(lockId);
+                ExitRuntimeLock(lockId);
             }
         }
     }
 
     /// <summary>
-    /// Bit 0 of t decides whether the node's memory is freed after aeh runs.
+    /// Bit 0 of flags decides whether the node's memory is freed after DestroyFacetNode runs.
     /// </summary>
-    internal unsafe static void* DeleteFacetNode(std._Fac_node* s, uint t)
+    internal unsafe static void* DeleteFacetNode(std._Fac_node* s, uint flags)
     {
-        aeh(s);
-        if ((t & 1U) != 0U)
+        DestroyFacetNode(s);
+        if ((flags & 1U) != 0U)
         {
             delete((void*)s);
         }
@@ -4268,7 +4272,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void RegisterFacet(std.locale.facet* s)
     {
-        if (kg == null)
+        if (facetListHead == null)
         {
             _AtModuleExit_m(&_Fac_tidy_m);
         }
@@ -4282,7 +4286,7 @@ internal partial class Module1
         {
             if (node != null)
             {
-                *(int*)node = (int)kg;
+                *(int*)node = (int)facetListHead;
                 *(int*)((byte*)node + 4) = (int)s;
                 result = node;
                 constructed = true;
@@ -4302,7 +4306,7 @@ internal partial class Module1
         }
 
         // A null from @new leaves the list head null, dropping the earlier nodes from the list.
-        kg = result;
+        facetListHead = result;
     }
 
     [SpecialName]
@@ -4330,7 +4334,7 @@ internal partial class Module1
     internal unsafe static void SetLockObject(object value)
     {
         lockHandle = null;
-        aen(value);
+        SetAtExitLock(value);
     }
 
     [DebuggerStepThrough]
@@ -4338,7 +4342,7 @@ internal partial class Module1
     internal static bool IsLockInitialized()
     {
         int initialized;
-        if (aeo() == null)
+        if (GetAtExitLock() == null)
         {
             initialized = 0;
         }
@@ -4361,7 +4365,7 @@ internal partial class Module1
         {
             object value = new object();
             lockHandle = null;
-            aen(value);
+            SetAtExitLock(value);
             lockRefCount = 0;
         }
 
@@ -4371,24 +4375,24 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static void ReleaseLockReference()
     {
-        // The lock is released through aep when the last reference goes.
+        // The lock is released through ClearAtExitLock when the last reference goes.
         lockRefCount -= 1;
         if (lockRefCount == 0)
         {
-            aep();
+            ClearAtExitLock();
         }
     }
 
     [DebuggerStepThrough]
     internal static void EnterLock()
     {
-        Monitor.Enter(aeo());
+        Monitor.Enter(GetAtExitLock());
     }
 
     [DebuggerStepThrough]
     internal static void ExitLock()
     {
-        Monitor.Exit(aeo());
+        Monitor.Exit(GetAtExitLock());
     }
 
     [DebuggerStepThrough]
@@ -4399,7 +4403,7 @@ internal partial class Module1
         bool result = false;
         if (IsLockInitialized())
         {
-            Monitor.Enter(aeo());
+            Monitor.Enter(GetAtExitLock());
             result = true;
         }
 
@@ -4413,7 +4417,7 @@ internal partial class Module1
         bool result = false;
         if (IsLockInitialized())
         {
-            Monitor.Exit(aeo());
+            Monitor.Exit(GetAtExitLock());
             result = true;
         }
 
@@ -4434,7 +4438,7 @@ internal partial class Module1
         lockRefCount -= 1;
         if (lockRefCount == 0)
         {
-            aep();
+            ClearAtExitLock();
         }
     }
 
@@ -4449,9 +4453,9 @@ internal partial class Module1
         if (InitializeLock() == true)
         {
             IntPtr intPtr = Marshal.AllocHGlobal(128);
-            ls = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
-            lt = ls;
-            lr = 32U;
+            __onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32U;
             result = 1;
         }
 
@@ -4479,7 +4483,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     /// <summary>

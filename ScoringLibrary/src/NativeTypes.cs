@@ -136,7 +136,7 @@ namespace ScoringLibrary
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct cu
+    internal struct gcroot
     {
     }
 
@@ -153,7 +153,7 @@ namespace ScoringLibrary
     {
     }
 
-    internal static class b
+    internal static class CrtImplementationDetails
     {
         [StructLayout(LayoutKind.Sequential, Size = 4)]
         internal struct LanguageSupport

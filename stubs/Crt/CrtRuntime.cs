@@ -1,7 +1,6 @@
-// Stand-in for the C/C++ runtime that Module1 called through [DllImport("")] (operator new and
-// delete, ceil, the invalid-parameter handler, exception, start-up, atexit, lock and facet
-// plumbing). It is outside code, compiled into ScoringLibrary by ScoringLibrary.csproj as
-// another part of Module1.
+// Stand-in for the C/C++ runtime that Module1 calls (operator new and delete, ceil, the
+// invalid-parameter handler, exception, start-up, atexit, lock and facet plumbing). It is
+// outside code, compiled into ScoringLibrary by ScoringLibrary.csproj as another part of Module1.
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -37,10 +36,10 @@ internal partial class Module1
     private static readonly object lowMemoryLock = new object();
     private static long lowMemoryHint = LowMemoryStart;
 
-    public unsafe static void* @new(uint p0)
+    public unsafe static void* @new(uint size)
     {
         long page = Environment.SystemPageSize;
-        long length = (p0 + BlockHeader + page - 1) / page * page;
+        long length = (size + BlockHeader + page - 1) / page * page;
         lock (lowMemoryLock)
         {
             // One pass from the hint to 2 GiB, then one from the start back to the hint.
@@ -70,18 +69,18 @@ internal partial class Module1
         throw new OutOfMemoryException("No memory left below 2 GiB.");
     }
 
-    public unsafe static void delete(void* p0)
+    public unsafe static void delete(void* pointer)
     {
-        if (p0 == null) return;
-        byte* block = (byte*)p0 - BlockHeader;
+        if (pointer == null) return;
+        byte* block = (byte*)pointer - BlockHeader;
         munmap((IntPtr)block, new UIntPtr((ulong)*(long*)block));
     }
 
     // ---- maths and the invalid-parameter handler ----------------------------------------------
 
-    public static double ceil(double p0)
+    public static double ceil(double x)
     {
-        return Math.Ceiling(p0);
+        return Math.Ceiling(x);
     }
 
     public static void _invalid_parameter_noinfo()
@@ -90,33 +89,33 @@ internal partial class Module1
     }
 
     // ---- everything below is plain: exception objects, module start-up, atexit, locks and
-    // facets. That plumbing stays in Module1 as written, but no job needs it started and none may
+    // facets. That plumbing stays in Module1, but no job needs it started and none may
     // call it (Mono aborts when it compiles a method handling delegate*<void>*), so these only
     // let the code compile.
 
-    internal static bool ip;
-    internal static bool ir;
-    internal static bool iq;
-    internal static bool jb;
-    internal static int it;
-    internal static unsafe std._Fac_node* kg;
-    internal static unsafe delegate*<void>* ls;
-    internal static unsafe delegate*<void>* lt;
-    internal static uint lr;
+    internal static bool perProcessInitialized;
+    internal static bool nativeInitialized;
+    internal static bool defaultDomainEntered;
+    internal static bool nativeInitializedFromCctor;
+    internal static int domainCount;
+    internal static unsafe std._Fac_node* facetListHead;
+    internal static unsafe delegate*<void>* __onexitbegin_m;
+    internal static unsafe delegate*<void>* __onexitend_m;
+    internal static uint __exit_list_size;
     internal static uint __native_dllmain_reason = uint.MaxValue;
     internal static uint __native_vcclrit_reason = uint.MaxValue;
     internal static __enative_startup_state __native_startup_state;
     private static object lockObject;
 
     public unsafe static void afb(void* p0) { }
-    public unsafe static std.exception* afc(std.exception* p0, std.exception* p1) { return p0; }
-    public unsafe static std.exception* afc(std.exception* p0, sbyte** p1) { return p0; }
-    public unsafe static std.exception* afc(std.exception* p0) { return p0; }
-    public unsafe static void afd(std.exception* p0) { }
-    public unsafe static std.basic_string* afe(std.basic_string* p0, std.basic_string* p1) { return p0; }
-    public unsafe static std.basic_string* afe(std.basic_string* p0, sbyte* p1) { return p0; }
-    public unsafe static void aff(std.basic_string* p0) { }
-    public unsafe static sbyte* afg(std.basic_string* p0) { return null; }
+    public unsafe static std.exception* ConstructException(std.exception* p0, std.exception* p1) { return p0; }
+    public unsafe static std.exception* ConstructException(std.exception* p0, sbyte** p1) { return p0; }
+    public unsafe static std.exception* ConstructException(std.exception* p0) { return p0; }
+    public unsafe static void DestroyException(std.exception* p0) { }
+    public unsafe static std.basic_string* ConstructString(std.basic_string* p0, std.basic_string* p1) { return p0; }
+    public unsafe static std.basic_string* ConstructString(std.basic_string* p0, sbyte* p1) { return p0; }
+    public unsafe static void DestroyString(std.basic_string* p0) { }
+    public unsafe static sbyte* GetStringChars(std.basic_string* p0) { return null; }
     public static int __CxxQueryExceptionSize() { return 0; }
     public unsafe static int __CxxDetectRethrow(void* p0) { return 0; }
     public unsafe static void _CxxThrowException(void* p0, _s__ThrowInfo* p1) { throw new SEHException(); }
@@ -127,28 +126,28 @@ internal partial class Module1
     public static void terminate() { }
     public static void abort() { }
     public static void _amsg_exit(int p0) { }
-    public static void Sleep(uint p0) { Thread.Sleep((int)p0); }
-    public static void afh(string p0, Exception p1) { }
-    public static void afh(string p0) { }
+    public static void Sleep(uint milliseconds) { Thread.Sleep((int)milliseconds); }
+    public static void ThrowModuleLoadException(string p0, Exception p1) { }
+    public static void ThrowModuleLoadException(string p0) { }
     public static void afi() { }
-    public static void afj(Exception p0, Exception p1) { }
-    public static void afk(EventHandler p0) { }
+    public static void ThrowNestedModuleLoadException(Exception p0, Exception p1) { }
+    public static void AddUnloadHandler(EventHandler p0) { }
     public static void _cexit() { }
     public unsafe static std.locale.facet* afm(std.locale.facet* p0) { return p0; }
-    public static void afn(int p0) { }
-    public static void afo(int p0) { }
+    public static void EnterRuntimeLock(int p0) { }
+    public static void ExitRuntimeLock(int p0) { }
     public unsafe static void* _encode_pointer(void* p0) { return p0; }
     public unsafe static void* _decode_pointer(void* p0) { return p0; }
     public unsafe static void* _encoded_null() { return null; }
-    internal static bool acp() { return false; }
-    internal static bool acq() { return false; }
-    internal static void act() { }
-    internal unsafe static void adi(b.LanguageSupport* p0) { }
-    internal static void adl() { }
-    internal unsafe static void aeh(std._Fac_node* p0) { }
-    internal static void aen(object p0) { lockObject = p0; }
-    internal static object aeo() { return lockObject; }
-    internal static void aep() { lockObject = null; }
+    internal static bool HasPerProcessInitializers() { return false; }
+    internal static bool HasNativeInitializers() { return false; }
+    internal static void DefaultDomainInitialize() { }
+    internal unsafe static void RunInitializationStages(CrtImplementationDetails.LanguageSupport* p0) { }
+    internal static void DefaultDomainUninitialize() { }
+    internal unsafe static void DestroyFacetNode(std._Fac_node* p0) { }
+    internal static void SetAtExitLock(object value) { lockObject = value; }
+    internal static object GetAtExitLock() { return lockObject; }
+    internal static void ClearAtExitLock() { lockObject = null; }
     internal static void _app_exit_callback() { }
     internal static void _exit_callback() { }
     internal unsafe static int _atexit_m_appdomain(delegate*<void> p0) { return 0; }

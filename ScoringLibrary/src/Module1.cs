@@ -2223,7 +2223,7 @@ internal partial class Module1
     /// <summary>
     /// Offset 2064 is field 832 of the ventilation score, the lower rate reduction.
     /// </summary>
-    internal unsafe static float GetVentilationPercent5(ScoringManager* s)
+    internal unsafe static float GetVentilationRateLowerPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2064) * 100.0);
         return RoundVentilationReduction(s, value);
@@ -2232,7 +2232,7 @@ internal partial class Module1
     /// <summary>
     /// Offset 2068 is field 836 of the ventilation score, the upper rate reduction.
     /// </summary>
-    internal unsafe static float GetVentilationPercent6(ScoringManager* s)
+    internal unsafe static float GetVentilationRateUpperPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2068) * 100.0);
         return RoundVentilationReduction(s, value);
@@ -2241,7 +2241,7 @@ internal partial class Module1
     /// <summary>
     /// Offset 2056 is field 824 of the ventilation score at 1232, the lower volume reduction.
     /// </summary>
-    internal unsafe static float GetVentilationPercent3(ScoringManager* s)
+    internal unsafe static float GetVolumeLowerPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2056) * 100.0);
         return RoundVentilationReduction(s, value);
@@ -2250,7 +2250,7 @@ internal partial class Module1
     /// <summary>
     /// Offset 2060 is field 828 of the ventilation score, the upper volume reduction.
     /// </summary>
-    internal unsafe static float GetVentilationPercent4(ScoringManager* s)
+    internal unsafe static float GetVolumeUpperPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2060) * 100.0);
         return RoundVentilationReduction(s, value);
@@ -2260,7 +2260,7 @@ internal partial class Module1
     /// Offset 908 of the manager is field 816 of the compression score at 92, the lower set
     /// reduction. It is forced to 0 under the compression-only condition.
     /// </summary>
-    internal unsafe static float GetCompressionExtraPercent1(ScoringManager* s)
+    internal unsafe static float GetCompressionSetLowerPercent(ScoringManager* s)
     {
         if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 1236) == 0 && *(ushort*)((byte*)s + 96) > 0U)
         {
@@ -2275,7 +2275,7 @@ internal partial class Module1
     /// Offset 912 is field 820 of the compression score, the upper set reduction. The same
     /// compression-only gating applies.
     /// </summary>
-    internal unsafe static float GetCompressionExtraPercent2(ScoringManager* s)
+    internal unsafe static float GetCompressionSetUpperPercent(ScoringManager* s)
     {
         if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 1236) == 0 && *(ushort*)((byte*)s + 96) > 0U)
         {
@@ -2558,7 +2558,7 @@ internal partial class Module1
     /// Offset 2116 is field 884 of the ventilation score, the upper inflation reduction, passed
     /// through the score rounding.
     /// </summary>
-    internal unsafe static float GetVentilationPercent7(ScoringManager* s)
+    internal unsafe static float GetInflationUpperPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2116) * 100.0);
         return RoundVentilationScore(s, value);
@@ -2580,7 +2580,7 @@ internal partial class Module1
     /// Offset 2120 is field 888 of the ventilation score, the lower inflation reduction, passed
     /// through the score rounding.
     /// </summary>
-    internal unsafe static float GetVentilationPercent8(ScoringManager* s)
+    internal unsafe static float GetInflationLowerPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2120) * 100.0);
         return RoundVentilationScore(s, value);
@@ -2706,7 +2706,7 @@ internal partial class Module1
     /// Offset 2048 is field 816 of the ventilation score at 1232, the lower set reduction. It reads
     /// 0 for a ventilation-only session.
     /// </summary>
-    internal unsafe static float GetVentilationPercent1(ScoringManager* s)
+    internal unsafe static float GetVentilationSetLowerPercent(ScoringManager* s)
     {
         int ventilationOnly;
         if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
@@ -2726,7 +2726,7 @@ internal partial class Module1
     /// <summary>
     /// Offset 2052 is field 820 of the ventilation score, the upper set reduction.
     /// </summary>
-    internal unsafe static float GetVentilationPercent2(ScoringManager* s)
+    internal unsafe static float GetVentilationSetUpperPercent(ScoringManager* s)
     {
         int ventilationOnly;
         if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)

@@ -183,7 +183,7 @@ internal partial class Module1
     internal unsafe static float GetCompressionOverallScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         double reductions = 0.0;
         for (int offset = 816; offset <= 844; offset += 4)
         {
@@ -210,7 +210,7 @@ internal partial class Module1
     internal unsafe static float GetVolumeScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 852) == 0 && *(int*)((byte*)s + 856) == 0) return -1f;
         if (*(ushort*)((byte*)s + 4) == 0) return 0f;
         float factor = asPercentage ? 100f : 1f;
@@ -223,7 +223,7 @@ internal partial class Module1
     internal unsafe static float GetVentilationOverallScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
         double reductions = 0.0;
         for (int offset = 816; offset <= 844; offset += 4)
         {

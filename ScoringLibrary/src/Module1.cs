@@ -137,7 +137,7 @@ internal partial class Module1
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
         // With algorithm 6 and no depth events the result is -1, not scored, rather than 0.
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         // -1 when neither quality setting was applied.
         if (*(int*)((byte*)s + 916) == 0 && *(int*)((byte*)s + 920) == 0) return -1f;
         if (*(ushort*)((byte*)s + 4) == 0) return 0f;
@@ -1254,7 +1254,7 @@ internal partial class Module1
     internal unsafe static float GetCompressionDepthLowerScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 852) != 0)
         {
             if (*(ushort*)((byte*)s + 4) == 0) return 0f;
@@ -1277,7 +1277,7 @@ internal partial class Module1
     internal unsafe static float GetCompressionDepthUpperScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 856) != 0)
         {
             if (*(ushort*)((byte*)s + 4) == 0) return 0f;
@@ -1342,7 +1342,7 @@ internal partial class Module1
     internal unsafe static float GetFlowFractionScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 924) != 0)
         {
             // 0 when the setting exists but no flow fraction has been added yet.
@@ -1387,7 +1387,7 @@ internal partial class Module1
     internal unsafe static float GetCompressionSetLowerScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 876) != 0)
         {
             if (*(ushort*)((byte*)s + 10) == 0) return -1f;
@@ -1410,7 +1410,7 @@ internal partial class Module1
     internal unsafe static float GetCompressionSetUpperScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 880) != 0)
         {
             if (*(ushort*)((byte*)s + 10) == 0) return -1f;
@@ -1476,43 +1476,43 @@ internal partial class Module1
 
     internal unsafe static float GetQualityReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 892) * 100.0);
     }
 
     internal unsafe static float GetCompressionDepthLowerReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 824) * 100.0);
     }
 
     internal unsafe static float GetCompressionDepthUpperReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 828) * 100.0);
     }
 
     internal unsafe static float GetCompressionRateLowerReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 832) * 100.0);
     }
 
     internal unsafe static float GetCompressionRateUpperReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 836) * 100.0);
     }
 
     internal unsafe static float GetHandPositionReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 896) * 100.0);
     }
 
     internal unsafe static float GetFlowFractionReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 884) * 100.0);
     }
 
@@ -1564,7 +1564,7 @@ internal partial class Module1
     internal unsafe static float GetVolumeLowerScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 852) != 0)
         {
             if (*(ushort*)((byte*)s + 4) == 0) return 0f;
@@ -1587,7 +1587,7 @@ internal partial class Module1
     internal unsafe static float GetVolumeUpperScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 856) != 0)
         {
             if (*(ushort*)((byte*)s + 4) == 0) return 0f;
@@ -1701,7 +1701,8 @@ internal partial class Module1
     internal unsafe static float GetInflationLowerScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0 || *(int*)((byte*)s + 896) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0 ||
+            *(int*)((byte*)s + 896) == 0) return -1f;
         if (*(ushort*)((byte*)s + 900) == 0) return 0f;
         float factor;
         if (asPercentage)
@@ -1719,7 +1720,8 @@ internal partial class Module1
     internal unsafe static float GetInflationUpperScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0 || *(int*)((byte*)s + 896) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0 ||
+            *(int*)((byte*)s + 896) == 0) return -1f;
         if (*(ushort*)((byte*)s + 900) == 0) return 0f;
         float factor;
         if (asPercentage)
@@ -1848,7 +1850,8 @@ internal partial class Module1
         // Algorithm 6, no ventilation volume count, some compression depth count, and either the
         // byte at 7 set or no sets recorded (the byte at 1004, field 912 of the compression
         // score).
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 1236) == 0 && *(ushort*)((byte*)s + 96) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 1236) == 0 &&
+            *(ushort*)((byte*)s + 96) > 0U)
         {
             if (*(byte*)((byte*)s + 7) != 0 || *(byte*)((byte*)s + 1004) == 0)
             {
@@ -1863,7 +1866,8 @@ internal partial class Module1
     {
         int ventilationOnly;
         // Algorithm 6, no compression depth count, and some ventilation volume count.
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+            *(ushort*)((byte*)s + 1236) > 0U)
         {
             ventilationOnly = 1;
         }
@@ -2004,7 +2008,8 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void RefreshFlowFraction(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 1236) == 0 && *(ushort*)((byte*)s + 96) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 1236) == 0 &&
+            *(ushort*)((byte*)s + 96) > 0U)
         {
             if (*(byte*)((byte*)s + 7) != 0 || *(byte*)((byte*)s + 1004) == 0)
             {
@@ -2040,7 +2045,8 @@ internal partial class Module1
     {
         float result;
         int ventilationOnly;
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+            *(ushort*)((byte*)s + 1236) > 0U)
         {
             ventilationOnly = 1;
         }
@@ -2056,7 +2062,7 @@ internal partial class Module1
         else
         {
             RefreshFlowFraction(s);
-            if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+            if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
             {
                 result = -1f;
             }
@@ -2126,7 +2132,7 @@ internal partial class Module1
         if (*(byte*)((byte*)s + 4) != 0)
         {
             float value;
-            if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+            if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
             {
                 value = 0f;
             }
@@ -2141,14 +2147,15 @@ internal partial class Module1
             return (float)Math.Floor(value + 0.5);
         }
 
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased &&
+            *(ushort*)((byte*)s + 92 + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 92 + 884) * 100.0);
     }
 
     internal unsafe static float GetDepthLowerPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2163,7 +2170,7 @@ internal partial class Module1
     internal unsafe static float GetDepthUpperPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2178,7 +2185,7 @@ internal partial class Module1
     internal unsafe static float GetRateLowerPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2193,7 +2200,7 @@ internal partial class Module1
     internal unsafe static float GetRateUpperPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2208,7 +2215,7 @@ internal partial class Module1
     internal unsafe static float GetHandPositionPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2262,7 +2269,8 @@ internal partial class Module1
     /// </summary>
     internal unsafe static float GetCompressionSetLowerPercent(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 1236) == 0 && *(ushort*)((byte*)s + 96) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 1236) == 0 &&
+            *(ushort*)((byte*)s + 96) > 0U)
         {
             if (*(byte*)((byte*)s + 7) != 0 || *(byte*)((byte*)s + 1004) == 0) return 0f;
         }
@@ -2277,7 +2285,8 @@ internal partial class Module1
     /// </summary>
     internal unsafe static float GetCompressionSetUpperPercent(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 1236) == 0 && *(ushort*)((byte*)s + 96) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 1236) == 0 &&
+            *(ushort*)((byte*)s + 96) > 0U)
         {
             if (*(byte*)((byte*)s + 7) != 0 || *(byte*)((byte*)s + 1004) == 0) return 0f;
         }
@@ -2289,7 +2298,7 @@ internal partial class Module1
     internal unsafe static float GetQualityPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2309,7 +2318,7 @@ internal partial class Module1
     internal unsafe static float GetDepthLowerResult(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = -1f;
         }
@@ -2335,7 +2344,7 @@ internal partial class Module1
     internal unsafe static float GetDepthUpperResult(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = -1f;
         }
@@ -2457,7 +2466,8 @@ internal partial class Module1
     internal unsafe static float GetVentilationRateLowerResult(ScoringManager* s)
     {
         // -1 when the algorithm is 6 and both volume and compression counts are nonzero.
-        if (6 == *(int*)((byte*)s + 1244) && *(ushort*)((byte*)s + 1236) > 0U && *(ushort*)((byte*)s + 96) > 0U) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1244) && *(ushort*)((byte*)s + 1236) > 0U &&
+            *(ushort*)((byte*)s + 96) > 0U) return -1f;
         float value;
         if (*(int*)((byte*)s + 1232 + 860) != 0 && *(ushort*)((byte*)s + 1232 + 6) != 0)
         {
@@ -2473,7 +2483,8 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationRateUpperResult(ScoringManager* s)
     {
-        if (6 == *(int*)((byte*)s + 1244) && *(ushort*)((byte*)s + 1236) > 0U && *(ushort*)((byte*)s + 96) > 0U) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1244) && *(ushort*)((byte*)s + 1236) > 0U &&
+            *(ushort*)((byte*)s + 96) > 0U) return -1f;
         float value;
         if (*(int*)((byte*)s + 1232 + 864) != 0 && *(ushort*)((byte*)s + 1232 + 6) != 0)
         {
@@ -2489,7 +2500,7 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationReleaseLowerResult(ScoringManager* s)
     {
-        if (6 == *(int*)((byte*)s + 1244))
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1244))
         {
             // With algorithm 6, -1 unless both ventilation and compression counts are nonzero.
             if (*(ushort*)((byte*)s + 1236) == 0 || *(ushort*)((byte*)s + 96) == 0) return -1f;
@@ -2545,7 +2556,7 @@ internal partial class Module1
     internal unsafe static float GetInflationUpperResult(ScoringManager* s)
     {
         float value;
-        if (6 == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0 || *(int*)((byte*)s + 1232 + 896) == 0)
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0 || *(int*)((byte*)s + 1232 + 896) == 0)
             value = -1f;
         else if (*(ushort*)((byte*)s + 1232 + 900) != 0)
             value = (float)((1.0 - *(float*)((byte*)s + 1232 + 884)) * 100.0);
@@ -2567,7 +2578,7 @@ internal partial class Module1
     internal unsafe static float GetInflationLowerResult(ScoringManager* s)
     {
         float value;
-        if (6 == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0 || *(int*)((byte*)s + 1232 + 896) == 0)
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0 || *(int*)((byte*)s + 1232 + 896) == 0)
             value = -1f;
         else if (*(ushort*)((byte*)s + 1232 + 900) != 0)
             value = (float)((1.0 - *(float*)((byte*)s + 1232 + 888)) * 100.0);
@@ -2594,7 +2605,7 @@ internal partial class Module1
     internal unsafe static float GetVolumeLowerResult(ScoringManager* s)
     {
         float value;
-        if (6 == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0)
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0)
         {
             value = -1f;
         }
@@ -2620,7 +2631,7 @@ internal partial class Module1
     internal unsafe static float GetVolumeUpperResult(ScoringManager* s)
     {
         float value;
-        if (6 == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0)
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0)
         {
             value = -1f;
         }
@@ -2651,11 +2662,12 @@ internal partial class Module1
     internal unsafe static float GetCompressionOverallResult(ScoringManager* s)
     {
         int ventilationOnly;
-        int algorithm = *(int*)((byte*)s + 104);
-        if (algorithm != 6 || *(ushort*)((byte*)s + 1236) != 0 || *(ushort*)((byte*)s + 96) <= 0U ||
-            *(byte*)((byte*)s + 7) == 0 && *(byte*)((byte*)s + 1004) != 0)
+        AlgorithmEnum algorithm = *(AlgorithmEnum*)((byte*)s + 104);
+        if (algorithm != AlgorithmEnum.SessionBased || *(ushort*)((byte*)s + 1236) != 0 ||
+            *(ushort*)((byte*)s + 96) <= 0U || *(byte*)((byte*)s + 7) == 0 && *(byte*)((byte*)s + 1004) != 0)
         {
-            if (algorithm == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+            if (algorithm == AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+                *(ushort*)((byte*)s + 1236) > 0U)
             {
                 ventilationOnly = 1;
             }
@@ -2680,11 +2692,12 @@ internal partial class Module1
     internal unsafe static float GetVentilationOverallResult(ScoringManager* s)
     {
         int ventilationOnly;
-        int algorithm = *(int*)((byte*)s + 104);
-        if (algorithm != 6 || *(ushort*)((byte*)s + 1236) != 0 || *(ushort*)((byte*)s + 96) <= 0U ||
-            *(byte*)((byte*)s + 7) == 0 && *(byte*)((byte*)s + 1004) != 0)
+        AlgorithmEnum algorithm = *(AlgorithmEnum*)((byte*)s + 104);
+        if (algorithm != AlgorithmEnum.SessionBased || *(ushort*)((byte*)s + 1236) != 0 ||
+            *(ushort*)((byte*)s + 96) <= 0U || *(byte*)((byte*)s + 7) == 0 && *(byte*)((byte*)s + 1004) != 0)
         {
-            if (algorithm == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+            if (algorithm == AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+                *(ushort*)((byte*)s + 1236) > 0U)
             {
                 ventilationOnly = 1;
             }
@@ -2709,7 +2722,8 @@ internal partial class Module1
     internal unsafe static float GetVentilationSetLowerPercent(ScoringManager* s)
     {
         int ventilationOnly;
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+            *(ushort*)((byte*)s + 1236) > 0U)
         {
             ventilationOnly = 1;
         }
@@ -2729,7 +2743,8 @@ internal partial class Module1
     internal unsafe static float GetVentilationSetUpperPercent(ScoringManager* s)
     {
         int ventilationOnly;
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+            *(ushort*)((byte*)s + 1236) > 0U)
         {
             ventilationOnly = 1;
         }
@@ -2745,7 +2760,7 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationSetLowerResult(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 1244) == 6)
+        if (*(int*)((byte*)s + 1244) == (int)AlgorithmEnum.SessionBased)
         {
             if (*(ushort*)((byte*)s + 1236) == 0 || *(ushort*)((byte*)s + 96) == 0) return -1f;
         }
@@ -2773,7 +2788,7 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationSetUpperResult(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 1244) == 6)
+        if (*(int*)((byte*)s + 1244) == (int)AlgorithmEnum.SessionBased)
         {
             if (*(ushort*)((byte*)s + 1236) == 0 || *(ushort*)((byte*)s + 96) == 0) return -1f;
         }
@@ -2801,7 +2816,7 @@ internal partial class Module1
     internal unsafe static float GetVentilationRateLowerRaw(ScoringManager* s)
     {
         // With algorithm 6, any compression event makes this -1, whatever the ventilation count.
-        if (*(int*)((byte*)s + 1244) == 6 && *(ushort*)((byte*)s + 96) > 0U) return -1f;
+        if (*(int*)((byte*)s + 1244) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) > 0U) return -1f;
         float value;
         if (*(int*)((byte*)s + 1232 + 860) != 0 && *(ushort*)((byte*)s + 1232 + 6) != 0)
         {
@@ -2817,7 +2832,7 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationRateUpperRaw(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 1244) == 6 && *(ushort*)((byte*)s + 96) > 0U) return -1f;
+        if (*(int*)((byte*)s + 1244) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) > 0U) return -1f;
         float value;
         if (*(int*)((byte*)s + 1232 + 864) != 0 && *(ushort*)((byte*)s + 1232 + 6) != 0)
         {
@@ -2834,7 +2849,7 @@ internal partial class Module1
     internal unsafe static float GetQualityResult(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
             value = -1f;
         else if (*(int*)((byte*)s + 92 + 916) == 0 && *(int*)((byte*)s + 92 + 920) == 0)
             value = -1f;

@@ -151,7 +151,7 @@ internal partial class Module1
             factor = 1f;
         }
 
-        return (float)((1.0 - *(float*)((byte*)s + 892)) * (double)factor);
+        return (float)((1.0 - *(float*)((byte*)s + 892)) * factor);
     }
 
     internal unsafe static float GetHandPositionScore(CompressionScore* s,
@@ -171,7 +171,7 @@ internal partial class Module1
             factor = 1f;
         }
 
-        return (float)((1.0 - *(float*)((byte*)s + 896)) * (double)factor);
+        return (float)((1.0 - *(float*)((byte*)s + 896)) * factor);
     }
 
     internal unsafe static void ApplyDepthGuideline(CompressionScore* s, ScoringCompressionGuideline_t* gl)
@@ -383,7 +383,7 @@ internal partial class Module1
     internal unsafe static float* MinFloat(float* _Left, float* _Right)
     {
         float* result;
-        if (*_Right < (double)*_Left)
+        if (*_Right < *_Left)
         {
             result = _Right;
         }
@@ -401,7 +401,7 @@ internal partial class Module1
     internal unsafe static float* MaxFloat(float* _Left, float* _Right)
     {
         float* result;
-        if (*_Left < (double)*_Right)
+        if (*_Left < *_Right)
         {
             result = _Right;
         }
@@ -461,7 +461,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 824)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 824)) * factor);
         }
 
         return -1f;
@@ -483,7 +483,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 828)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 828)) * factor);
         }
 
         return -1f;
@@ -506,7 +506,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 832)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 832)) * factor);
         }
 
         return -1f;
@@ -527,7 +527,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 836)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 836)) * factor);
         }
 
         return -1f;
@@ -550,7 +550,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 816)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 816)) * factor);
         }
 
         return -1f;
@@ -572,7 +572,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 820)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 820)) * factor);
         }
 
         return -1f;
@@ -594,7 +594,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 840)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 840)) * factor);
         }
 
         return -1f;
@@ -616,7 +616,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 844)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 844)) * factor);
         }
 
         return -1f;
@@ -1268,7 +1268,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 824)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 824)) * factor);
         }
 
         return -1f;
@@ -1291,7 +1291,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 828)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 828)) * factor);
         }
 
         return -1f;
@@ -1312,7 +1312,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 832)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 832)) * factor);
         }
 
         return -1f;
@@ -1333,7 +1333,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 836)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 836)) * factor);
         }
 
         return -1f;
@@ -1357,7 +1357,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 884)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 884)) * factor);
         }
 
         return -1f;
@@ -1378,7 +1378,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 900)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 900)) * factor);
         }
 
         return -1f;
@@ -1401,7 +1401,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 816)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 816)) * factor);
         }
 
         return -1f;
@@ -1424,7 +1424,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 820)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 820)) * factor);
         }
 
         return -1f;
@@ -1446,7 +1446,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 840)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 840)) * factor);
         }
 
         return -1f;
@@ -1468,7 +1468,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 844)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 844)) * factor);
         }
 
         return -1f;
@@ -1578,7 +1578,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 824)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 824)) * factor);
         }
 
         return -1f;
@@ -1601,7 +1601,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 828)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 828)) * factor);
         }
 
         return -1f;
@@ -1622,7 +1622,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 832)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 832)) * factor);
         }
 
         return -1f;
@@ -1643,7 +1643,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 836)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 836)) * factor);
         }
 
         return -1f;
@@ -1665,7 +1665,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 816)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 816)) * factor);
         }
 
         return -1f;
@@ -1687,7 +1687,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 820)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 820)) * factor);
         }
 
         return -1f;
@@ -1714,7 +1714,7 @@ internal partial class Module1
             factor = 1f;
         }
 
-        return (float)((1.0 - *(float*)((byte*)s + 888)) * (double)factor);
+        return (float)((1.0 - *(float*)((byte*)s + 888)) * factor);
     }
 
     internal unsafe static float GetInflationUpperScore(VentilationScore* s,
@@ -1733,7 +1733,7 @@ internal partial class Module1
             factor = 1f;
         }
 
-        return (float)((1.0 - *(float*)((byte*)s + 884)) * (double)factor);
+        return (float)((1.0 - *(float*)((byte*)s + 884)) * factor);
     }
 
     internal unsafe static float GetVentilationReleaseLowerScore(VentilationScore* s,
@@ -1752,7 +1752,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 840)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 840)) * factor);
         }
 
         return -1f;
@@ -1774,7 +1774,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 844)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 844)) * factor);
         }
 
         return -1f;
@@ -3230,7 +3230,7 @@ internal partial class Module1
             // The block is freed only if the try is left without setting the flag.
             if (!constructed)
             {
-                delete((void*)auxiliary, memory);
+                delete(auxiliary, memory);
             }
         }
 
@@ -3256,7 +3256,7 @@ internal partial class Module1
 
     internal unsafe static void Deallocate(std.ErrorPairAllocator* s, ErrorValuePair_t* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     internal unsafe static std.ErrorPairIterator* ConstructErrorPairIterator(std.ErrorPairIterator* s, ErrorValuePair_t* _Ptr,
@@ -3287,12 +3287,12 @@ internal partial class Module1
 
     internal unsafe static void Deallocate(std.CompressionEventAllocator* s, CompressionEvent_t* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     internal unsafe static void Deallocate(std.AuxContainerAllocator* s, std._Aux_cont* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     internal unsafe static void DestroyVectorRange(std.VentilationEventVector* s, VentilationEvent_t* _First,
@@ -3302,7 +3302,7 @@ internal partial class Module1
 
     internal unsafe static void Deallocate(std.VentilationEventAllocator* s, VentilationEvent_t* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     internal unsafe static void DestroyVectorRange(std.FloatVector* s, float* _First, float* _Last)
@@ -3311,7 +3311,7 @@ internal partial class Module1
 
     internal unsafe static void Deallocate(std.FloatAllocator* s, float* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     internal unsafe static std.bs* ConstructProxy(std.bs* s, std.ErrorPairAllocator* _Al)
@@ -3338,7 +3338,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)auxiliary, memory);
+                delete(auxiliary, memory);
             }
         }
 
@@ -3384,7 +3384,7 @@ internal partial class Module1
             hasContainer = 1;
         }
 
-        if (hasContainer == 0 || ((int)container == *(int*)_Right ? 1 : 0) == 0) _invalid_parameter_noinfo();
+        if (hasContainer == 0 || (int)container != *(int*)_Right) _invalid_parameter_noinfo();
         return *(int*)((byte*)s + 4) - *(int*)((byte*)_Right + 4) >> 3;
     }
 
@@ -3482,8 +3482,7 @@ internal partial class Module1
 
     internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(ErrorValuePair_t** s, ErrorValuePair_t** t)
     {
-        std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     internal unsafe static void DestroyRange(ErrorValuePair_t* _First, ErrorValuePair_t* _Last, std.ErrorPairAllocator* _Al,
@@ -3493,8 +3492,7 @@ internal partial class Module1
 
     internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(CompressionEvent_t** s, CompressionEvent_t** t)
     {
-        std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     internal unsafe static void DestroyRange(CompressionEvent_t* _First, CompressionEvent_t* _Last,
@@ -3504,8 +3502,7 @@ internal partial class Module1
 
     internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(VentilationEvent_t** s, VentilationEvent_t** t)
     {
-        std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     internal unsafe static void DestroyRange(VentilationEvent_t* _First, VentilationEvent_t* _Last,
@@ -3515,8 +3512,7 @@ internal partial class Module1
 
     internal unsafe static std._Scalar_ptr_iterator_tag PointerCategory(float** s, float** t)
     {
-        std._Scalar_ptr_iterator_tag result = default(std._Scalar_ptr_iterator_tag);
-        return result;
+        return default(std._Scalar_ptr_iterator_tag);
     }
 
     internal unsafe static void DestroyRange(float* _First, float* _Last, std.FloatAllocator* _Al, std._Scalar_ptr_iterator_tag tag)
@@ -3525,8 +3521,7 @@ internal partial class Module1
 
     internal unsafe static std._Undefined_move_tag MoveCategory(ErrorValuePair_t** s)
     {
-        std._Undefined_move_tag result = default(std._Undefined_move_tag);
-        return result;
+        return default(std._Undefined_move_tag);
     }
 
     internal unsafe static void DestroyElement(std.CompressionEventAllocator* s, CompressionEvent_t* _Ptr)
@@ -3548,8 +3543,7 @@ internal partial class Module1
 
     internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(std.ErrorPairConstIterator* s, ErrorValuePair_t** t)
     {
-        std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     internal unsafe static ErrorValuePair_t* UncheckedBase(std.ErrorPairIterator* _It)
@@ -3605,7 +3599,7 @@ internal partial class Module1
             hasContainer = 1;
         }
 
-        if (hasContainer == 0 || ((int)container == *(int*)_Right ? 1 : 0) == 0) _invalid_parameter_noinfo();
+        if (hasContainer == 0 || (int)container != *(int*)_Right) _invalid_parameter_noinfo();
         return *(int*)((byte*)s + 4) - *(int*)((byte*)_Right + 4) >> 3;
     }
 
@@ -3616,8 +3610,7 @@ internal partial class Module1
 
     internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(std.ErrorPairIterator* s, ErrorValuePair_t** t)
     {
-        std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     internal unsafe static float GetSigmoidScale(Sigmoid_S_Shape* s)
@@ -3899,10 +3892,10 @@ internal partial class Module1
         DestroyScoringManager(s);
         if ((flags & 1U) != 0U)
         {
-            delete((void*)s);
+            delete(s);
         }
 
-        return (void*)s;
+        return s;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -4275,10 +4268,10 @@ internal partial class Module1
         DestroyFacetNode(s);
         if ((flags & 1U) != 0U)
         {
-            delete((void*)s);
+            delete(s);
         }
 
-        return (void*)s;
+        return s;
     }
 
     /// <summary>
@@ -4316,7 +4309,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)node);
+                delete(node);
             }
         }
 
@@ -4465,7 +4458,7 @@ internal partial class Module1
     internal unsafe static int _initatexit_m()
     {
         int result = 0;
-        if (InitializeLock() == true)
+        if (InitializeLock())
         {
             IntPtr intPtr = Marshal.AllocHGlobal(128);
             __onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
@@ -4484,7 +4477,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal unsafe static int _initatexit_app_domain()
     {
-        if (InitializeLock() == true)
+        if (InitializeLock())
         {
             IntPtr intPtr = Marshal.AllocHGlobal(128);
             __onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());

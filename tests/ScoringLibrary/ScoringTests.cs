@@ -35,13 +35,13 @@ namespace Tests.ScoringLibrary
             Assert.InRange(good.getCompressionScore(), 99f, 100f);
             Assert.InRange(good.getCPRScore(), 99f, 100f);
             Assert.InRange(good.getDepthScore(), 99f, 100f);
-            Assert.Equal(0, good.getWorstErrorEnum());
+            Assert.Equal((int)ErrorTypeEnum.NoError, good.getWorstErrorEnum());
 
             ScoringManagerWrapper shallow = Scored(0, true, 80, 38, 60, 4, 550);
             Assert.True(shallow.getCompressionScore() < 80f);
             Assert.True(shallow.getCPRScore() < good.getCPRScore() - 15f);
             Assert.True(shallow.getDepthScore() < 80f);
-            Assert.Equal(1, shallow.getWorstErrorEnum()); // CompressionTooShallow
+            Assert.Equal((int)ErrorTypeEnum.CompressionTooShallow, shallow.getWorstErrorEnum());
         }
 
         [Fact]
@@ -166,7 +166,7 @@ namespace Tests.ScoringLibrary
             Assert.Equal(95f, compressionOnly.getCPRScore(), 1);
             Assert.Equal(-1f, compressionOnly.getCompressionScore());
             Assert.Equal(-1f, compressionOnly.getVentilationScore());
-            Assert.Equal(7, compressionOnly.getWorstErrorEnum()); // FlowFractionTooLow
+            Assert.Equal((int)ErrorTypeEnum.FlowFractionTooLow, compressionOnly.getWorstErrorEnum());
             Assert.Equal(100f, Scored(0, true, 70, 55, 60, 4, 550).getFlowFractionScore());
 
             // Ventilations alone: the CPR score is the ventilation score, too little volume the error.
@@ -175,7 +175,7 @@ namespace Tests.ScoringLibrary
             Assert.InRange(ventilationScore, 35f, 45f);
             Assert.Equal(-1f, ventilationOnly.getCompressionScore());
             Assert.Equal(-1f, ventilationOnly.getFlowFractionScore());
-            Assert.Equal(10, ventilationOnly.getWorstErrorEnum()); // VentilationVolumeTooLow
+            Assert.Equal((int)ErrorTypeEnum.VentilationVolumeTooLow, ventilationOnly.getWorstErrorEnum());
         }
 
         [Fact]

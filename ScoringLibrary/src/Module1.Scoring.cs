@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using ScoringLibrary;
 
 /// <summary>
-/// The scoring functions that Module1 calls and did not hold, in the same layouts.
+/// The scoring functions the rest of Module1 calls, in the same layouts.
 /// </summary>
 internal partial class Module1
 {

@@ -308,24 +308,24 @@ internal partial class Module1
     /// Vector layout: proxy at 0, begin at 12, end at 16. An iterator stores the proxy and then the
     /// element pointer. Begin above end goes to the invalid-parameter handler.
     /// </summary>
-    internal unsafe static std.ByteIterator* ByteVectorBegin(std.ByteVector* s, std.ByteIterator* t)
+    internal unsafe static std.ByteIterator* ByteVectorBegin(std.ByteVector* s, std.ByteIterator* result)
     {
         byte* first = (byte*)*(int*)((byte*)s + 12);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)first <= (uint)*(int*)((byte*)s + 16))) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)first;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)first;
+        return result;
     }
 
-    internal unsafe static std.ByteIterator* ByteVectorEnd(std.ByteVector* s, std.ByteIterator* t)
+    internal unsafe static std.ByteIterator* ByteVectorEnd(std.ByteVector* s, std.ByteIterator* result)
     {
         byte* last = (byte*)*(int*)((byte*)s + 16);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)*(int*)((byte*)s + 12) <= (uint)last)) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)last;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)last;
+        return result;
     }
 
     internal unsafe static uint ByteVectorSize(std.ByteVector* s)
@@ -702,28 +702,28 @@ internal partial class Module1
         return s;
     }
 
-    internal unsafe static void ApplyDepthSettings(ScoreBase* t, ScoringSettingFull_t* s)
+    internal unsafe static void ApplyDepthSettings(ScoreBase* s, ScoringSettingFull_t* block)
     {
-        *(int*)((byte*)t + 852) = ConstructLowerSetting(t, *(int*)((byte*)t + 852), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 856) = ConstructUpperSetting(t, *(int*)((byte*)t + 856), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)s + 852) = ConstructLowerSetting(s, *(int*)((byte*)s + 852), (ScoringSettingLower_t*)block);
+        *(int*)((byte*)s + 856) = ConstructUpperSetting(s, *(int*)((byte*)s + 856), (ScoringSettingUpper_t*)((byte*)block + 16));
     }
 
-    internal unsafe static void ApplyRateSettings(ScoreBase* t, ScoringSettingFull_t* s)
+    internal unsafe static void ApplyRateSettings(ScoreBase* s, ScoringSettingFull_t* block)
     {
-        *(int*)((byte*)t + 860) = ConstructLowerSetting(t, *(int*)((byte*)t + 860), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 864) = ConstructUpperSetting(t, *(int*)((byte*)t + 864), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)s + 860) = ConstructLowerSetting(s, *(int*)((byte*)s + 860), (ScoringSettingLower_t*)block);
+        *(int*)((byte*)s + 864) = ConstructUpperSetting(s, *(int*)((byte*)s + 864), (ScoringSettingUpper_t*)((byte*)block + 16));
     }
 
-    internal unsafe static void ApplyReleaseSettings(ScoreBase* t, ScoringSettingFull_t* s)
+    internal unsafe static void ApplyReleaseSettings(ScoreBase* s, ScoringSettingFull_t* block)
     {
-        *(int*)((byte*)t + 868) = ConstructLowerSetting(t, *(int*)((byte*)t + 868), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 872) = ConstructUpperSetting(t, *(int*)((byte*)t + 872), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)s + 868) = ConstructLowerSetting(s, *(int*)((byte*)s + 868), (ScoringSettingLower_t*)block);
+        *(int*)((byte*)s + 872) = ConstructUpperSetting(s, *(int*)((byte*)s + 872), (ScoringSettingUpper_t*)((byte*)block + 16));
     }
 
-    internal unsafe static void ApplySetSettings(ScoreBase* t, ScoringSettingFull_t* s)
+    internal unsafe static void ApplySetSettings(ScoreBase* s, ScoringSettingFull_t* block)
     {
-        *(int*)((byte*)t + 876) = ConstructLowerSetting(t, *(int*)((byte*)t + 876), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 880) = ConstructUpperSetting(t, *(int*)((byte*)t + 880), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)s + 876) = ConstructLowerSetting(s, *(int*)((byte*)s + 876), (ScoringSettingLower_t*)block);
+        *(int*)((byte*)s + 880) = ConstructUpperSetting(s, *(int*)((byte*)s + 880), (ScoringSettingUpper_t*)((byte*)block + 16));
     }
 
     /// <summary>
@@ -900,9 +900,9 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static ErrorValuePair_t* ConstructErrorValuePair(ErrorValuePair_t* s, ErrorTypeEnum errorI, float score)
+    internal unsafe static ErrorValuePair_t* ConstructErrorValuePair(ErrorValuePair_t* s, ErrorTypeEnum error, float score)
     {
-        *(int*)s = (int)errorI;
+        *(int*)s = (int)error;
         *(float*)((byte*)s + 4) = score;
         return s;
     }
@@ -3021,24 +3021,24 @@ internal partial class Module1
         return (float*)((int)(_Pos * 4u) + *(int*)((byte*)s + 12));
     }
 
-    internal unsafe static std.ErrorPairIterator* ErrorPairsBegin(std.ErrorPairVector* s, std.ErrorPairIterator* t)
+    internal unsafe static std.ErrorPairIterator* ErrorPairsBegin(std.ErrorPairVector* s, std.ErrorPairIterator* result)
     {
         ErrorValuePair_t* first = (ErrorValuePair_t*)*(int*)((byte*)s + 12);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)first <= (uint)*(int*)((byte*)s + 16))) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)first;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)first;
+        return result;
     }
 
-    internal unsafe static std.ErrorPairIterator* ErrorPairsEnd(std.ErrorPairVector* s, std.ErrorPairIterator* t)
+    internal unsafe static std.ErrorPairIterator* ErrorPairsEnd(std.ErrorPairVector* s, std.ErrorPairIterator* result)
     {
         ErrorValuePair_t* last = (ErrorValuePair_t*)*(int*)((byte*)s + 16);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)*(int*)((byte*)s + 12) <= (uint)last)) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)last;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)last;
+        return result;
     }
 
     /// <summary>
@@ -3138,24 +3138,24 @@ internal partial class Module1
         return (uint)result;
     }
 
-    internal unsafe static std.ErrorPairConstIterator* ErrorPairsBegin(std.ErrorPairVector* s, std.ErrorPairConstIterator* t)
+    internal unsafe static std.ErrorPairConstIterator* ErrorPairsBegin(std.ErrorPairVector* s, std.ErrorPairConstIterator* result)
     {
         ErrorValuePair_t* first = (ErrorValuePair_t*)*(int*)((byte*)s + 12);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)first <= (uint)*(int*)((byte*)s + 16))) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)first;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)first;
+        return result;
     }
 
-    internal unsafe static std.ErrorPairConstIterator* ErrorPairsEnd(std.ErrorPairVector* s, std.ErrorPairConstIterator* t)
+    internal unsafe static std.ErrorPairConstIterator* ErrorPairsEnd(std.ErrorPairVector* s, std.ErrorPairConstIterator* result)
     {
         ErrorValuePair_t* last = (ErrorValuePair_t*)*(int*)((byte*)s + 16);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)*(int*)((byte*)s + 12) <= (uint)last)) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)last;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)last;
+        return result;
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using ScoringLibrary;
 
 /// <summary>
-/// The scoring functions that Module1 calls and did not hold, in the same layouts.
+/// The scoring functions the rest of Module1 calls, in the same layouts.
 /// </summary>
 internal partial class Module1
 {
@@ -24,7 +24,7 @@ internal partial class Module1
     /// Builds, or rebuilds in place, the setting of a lower block: 0 at or below the low limit,
     /// 1 at or above the high one. A disabled block frees the old setting and gives 0.
     /// </summary>
-    internal unsafe static int oz(ScoreBase* s, int setting, ScoringSettingLower_t* block)
+    internal unsafe static int ConstructLowerSetting(ScoreBase* s, int setting, ScoringSettingLower_t* block)
     {
         return ConstructSetting(setting, (byte*)block, true);
     }
@@ -32,7 +32,7 @@ internal partial class Module1
     /// <summary>
     /// The same for an upper block: 1 at or below the low limit, 0 at or above the high one.
     /// </summary>
-    internal unsafe static int pa(ScoreBase* s, int setting, ScoringSettingUpper_t* block)
+    internal unsafe static int ConstructUpperSetting(ScoreBase* s, int setting, ScoringSettingUpper_t* block)
     {
         return ConstructSetting(setting, (byte*)block, false);
     }
@@ -56,24 +56,24 @@ internal partial class Module1
     /// <summary>
     /// Copy-assigns a setting into a 4-byte slot, allocating the slot's setting when it has none.
     /// </summary>
-    internal unsafe static void abm(uint source, ScoringSetting** slot)
+    internal unsafe static void AssignSetting(uint source, ScoringSetting** slot)
     {
         int* target = (int*)slot;
         if (*target == 0) *target = (int)@new(40U);
         *(ScoringSetting*)*target = *(ScoringSetting*)source;
     }
 
-    internal unsafe static void mw(CompressionScore* s, ScoringSettingLower_t flowFraction)
+    internal unsafe static void ApplyFlowFractionSetting(CompressionScore* s, ScoringSettingLower_t flowFraction)
     {
-        *(int*)((byte*)s + 924) = oz((ScoreBase*)s, *(int*)((byte*)s + 924), &flowFraction);
+        *(int*)((byte*)s + 924) = ConstructLowerSetting((ScoreBase*)s, *(int*)((byte*)s + 924), &flowFraction);
     }
 
-    internal unsafe static void my(CompressionScore* s, ScoringSettingFull_t compressionsPerSet)
+    internal unsafe static void ApplyCompressionSetSettings(CompressionScore* s, ScoringSettingFull_t compressionsPerSet)
     {
         ApplySetSettings((ScoreBase*)s, &compressionsPerSet);
     }
 
-    internal unsafe static void abx(VentilationScore* s, ScoringSettingFull_t ventilationsPerSet)
+    internal unsafe static void ApplyVentilationSetSettings(VentilationScore* s, ScoringSettingFull_t ventilationsPerSet)
     {
         ApplySetSettings((ScoreBase*)s, &ventilationsPerSet);
     }
@@ -82,24 +82,24 @@ internal partial class Module1
     /// Compression-only evaluation: all weight on compressions, the compression-only flow fraction
     /// limits, and no per-set settings. RestoreGuidelines undoes it.
     /// </summary>
-    internal unsafe static void tu(ScoringManager* s)
+    internal unsafe static void ApplyCompressionOnlyGuidelines(ScoringManager* s)
     {
         *(float*)s = 1f;
         ScoringSettingLower_t flowFraction;
         FillSettingBlock(&flowFraction, ScoringConstants.FlowFractionCompressionOnlyLow,
             ScoringConstants.FlowFractionCompressionOnlyHigh, ScoringConstants.FlowFractionWeight);
-        mw((CompressionScore*)((byte*)s + 92), flowFraction);
+        ApplyFlowFractionSetting((CompressionScore*)((byte*)s + 92), flowFraction);
         ScoringSettingFull_t none;
         ResetFullSetting(&none);
-        my((CompressionScore*)((byte*)s + 92), none);
-        abx((VentilationScore*)((byte*)s + 1232), none);
+        ApplyCompressionSetSettings((CompressionScore*)((byte*)s + 92), none);
+        ApplyVentilationSetSettings((VentilationScore*)((byte*)s + 1232), none);
     }
 
     /// <summary>
     /// Per-event quality: the leaning depth at 12 of the event (-1 when none) against quality
     /// setting A, or B when A is not set, as a running mean over the depth count.
     /// </summary>
-    internal unsafe static void nh(CompressionScore* s, CompressionEvent_t ce)
+    internal unsafe static void AddCompressionQuality(CompressionScore* s, CompressionEvent_t ce)
     {
         int setting = *(int*)((byte*)s + 916);
         if (setting == 0) setting = *(int*)((byte*)s + 920);
@@ -107,7 +107,7 @@ internal partial class Module1
             *(ushort*)((byte*)s + 4), *(short*)((byte*)&ce + 12));
     }
 
-    internal unsafe static void ng(CompressionScore* s, std.k* bins, float mean, float stdDev)
+    internal unsafe static void AddDepthSummary(CompressionScore* s, std.ByteVector* bins, float mean, float stdDev)
     {
         ushort count = *(ushort*)((byte*)s + 4);
         *(float*)((byte*)s + 824) = BinnedReduction((ScoringSetting*)*(int*)((byte*)s + 852), *(float*)((byte*)s + 824),
@@ -116,7 +116,7 @@ internal partial class Module1
             count, bins, mean, stdDev);
     }
 
-    internal unsafe static void ni(CompressionScore* s, std.k* bins, float mean, float stdDev)
+    internal unsafe static void AddRateSummary(CompressionScore* s, std.ByteVector* bins, float mean, float stdDev)
     {
         ushort count = *(ushort*)((byte*)s + 6);
         *(float*)((byte*)s + 832) = BinnedReduction((ScoringSetting*)*(int*)((byte*)s + 860), *(float*)((byte*)s + 832),
@@ -130,13 +130,13 @@ internal partial class Module1
     /// mean over the bins, bin i of n standing for mean + std * (4 * (i + 0.5) / n - 2), so the
     /// bins span mean +- 2 std. With no percentages the mean alone is scored.
     /// </summary>
-    internal unsafe static float BinnedReduction(ScoringSetting* setting, float oldReduction, ushort count, std.k* bins,
-        float mean, float stdDev)
+    internal unsafe static float BinnedReduction(ScoringSetting* setting, float oldReduction, ushort count,
+        std.ByteVector* bins, float mean, float stdDev)
     {
         if (setting == null || count == 0) return oldReduction;
         float weight = *(float*)((byte*)setting + 4);
-        std.f first;
-        std.f last;
+        std.ByteIterator first;
+        std.ByteIterator last;
         int total = Accumulate(UncheckedBase(ByteVectorBegin(bins, &first)), UncheckedBase(ByteVectorEnd(bins, &last)), 0);
         uint binCount = ByteVectorSize(bins);
         double reduction;
@@ -170,7 +170,7 @@ internal partial class Module1
     /// <summary>
     /// The compression rate score from both rate reductions; -1 without a rate setting or rate.
     /// </summary>
-    internal unsafe static float qu(CompressionScore* s,
+    internal unsafe static float GetCompressionRateScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
         return RateScore((ScoreBase*)s, asPercentage);
@@ -180,10 +180,10 @@ internal partial class Module1
     /// The compression total: 1 less every reduction. Each reduction is at most its weight and
     /// the weights add up to 1. The transition reduction at 900 is scored on its own.
     /// </summary>
-    internal unsafe static float rc(CompressionScore* s,
+    internal unsafe static float GetCompressionOverallScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         double reductions = 0.0;
         for (int offset = 816; offset <= 844; offset += 4)
         {
@@ -198,7 +198,7 @@ internal partial class Module1
     /// <summary>
     /// The ventilation rate score from both rate reductions; -1 without a rate setting or rate.
     /// </summary>
-    internal unsafe static float ry(VentilationScore* s,
+    internal unsafe static float GetVentilationRateScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
         return RateScore((ScoreBase*)s, asPercentage);
@@ -207,10 +207,10 @@ internal partial class Module1
     /// <summary>
     /// The volume score from both volume reductions, gated like GetVolumeLowerScore.
     /// </summary>
-    internal unsafe static float sh(VentilationScore* s,
+    internal unsafe static float GetVolumeScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 852) == 0 && *(int*)((byte*)s + 856) == 0) return -1f;
         if (*(ushort*)((byte*)s + 4) == 0) return 0f;
         float factor = asPercentage ? 100f : 1f;
@@ -220,10 +220,10 @@ internal partial class Module1
     /// <summary>
     /// The ventilation total: 1 less every reduction, the two inflation ones included.
     /// </summary>
-    internal unsafe static float se(VentilationScore* s,
+    internal unsafe static float GetVentilationOverallScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
         double reductions = 0.0;
         for (int offset = 816; offset <= 844; offset += 4)
         {
@@ -235,20 +235,20 @@ internal partial class Module1
         return (float)((1.0 - reductions) * factor);
     }
 
-    internal unsafe static float tr(ScoringManager* s)
+    internal unsafe static float GetCompressionOverallRaw(ScoringManager* s)
     {
-        return rc((CompressionScore*)((byte*)s + 92), true);
+        return GetCompressionOverallScore((CompressionScore*)((byte*)s + 92), true);
     }
 
-    internal unsafe static float tq(ScoringManager* s)
+    internal unsafe static float GetVentilationOverallRaw(ScoringManager* s)
     {
-        return se((VentilationScore*)((byte*)s + 1232), true);
+        return GetVentilationOverallScore((VentilationScore*)((byte*)s + 1232), true);
     }
 
     /// <summary>
     /// Frees every setting the two scores hold and clears their slots.
     /// </summary>
-    internal unsafe static void tb(ScoringManager* s)
+    internal unsafe static void DestroyScoringManager(ScoringManager* s)
     {
         int[] compressionSlots = { 852, 856, 860, 864, 868, 872, 876, 880, 916, 920, 924, 928, 932 };
         int[] ventilationSlots = { 852, 856, 860, 864, 868, 872, 876, 880, 892, 896 };
@@ -265,14 +265,14 @@ internal partial class Module1
         }
     }
 
-    internal static void xr()
+    internal static void ThrowVectorTooLong()
     {
         throw new InvalidOperationException("vector<T> too long");
     }
 
-    internal unsafe static ErrorValuePair_t* xw(std.bl* s, uint count)
+    internal unsafe static ErrorValuePair_t* Allocate(std.ErrorPairAllocator* s, uint count)
     {
-        if (count > AllocatorMaxSize(s)) xr();
+        if (count > AllocatorMaxSize(s)) ThrowVectorTooLong();
         return (ErrorValuePair_t*)@new(count * 8U);
     }
 
@@ -280,7 +280,7 @@ internal partial class Module1
     /// Moves an error-pair iterator by off pairs. Its proxy points back at the vector, and the
     /// result must stay from begin up to and including end.
     /// </summary>
-    internal unsafe static std.bc* yk(std.bc* s, int off)
+    internal unsafe static std.ErrorPairConstIterator* AdvanceIterator(std.ErrorPairConstIterator* s, int off)
     {
         int proxy = *(int*)s;
         if (proxy == 0) _invalid_parameter_noinfo();
@@ -295,23 +295,24 @@ internal partial class Module1
     /// Inserts the pairs first..last before where, growing the block by half when it is full.
     /// The range is copied aside first because it may lie in this vector.
     /// </summary>
-    internal unsafe static void zh(std.bh* s, std.bc _Where, std.bb _First, std.bb _Last, std.forward_iterator_tag tag)
+    internal unsafe static void InsertErrorPairs(std.ErrorPairVector* s, std.ErrorPairConstIterator _Where,
+        std.ErrorPairIterator _First, std.ErrorPairIterator _Last, std.forward_iterator_tag tag)
     {
         ErrorValuePair_t* first = IteratorPointer(&_First);
         uint count = (uint)(IteratorPointer(&_Last) - first);
         if (count == 0U) return;
         uint size = ErrorPairCount(s);
-        if (ErrorPairMaxSize(s) - size < count) xr();
-        std.bl* allocator = (std.bl*)((byte*)s + 8);
+        if (ErrorPairMaxSize(s) - size < count) ThrowVectorTooLong();
+        std.ErrorPairAllocator* allocator = (std.ErrorPairAllocator*)((byte*)s + 8);
         ErrorValuePair_t* begin = (ErrorValuePair_t*)*(int*)((byte*)s + 12);
         uint position = begin == null ? 0U : (uint)(IteratorPointer(&_Where) - begin);
-        ErrorValuePair_t* inserted = xw(allocator, count);
+        ErrorValuePair_t* inserted = Allocate(allocator, count);
         Buffer.MemoryCopy(first, inserted, count * 8L, count * 8L);
         uint capacity = ErrorPairCapacity(s);
         if (size + count > capacity)
         {
             capacity = Math.Max(size + count, capacity + capacity / 2);
-            ErrorValuePair_t* pairs = xw(allocator, capacity);
+            ErrorValuePair_t* pairs = Allocate(allocator, capacity);
             if (begin != null)
             {
                 Buffer.MemoryCopy(begin, pairs, position * 8L, position * 8L);

@@ -18,22 +18,22 @@ internal partial class Module1
     internal static int exitCallbackRun;
 
     [FixedAddressValueType]
-    internal static b.Progress.State nativeInitState;
+    internal static CrtImplementationDetails.Progress.State nativeInitState;
 
     [FixedAddressValueType]
     internal static bool domainEntered;
 
     [FixedAddressValueType]
-    internal static b.Progress.State vtableInitState;
+    internal static CrtImplementationDetails.Progress.State vtableInitState;
 
     [FixedAddressValueType]
     internal static int moduleInitialized;
 
     [FixedAddressValueType]
-    internal static b.Progress.State appDomainInitState;
+    internal static CrtImplementationDetails.Progress.State appDomainInitState;
 
     [FixedAddressValueType]
-    internal static b.Progress.State processInitState;
+    internal static CrtImplementationDetails.Progress.State processInitState;
 
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
@@ -137,7 +137,7 @@ internal partial class Module1
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
         // With algorithm 6 and no depth events the result is -1, not scored, rather than 0.
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         // -1 when neither quality setting was applied.
         if (*(int*)((byte*)s + 916) == 0 && *(int*)((byte*)s + 920) == 0) return -1f;
         if (*(ushort*)((byte*)s + 4) == 0) return 0f;
@@ -151,7 +151,7 @@ internal partial class Module1
             factor = 1f;
         }
 
-        return (float)((1.0 - *(float*)((byte*)s + 892)) * (double)factor);
+        return (float)((1.0 - *(float*)((byte*)s + 892)) * factor);
     }
 
     internal unsafe static float GetHandPositionScore(CompressionScore* s,
@@ -171,7 +171,7 @@ internal partial class Module1
             factor = 1f;
         }
 
-        return (float)((1.0 - *(float*)((byte*)s + 896)) * (double)factor);
+        return (float)((1.0 - *(float*)((byte*)s + 896)) * factor);
     }
 
     internal unsafe static void ApplyDepthGuideline(CompressionScore* s, ScoringCompressionGuideline_t* gl)
@@ -187,12 +187,14 @@ internal partial class Module1
     {
         if (*(byte*)((byte*)gl + 44) != 0)
         {
-            *(int*)((byte*)s + 916) = pa((ScoreBase*)s, *(int*)((byte*)s + 916), (ScoringSettingUpper_t*)((byte*)gl + 32));
+            *(int*)((byte*)s + 916) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 916),
+                (ScoringSettingUpper_t*)((byte*)gl + 32));
             return;
         }
 
         if (*(byte*)((byte*)gl + 60) == 0) return;
-        *(int*)((byte*)s + 920) = pa((ScoreBase*)s, *(int*)((byte*)s + 920), (ScoringSettingUpper_t*)((byte*)gl + 48));
+        *(int*)((byte*)s + 920) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 920),
+            (ScoringSettingUpper_t*)((byte*)gl + 48));
     }
 
     internal unsafe static void ApplyRateGuideline(CompressionScore* s, ScoringCompressionGuideline_t* gl)
@@ -207,7 +209,8 @@ internal partial class Module1
 
     internal unsafe static void ApplyHandPositionGuideline(CompressionScore* s, ScoringCompressionGuideline_t* gl)
     {
-        *(int*)((byte*)s + 932) = oz((ScoreBase*)s, *(int*)((byte*)s + 932), (ScoringSettingLower_t*)((byte*)gl + 192));
+        *(int*)((byte*)s + 932) = ConstructLowerSetting((ScoreBase*)s, *(int*)((byte*)s + 932),
+            (ScoringSettingLower_t*)((byte*)gl + 192));
     }
 
     /// <summary>
@@ -305,27 +308,27 @@ internal partial class Module1
     /// Vector layout: proxy at 0, begin at 12, end at 16. An iterator stores the proxy and then the
     /// element pointer. Begin above end goes to the invalid-parameter handler.
     /// </summary>
-    internal unsafe static std.f* ByteVectorBegin(std.k* s, std.f* t)
+    internal unsafe static std.ByteIterator* ByteVectorBegin(std.ByteVector* s, std.ByteIterator* result)
     {
         byte* first = (byte*)*(int*)((byte*)s + 12);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)first <= (uint)*(int*)((byte*)s + 16))) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)first;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)first;
+        return result;
     }
 
-    internal unsafe static std.f* ByteVectorEnd(std.k* s, std.f* t)
+    internal unsafe static std.ByteIterator* ByteVectorEnd(std.ByteVector* s, std.ByteIterator* result)
     {
         byte* last = (byte*)*(int*)((byte*)s + 16);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)*(int*)((byte*)s + 12) <= (uint)last)) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)last;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)last;
+        return result;
     }
 
-    internal unsafe static uint ByteVectorSize(std.k* s)
+    internal unsafe static uint ByteVectorSize(std.ByteVector* s)
     {
         return unchecked((uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12)));
     }
@@ -333,7 +336,7 @@ internal partial class Module1
     /// <summary>
     /// Positions at or past the size go to the invalid-parameter handler.
     /// </summary>
-    internal unsafe static byte* ByteVectorAt(std.k* s, uint _Pos)
+    internal unsafe static byte* ByteVectorAt(std.ByteVector* s, uint _Pos)
     {
         if (_Pos >= unchecked((uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12))))
         {
@@ -347,7 +350,8 @@ internal partial class Module1
     /// The pointer must lie from begin up to and including end, so a one-past-the-end iterator is
     /// allowed.
     /// </summary>
-    internal unsafe static std.f* ConstructByteIterator(std.f* s, byte* _Ptr, std._Container_base_aux* _Pvector)
+    internal unsafe static std.ByteIterator* ConstructByteIterator(std.ByteIterator* s, byte* _Ptr,
+        std._Container_base_aux* _Pvector)
     {
         *(int*)s = 0;
         if (_Pvector == null || (uint)*(int*)((byte*)_Pvector + 12) > (uint)_Ptr ||
@@ -379,7 +383,7 @@ internal partial class Module1
     internal unsafe static float* MinFloat(float* _Left, float* _Right)
     {
         float* result;
-        if (*_Right < (double)*_Left)
+        if (*_Right < *_Left)
         {
             result = _Right;
         }
@@ -397,7 +401,7 @@ internal partial class Module1
     internal unsafe static float* MaxFloat(float* _Left, float* _Right)
     {
         float* result;
-        if (*_Left < (double)*_Right)
+        if (*_Left < *_Right)
         {
             result = _Right;
         }
@@ -409,7 +413,7 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static byte* UncheckedBase(std.f* _It)
+    internal unsafe static byte* UncheckedBase(std.ByteIterator* _It)
     {
         return (byte*)*(int*)((byte*)_It + 4);
     }
@@ -431,12 +435,12 @@ internal partial class Module1
         return _Val;
     }
 
-    internal unsafe static byte* UncheckedBase(std.f* _It, std._Different_checked_iterator_base_type_tag tag)
+    internal unsafe static byte* UncheckedBase(std.ByteIterator* _It, std._Different_checked_iterator_base_type_tag tag)
     {
         return (byte*)*(int*)((byte*)_It + 4);
     }
 
-    internal unsafe static byte* IteratorPointer(std.f* s)
+    internal unsafe static byte* IteratorPointer(std.ByteIterator* s)
     {
         return (byte*)*(int*)((byte*)s + 4);
     }
@@ -457,7 +461,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 824)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 824)) * factor);
         }
 
         return -1f;
@@ -479,7 +483,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 828)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 828)) * factor);
         }
 
         return -1f;
@@ -502,7 +506,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 832)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 832)) * factor);
         }
 
         return -1f;
@@ -523,7 +527,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 836)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 836)) * factor);
         }
 
         return -1f;
@@ -546,7 +550,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 816)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 816)) * factor);
         }
 
         return -1f;
@@ -568,7 +572,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 820)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 820)) * factor);
         }
 
         return -1f;
@@ -590,7 +594,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 840)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 840)) * factor);
         }
 
         return -1f;
@@ -612,7 +616,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 844)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 844)) * factor);
         }
 
         return -1f;
@@ -624,9 +628,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Copies scalar state and, for each non-null setting pointer in rhs, passes it to abm with
-    /// this object's slot. Where rhs has no setting, this object's pointer is left unchanged, not
-    /// cleared. The ring buffers at 16..815 are not copied.
+    /// Copies scalar state and, for each non-null setting pointer in rhs, passes it to AssignSetting
+    /// with this object's slot. Where rhs has no setting, this object's pointer is left unchanged,
+    /// not cleared. The ring buffers at 16..815 are not copied.
     /// </summary>
     internal unsafe static ScoreBase* AssignScoreBase(ScoreBase* s, ScoreBase* rhs)
     {
@@ -649,77 +653,77 @@ internal partial class Module1
             uint depthLower = (uint)*(int*)((byte*)rhs + 852);
             if (depthLower != 0U)
             {
-                abm(depthLower, (ScoringSetting**)((byte*)s + 852));
+                AssignSetting(depthLower, (ScoringSetting**)((byte*)s + 852));
             }
 
             uint depthUpper = (uint)*(int*)((byte*)rhs + 856);
             if (depthUpper != 0U)
             {
-                abm(depthUpper, (ScoringSetting**)((byte*)s + 856));
+                AssignSetting(depthUpper, (ScoringSetting**)((byte*)s + 856));
             }
 
             uint rateLower = (uint)*(int*)((byte*)rhs + 860);
             if (rateLower != 0U)
             {
-                abm(rateLower, (ScoringSetting**)((byte*)s + 860));
+                AssignSetting(rateLower, (ScoringSetting**)((byte*)s + 860));
             }
 
             uint rateUpper = (uint)*(int*)((byte*)rhs + 864);
             if (rateUpper != 0U)
             {
-                abm(rateUpper, (ScoringSetting**)((byte*)s + 864));
+                AssignSetting(rateUpper, (ScoringSetting**)((byte*)s + 864));
             }
 
             uint releaseLower = (uint)*(int*)((byte*)rhs + 868);
             if (releaseLower != 0U)
             {
-                abm(releaseLower, (ScoringSetting**)((byte*)s + 868));
+                AssignSetting(releaseLower, (ScoringSetting**)((byte*)s + 868));
             }
 
             uint releaseUpper = (uint)*(int*)((byte*)rhs + 872);
             if (releaseUpper != 0U)
             {
-                abm(releaseUpper, (ScoringSetting**)((byte*)s + 872));
+                AssignSetting(releaseUpper, (ScoringSetting**)((byte*)s + 872));
             }
 
             uint setLower = (uint)*(int*)((byte*)rhs + 876);
             if (setLower != 0U)
             {
-                abm(setLower, (ScoringSetting**)((byte*)s + 876));
+                AssignSetting(setLower, (ScoringSetting**)((byte*)s + 876));
             }
 
             uint setUpper = (uint)*(int*)((byte*)rhs + 880);
             if (setUpper != 0U)
             {
-                abm(setUpper, (ScoringSetting**)((byte*)s + 880));
+                AssignSetting(setUpper, (ScoringSetting**)((byte*)s + 880));
             }
         }
 
         return s;
     }
 
-    internal unsafe static void ApplyDepthSettings(ScoreBase* t, ScoringSettingFull_t* s)
+    internal unsafe static void ApplyDepthSettings(ScoreBase* s, ScoringSettingFull_t* block)
     {
-        *(int*)((byte*)t + 852) = oz(t, *(int*)((byte*)t + 852), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 856) = pa(t, *(int*)((byte*)t + 856), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)s + 852) = ConstructLowerSetting(s, *(int*)((byte*)s + 852), (ScoringSettingLower_t*)block);
+        *(int*)((byte*)s + 856) = ConstructUpperSetting(s, *(int*)((byte*)s + 856), (ScoringSettingUpper_t*)((byte*)block + 16));
     }
 
-    internal unsafe static void ApplyRateSettings(ScoreBase* t, ScoringSettingFull_t* s)
+    internal unsafe static void ApplyRateSettings(ScoreBase* s, ScoringSettingFull_t* block)
     {
-        *(int*)((byte*)t + 860) = oz(t, *(int*)((byte*)t + 860), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 864) = pa(t, *(int*)((byte*)t + 864), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)s + 860) = ConstructLowerSetting(s, *(int*)((byte*)s + 860), (ScoringSettingLower_t*)block);
+        *(int*)((byte*)s + 864) = ConstructUpperSetting(s, *(int*)((byte*)s + 864), (ScoringSettingUpper_t*)((byte*)block + 16));
     }
 
-    internal unsafe static void ApplyReleaseSettings(ScoreBase* t, ScoringSettingFull_t* s)
+    internal unsafe static void ApplyReleaseSettings(ScoreBase* s, ScoringSettingFull_t* block)
     {
-        *(int*)((byte*)t + 868) = oz(t, *(int*)((byte*)t + 868), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 872) = pa(t, *(int*)((byte*)t + 872), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)s + 868) = ConstructLowerSetting(s, *(int*)((byte*)s + 868), (ScoringSettingLower_t*)block);
+        *(int*)((byte*)s + 872) = ConstructUpperSetting(s, *(int*)((byte*)s + 872), (ScoringSettingUpper_t*)((byte*)block + 16));
     }
 
-    internal unsafe static void ApplySetSettings(ScoreBase* t, ScoringSettingFull_t* s)
+    internal unsafe static void ApplySetSettings(ScoreBase* s, ScoringSettingFull_t* block)
     {
-        *(int*)((byte*)t + 876) = oz(t, *(int*)((byte*)t + 876), (ScoringSettingLower_t*)s);
-        *(int*)((byte*)t + 880) = pa(t, *(int*)((byte*)t + 880), (ScoringSettingUpper_t*)((byte*)s + 16));
+        *(int*)((byte*)s + 876) = ConstructLowerSetting(s, *(int*)((byte*)s + 876), (ScoringSettingLower_t*)block);
+        *(int*)((byte*)s + 880) = ConstructUpperSetting(s, *(int*)((byte*)s + 880), (ScoringSettingUpper_t*)((byte*)block + 16));
     }
 
     /// <summary>
@@ -896,9 +900,9 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static ErrorValuePair_t* ConstructErrorValuePair(ErrorValuePair_t* s, ErrorTypeEnum errorI, float score)
+    internal unsafe static ErrorValuePair_t* ConstructErrorValuePair(ErrorValuePair_t* s, ErrorTypeEnum error, float score)
     {
-        *(int*)s = (int)errorI;
+        *(int*)s = (int)error;
         *(float*)((byte*)s + 4) = score;
         return s;
     }
@@ -969,7 +973,7 @@ internal partial class Module1
 
     internal unsafe static sbyte* LogicErrorWhat(std.logic_error* s)
     {
-        return afg((std.j*)((byte*)s + 12));
+        return GetStringChars((std.basic_string*)((byte*)s + 12));
     }
 
     /// <summary>
@@ -1250,7 +1254,7 @@ internal partial class Module1
     internal unsafe static float GetCompressionDepthLowerScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 852) != 0)
         {
             if (*(ushort*)((byte*)s + 4) == 0) return 0f;
@@ -1264,7 +1268,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 824)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 824)) * factor);
         }
 
         return -1f;
@@ -1273,7 +1277,7 @@ internal partial class Module1
     internal unsafe static float GetCompressionDepthUpperScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 856) != 0)
         {
             if (*(ushort*)((byte*)s + 4) == 0) return 0f;
@@ -1287,7 +1291,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 828)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 828)) * factor);
         }
 
         return -1f;
@@ -1308,7 +1312,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 832)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 832)) * factor);
         }
 
         return -1f;
@@ -1329,7 +1333,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 836)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 836)) * factor);
         }
 
         return -1f;
@@ -1338,7 +1342,7 @@ internal partial class Module1
     internal unsafe static float GetFlowFractionScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 924) != 0)
         {
             // 0 when the setting exists but no flow fraction has been added yet.
@@ -1353,7 +1357,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 884)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 884)) * factor);
         }
 
         return -1f;
@@ -1374,7 +1378,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 900)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 900)) * factor);
         }
 
         return -1f;
@@ -1383,7 +1387,7 @@ internal partial class Module1
     internal unsafe static float GetCompressionSetLowerScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 876) != 0)
         {
             if (*(ushort*)((byte*)s + 10) == 0) return -1f;
@@ -1397,7 +1401,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 816)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 816)) * factor);
         }
 
         return -1f;
@@ -1406,7 +1410,7 @@ internal partial class Module1
     internal unsafe static float GetCompressionSetUpperScore(CompressionScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 880) != 0)
         {
             if (*(ushort*)((byte*)s + 10) == 0) return -1f;
@@ -1420,7 +1424,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 820)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 820)) * factor);
         }
 
         return -1f;
@@ -1442,7 +1446,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 840)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 840)) * factor);
         }
 
         return -1f;
@@ -1464,7 +1468,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 844)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 844)) * factor);
         }
 
         return -1f;
@@ -1472,43 +1476,43 @@ internal partial class Module1
 
     internal unsafe static float GetQualityReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 892) * 100.0);
     }
 
     internal unsafe static float GetCompressionDepthLowerReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 824) * 100.0);
     }
 
     internal unsafe static float GetCompressionDepthUpperReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 828) * 100.0);
     }
 
     internal unsafe static float GetCompressionRateLowerReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 832) * 100.0);
     }
 
     internal unsafe static float GetCompressionRateUpperReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 836) * 100.0);
     }
 
     internal unsafe static float GetHandPositionReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 896) * 100.0);
     }
 
     internal unsafe static float GetFlowFractionReductionPercent(CompressionScore* s)
     {
-        if (*(int*)((byte*)s + 12) == 6 && *(ushort*)((byte*)s + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 884) * 100.0);
     }
 
@@ -1560,7 +1564,7 @@ internal partial class Module1
     internal unsafe static float GetVolumeLowerScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 852) != 0)
         {
             if (*(ushort*)((byte*)s + 4) == 0) return 0f;
@@ -1574,7 +1578,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 824)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 824)) * factor);
         }
 
         return -1f;
@@ -1583,7 +1587,7 @@ internal partial class Module1
     internal unsafe static float GetVolumeUpperScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0) return -1f;
         if (*(int*)((byte*)s + 856) != 0)
         {
             if (*(ushort*)((byte*)s + 4) == 0) return 0f;
@@ -1597,7 +1601,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 828)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 828)) * factor);
         }
 
         return -1f;
@@ -1618,7 +1622,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 832)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 832)) * factor);
         }
 
         return -1f;
@@ -1639,7 +1643,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 836)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 836)) * factor);
         }
 
         return -1f;
@@ -1661,7 +1665,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 816)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 816)) * factor);
         }
 
         return -1f;
@@ -1683,7 +1687,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 820)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 820)) * factor);
         }
 
         return -1f;
@@ -1697,7 +1701,8 @@ internal partial class Module1
     internal unsafe static float GetInflationLowerScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0 || *(int*)((byte*)s + 896) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0 ||
+            *(int*)((byte*)s + 896) == 0) return -1f;
         if (*(ushort*)((byte*)s + 900) == 0) return 0f;
         float factor;
         if (asPercentage)
@@ -1709,13 +1714,14 @@ internal partial class Module1
             factor = 1f;
         }
 
-        return (float)((1.0 - *(float*)((byte*)s + 888)) * (double)factor);
+        return (float)((1.0 - *(float*)((byte*)s + 888)) * factor);
     }
 
     internal unsafe static float GetInflationUpperScore(VentilationScore* s,
         [MarshalAs(UnmanagedType.U1)] bool asPercentage)
     {
-        if (6 == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0 || *(int*)((byte*)s + 896) == 0) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 12) && *(ushort*)((byte*)s + 4) == 0 ||
+            *(int*)((byte*)s + 896) == 0) return -1f;
         if (*(ushort*)((byte*)s + 900) == 0) return 0f;
         float factor;
         if (asPercentage)
@@ -1727,7 +1733,7 @@ internal partial class Module1
             factor = 1f;
         }
 
-        return (float)((1.0 - *(float*)((byte*)s + 884)) * (double)factor);
+        return (float)((1.0 - *(float*)((byte*)s + 884)) * factor);
     }
 
     internal unsafe static float GetVentilationReleaseLowerScore(VentilationScore* s,
@@ -1746,7 +1752,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 840)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 840)) * factor);
         }
 
         return -1f;
@@ -1768,7 +1774,7 @@ internal partial class Module1
                 factor = 1f;
             }
 
-            return (float)((1.0 - *(float*)((byte*)s + 844)) * (double)factor);
+            return (float)((1.0 - *(float*)((byte*)s + 844)) * factor);
         }
 
         return -1f;
@@ -1844,7 +1850,8 @@ internal partial class Module1
         // Algorithm 6, no ventilation volume count, some compression depth count, and either the
         // byte at 7 set or no sets recorded (the byte at 1004, field 912 of the compression
         // score).
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 1236) == 0 && *(ushort*)((byte*)s + 96) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 1236) == 0 &&
+            *(ushort*)((byte*)s + 96) > 0U)
         {
             if (*(byte*)((byte*)s + 7) != 0 || *(byte*)((byte*)s + 1004) == 0)
             {
@@ -1859,7 +1866,8 @@ internal partial class Module1
     {
         int ventilationOnly;
         // Algorithm 6, no compression depth count, and some ventilation volume count.
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+            *(ushort*)((byte*)s + 1236) > 0U)
         {
             ventilationOnly = 1;
         }
@@ -1891,7 +1899,7 @@ internal partial class Module1
         CompressionScore* compression = (CompressionScore*)((byte*)s + 92);
         *(short*)((byte*)compression + 4) = (short)(*(ushort*)((byte*)compression + 4) + 1);
         AddCompressionDepth(compression, *(float*)ce);
-        nh(compression, *ce);
+        AddCompressionQuality(compression, *ce);
         // The rate at 8 is counted only when it is 0 or more. ResetCompressionEvent sets it to -1,
         // so an event with no rate leaves the rate count and averages alone.
         if (*(float*)((byte*)ce + 8) >= 0f)
@@ -2000,15 +2008,16 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void RefreshFlowFraction(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 1236) == 0 && *(ushort*)((byte*)s + 96) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 1236) == 0 &&
+            *(ushort*)((byte*)s + 96) > 0U)
         {
             if (*(byte*)((byte*)s + 7) != 0 || *(byte*)((byte*)s + 1004) == 0)
             {
-                // The weighting at 0 is read before tu runs because RestoreGuidelines writes it
-                // back afterward. The flow fraction is re-scored between the two, while tu's
-                // changes are in effect.
+                // The weighting at 0 is read before ApplyCompressionOnlyGuidelines runs because
+                // RestoreGuidelines writes it back afterward. The flow fraction is re-scored between
+                // the two, while the compression-only guidelines are in effect.
                 float oldWeighting = *(float*)s;
-                tu(s);
+                ApplyCompressionOnlyGuidelines(s);
                 RecalculateFlowFraction((CompressionScore*)((byte*)s + 92));
                 RestoreGuidelines(s, oldWeighting);
                 return;
@@ -2021,22 +2030,23 @@ internal partial class Module1
     /// <summary>
     /// Re-applies the guideline blocks held at 12 and 28 to the compression score and the block at
     /// 60 to the ventilation score, and puts back the weighting. It must run after any
-    /// recalculation that relies on tu's state.
+    /// recalculation that relies on the state ApplyCompressionOnlyGuidelines leaves.
     /// </summary>
     internal unsafe static void RestoreGuidelines(ScoringManager* s, float old_weighting)
     {
         CompressionScore* compression = (CompressionScore*)((byte*)s + 92);
-        mw(compression, *(ScoringSettingLower_t*)((byte*)s + 12));
-        my(compression, *(ScoringSettingFull_t*)((byte*)s + 28));
+        ApplyFlowFractionSetting(compression, *(ScoringSettingLower_t*)((byte*)s + 12));
+        ApplyCompressionSetSettings(compression, *(ScoringSettingFull_t*)((byte*)s + 28));
         *(float*)s = old_weighting;
-        abx((VentilationScore*)((byte*)s + 1232), *(ScoringSettingFull_t*)((byte*)s + 60));
+        ApplyVentilationSetSettings((VentilationScore*)((byte*)s + 1232), *(ScoringSettingFull_t*)((byte*)s + 60));
     }
 
     internal unsafe static float GetFlowFractionResult(ScoringManager* s)
     {
         float result;
         int ventilationOnly;
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+            *(ushort*)((byte*)s + 1236) > 0U)
         {
             ventilationOnly = 1;
         }
@@ -2052,7 +2062,7 @@ internal partial class Module1
         else
         {
             RefreshFlowFraction(s);
-            if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+            if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
             {
                 result = -1f;
             }
@@ -2074,8 +2084,8 @@ internal partial class Module1
         }
 
         if (*(byte*)((byte*)s + 4) == 0) return result;
-        // Under the rounding flag, a result just under 100 shows as 99 whatever the value tr
-        // returns.
+        // Under the rounding flag, a result just under 100 shows as 99 whatever the value
+        // GetCompressionOverallRaw returns.
         if (result > 99f && result < 100.0) return 99f;
         float rounded;
         if (result < 0f)
@@ -2122,7 +2132,7 @@ internal partial class Module1
         if (*(byte*)((byte*)s + 4) != 0)
         {
             float value;
-            if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+            if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
             {
                 value = 0f;
             }
@@ -2137,14 +2147,15 @@ internal partial class Module1
             return (float)Math.Floor(value + 0.5);
         }
 
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0) return 0f;
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased &&
+            *(ushort*)((byte*)s + 92 + 4) == 0) return 0f;
         return (float)(*(float*)((byte*)s + 92 + 884) * 100.0);
     }
 
     internal unsafe static float GetDepthLowerPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2159,7 +2170,7 @@ internal partial class Module1
     internal unsafe static float GetDepthUpperPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2174,7 +2185,7 @@ internal partial class Module1
     internal unsafe static float GetRateLowerPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2189,7 +2200,7 @@ internal partial class Module1
     internal unsafe static float GetRateUpperPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2204,7 +2215,7 @@ internal partial class Module1
     internal unsafe static float GetHandPositionPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2219,7 +2230,7 @@ internal partial class Module1
     /// <summary>
     /// Offset 2064 is field 832 of the ventilation score, the lower rate reduction.
     /// </summary>
-    internal unsafe static float GetVentilationPercent5(ScoringManager* s)
+    internal unsafe static float GetVentilationRateLowerPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2064) * 100.0);
         return RoundVentilationReduction(s, value);
@@ -2228,7 +2239,7 @@ internal partial class Module1
     /// <summary>
     /// Offset 2068 is field 836 of the ventilation score, the upper rate reduction.
     /// </summary>
-    internal unsafe static float GetVentilationPercent6(ScoringManager* s)
+    internal unsafe static float GetVentilationRateUpperPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2068) * 100.0);
         return RoundVentilationReduction(s, value);
@@ -2237,7 +2248,7 @@ internal partial class Module1
     /// <summary>
     /// Offset 2056 is field 824 of the ventilation score at 1232, the lower volume reduction.
     /// </summary>
-    internal unsafe static float GetVentilationPercent3(ScoringManager* s)
+    internal unsafe static float GetVolumeLowerPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2056) * 100.0);
         return RoundVentilationReduction(s, value);
@@ -2246,7 +2257,7 @@ internal partial class Module1
     /// <summary>
     /// Offset 2060 is field 828 of the ventilation score, the upper volume reduction.
     /// </summary>
-    internal unsafe static float GetVentilationPercent4(ScoringManager* s)
+    internal unsafe static float GetVolumeUpperPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2060) * 100.0);
         return RoundVentilationReduction(s, value);
@@ -2256,9 +2267,10 @@ internal partial class Module1
     /// Offset 908 of the manager is field 816 of the compression score at 92, the lower set
     /// reduction. It is forced to 0 under the compression-only condition.
     /// </summary>
-    internal unsafe static float GetCompressionExtraPercent1(ScoringManager* s)
+    internal unsafe static float GetCompressionSetLowerPercent(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 1236) == 0 && *(ushort*)((byte*)s + 96) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 1236) == 0 &&
+            *(ushort*)((byte*)s + 96) > 0U)
         {
             if (*(byte*)((byte*)s + 7) != 0 || *(byte*)((byte*)s + 1004) == 0) return 0f;
         }
@@ -2271,9 +2283,10 @@ internal partial class Module1
     /// Offset 912 is field 820 of the compression score, the upper set reduction. The same
     /// compression-only gating applies.
     /// </summary>
-    internal unsafe static float GetCompressionExtraPercent2(ScoringManager* s)
+    internal unsafe static float GetCompressionSetUpperPercent(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 1236) == 0 && *(ushort*)((byte*)s + 96) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 1236) == 0 &&
+            *(ushort*)((byte*)s + 96) > 0U)
         {
             if (*(byte*)((byte*)s + 7) != 0 || *(byte*)((byte*)s + 1004) == 0) return 0f;
         }
@@ -2285,7 +2298,7 @@ internal partial class Module1
     internal unsafe static float GetQualityPercent(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = 0f;
         }
@@ -2299,13 +2312,13 @@ internal partial class Module1
 
     internal unsafe static float GetRateResult(ScoringManager* s)
     {
-        return RoundCompressionScore(s, qu((CompressionScore*)((byte*)s + 92), true));
+        return RoundCompressionScore(s, GetCompressionRateScore((CompressionScore*)((byte*)s + 92), true));
     }
 
     internal unsafe static float GetDepthLowerResult(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = -1f;
         }
@@ -2331,7 +2344,7 @@ internal partial class Module1
     internal unsafe static float GetDepthUpperResult(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
         {
             value = -1f;
         }
@@ -2453,7 +2466,8 @@ internal partial class Module1
     internal unsafe static float GetVentilationRateLowerResult(ScoringManager* s)
     {
         // -1 when the algorithm is 6 and both volume and compression counts are nonzero.
-        if (6 == *(int*)((byte*)s + 1244) && *(ushort*)((byte*)s + 1236) > 0U && *(ushort*)((byte*)s + 96) > 0U) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1244) && *(ushort*)((byte*)s + 1236) > 0U &&
+            *(ushort*)((byte*)s + 96) > 0U) return -1f;
         float value;
         if (*(int*)((byte*)s + 1232 + 860) != 0 && *(ushort*)((byte*)s + 1232 + 6) != 0)
         {
@@ -2469,7 +2483,8 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationRateUpperResult(ScoringManager* s)
     {
-        if (6 == *(int*)((byte*)s + 1244) && *(ushort*)((byte*)s + 1236) > 0U && *(ushort*)((byte*)s + 96) > 0U) return -1f;
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1244) && *(ushort*)((byte*)s + 1236) > 0U &&
+            *(ushort*)((byte*)s + 96) > 0U) return -1f;
         float value;
         if (*(int*)((byte*)s + 1232 + 864) != 0 && *(ushort*)((byte*)s + 1232 + 6) != 0)
         {
@@ -2485,7 +2500,7 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationReleaseLowerResult(ScoringManager* s)
     {
-        if (6 == *(int*)((byte*)s + 1244))
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1244))
         {
             // With algorithm 6, -1 unless both ventilation and compression counts are nonzero.
             if (*(ushort*)((byte*)s + 1236) == 0 || *(ushort*)((byte*)s + 96) == 0) return -1f;
@@ -2535,13 +2550,13 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationResult(ScoringManager* s)
     {
-        return RoundVentilationScore(s, sh((VentilationScore*)((byte*)s + 1232), true));
+        return RoundVentilationScore(s, GetVolumeScore((VentilationScore*)((byte*)s + 1232), true));
     }
 
     internal unsafe static float GetInflationUpperResult(ScoringManager* s)
     {
         float value;
-        if (6 == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0 || *(int*)((byte*)s + 1232 + 896) == 0)
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0 || *(int*)((byte*)s + 1232 + 896) == 0)
             value = -1f;
         else if (*(ushort*)((byte*)s + 1232 + 900) != 0)
             value = (float)((1.0 - *(float*)((byte*)s + 1232 + 884)) * 100.0);
@@ -2554,7 +2569,7 @@ internal partial class Module1
     /// Offset 2116 is field 884 of the ventilation score, the upper inflation reduction, passed
     /// through the score rounding.
     /// </summary>
-    internal unsafe static float GetVentilationPercent7(ScoringManager* s)
+    internal unsafe static float GetInflationUpperPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2116) * 100.0);
         return RoundVentilationScore(s, value);
@@ -2563,7 +2578,7 @@ internal partial class Module1
     internal unsafe static float GetInflationLowerResult(ScoringManager* s)
     {
         float value;
-        if (6 == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0 || *(int*)((byte*)s + 1232 + 896) == 0)
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0 || *(int*)((byte*)s + 1232 + 896) == 0)
             value = -1f;
         else if (*(ushort*)((byte*)s + 1232 + 900) != 0)
             value = (float)((1.0 - *(float*)((byte*)s + 1232 + 888)) * 100.0);
@@ -2576,7 +2591,7 @@ internal partial class Module1
     /// Offset 2120 is field 888 of the ventilation score, the lower inflation reduction, passed
     /// through the score rounding.
     /// </summary>
-    internal unsafe static float GetVentilationPercent8(ScoringManager* s)
+    internal unsafe static float GetInflationLowerPercent(ScoringManager* s)
     {
         float value = (float)(*(float*)((byte*)s + 2120) * 100.0);
         return RoundVentilationScore(s, value);
@@ -2584,13 +2599,13 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationRateResult(ScoringManager* s)
     {
-        return RoundVentilationScore(s, ry((VentilationScore*)((byte*)s + 1232), true));
+        return RoundVentilationScore(s, GetVentilationRateScore((VentilationScore*)((byte*)s + 1232), true));
     }
 
     internal unsafe static float GetVolumeLowerResult(ScoringManager* s)
     {
         float value;
-        if (6 == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0)
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0)
         {
             value = -1f;
         }
@@ -2616,7 +2631,7 @@ internal partial class Module1
     internal unsafe static float GetVolumeUpperResult(ScoringManager* s)
     {
         float value;
-        if (6 == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0)
+        if ((int)AlgorithmEnum.SessionBased == *(int*)((byte*)s + 1232 + 12) && *(ushort*)((byte*)s + 1232 + 4) == 0)
         {
             value = -1f;
         }
@@ -2647,11 +2662,12 @@ internal partial class Module1
     internal unsafe static float GetCompressionOverallResult(ScoringManager* s)
     {
         int ventilationOnly;
-        int algorithm = *(int*)((byte*)s + 104);
-        if (algorithm != 6 || *(ushort*)((byte*)s + 1236) != 0 || *(ushort*)((byte*)s + 96) <= 0U ||
-            *(byte*)((byte*)s + 7) == 0 && *(byte*)((byte*)s + 1004) != 0)
+        AlgorithmEnum algorithm = *(AlgorithmEnum*)((byte*)s + 104);
+        if (algorithm != AlgorithmEnum.SessionBased || *(ushort*)((byte*)s + 1236) != 0 ||
+            *(ushort*)((byte*)s + 96) <= 0U || *(byte*)((byte*)s + 7) == 0 && *(byte*)((byte*)s + 1004) != 0)
         {
-            if (algorithm == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+            if (algorithm == AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+                *(ushort*)((byte*)s + 1236) > 0U)
             {
                 ventilationOnly = 1;
             }
@@ -2662,7 +2678,7 @@ internal partial class Module1
 
             if (ventilationOnly == 0)
             {
-                return RoundCompressionScore(s, rc((CompressionScore*)((byte*)s + 92), true));
+                return RoundCompressionScore(s, GetCompressionOverallScore((CompressionScore*)((byte*)s + 92), true));
             }
         }
 
@@ -2676,11 +2692,12 @@ internal partial class Module1
     internal unsafe static float GetVentilationOverallResult(ScoringManager* s)
     {
         int ventilationOnly;
-        int algorithm = *(int*)((byte*)s + 104);
-        if (algorithm != 6 || *(ushort*)((byte*)s + 1236) != 0 || *(ushort*)((byte*)s + 96) <= 0U ||
-            *(byte*)((byte*)s + 7) == 0 && *(byte*)((byte*)s + 1004) != 0)
+        AlgorithmEnum algorithm = *(AlgorithmEnum*)((byte*)s + 104);
+        if (algorithm != AlgorithmEnum.SessionBased || *(ushort*)((byte*)s + 1236) != 0 ||
+            *(ushort*)((byte*)s + 96) <= 0U || *(byte*)((byte*)s + 7) == 0 && *(byte*)((byte*)s + 1004) != 0)
         {
-            if (algorithm == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+            if (algorithm == AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+                *(ushort*)((byte*)s + 1236) > 0U)
             {
                 ventilationOnly = 1;
             }
@@ -2691,7 +2708,7 @@ internal partial class Module1
 
             if (ventilationOnly == 0)
             {
-                return RoundVentilationScore(s, se((VentilationScore*)((byte*)s + 1232), true));
+                return RoundVentilationScore(s, GetVentilationOverallScore((VentilationScore*)((byte*)s + 1232), true));
             }
         }
 
@@ -2702,10 +2719,11 @@ internal partial class Module1
     /// Offset 2048 is field 816 of the ventilation score at 1232, the lower set reduction. It reads
     /// 0 for a ventilation-only session.
     /// </summary>
-    internal unsafe static float GetVentilationPercent1(ScoringManager* s)
+    internal unsafe static float GetVentilationSetLowerPercent(ScoringManager* s)
     {
         int ventilationOnly;
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+            *(ushort*)((byte*)s + 1236) > 0U)
         {
             ventilationOnly = 1;
         }
@@ -2722,10 +2740,11 @@ internal partial class Module1
     /// <summary>
     /// Offset 2052 is field 820 of the ventilation score, the upper set reduction.
     /// </summary>
-    internal unsafe static float GetVentilationPercent2(ScoringManager* s)
+    internal unsafe static float GetVentilationSetUpperPercent(ScoringManager* s)
     {
         int ventilationOnly;
-        if (*(int*)((byte*)s + 104) == 6 && *(ushort*)((byte*)s + 96) == 0 && *(ushort*)((byte*)s + 1236) > 0U)
+        if (*(int*)((byte*)s + 104) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) == 0 &&
+            *(ushort*)((byte*)s + 1236) > 0U)
         {
             ventilationOnly = 1;
         }
@@ -2741,7 +2760,7 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationSetLowerResult(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 1244) == 6)
+        if (*(int*)((byte*)s + 1244) == (int)AlgorithmEnum.SessionBased)
         {
             if (*(ushort*)((byte*)s + 1236) == 0 || *(ushort*)((byte*)s + 96) == 0) return -1f;
         }
@@ -2769,7 +2788,7 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationSetUpperResult(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 1244) == 6)
+        if (*(int*)((byte*)s + 1244) == (int)AlgorithmEnum.SessionBased)
         {
             if (*(ushort*)((byte*)s + 1236) == 0 || *(ushort*)((byte*)s + 96) == 0) return -1f;
         }
@@ -2797,7 +2816,7 @@ internal partial class Module1
     internal unsafe static float GetVentilationRateLowerRaw(ScoringManager* s)
     {
         // With algorithm 6, any compression event makes this -1, whatever the ventilation count.
-        if (*(int*)((byte*)s + 1244) == 6 && *(ushort*)((byte*)s + 96) > 0U) return -1f;
+        if (*(int*)((byte*)s + 1244) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) > 0U) return -1f;
         float value;
         if (*(int*)((byte*)s + 1232 + 860) != 0 && *(ushort*)((byte*)s + 1232 + 6) != 0)
         {
@@ -2813,7 +2832,7 @@ internal partial class Module1
 
     internal unsafe static float GetVentilationRateUpperRaw(ScoringManager* s)
     {
-        if (*(int*)((byte*)s + 1244) == 6 && *(ushort*)((byte*)s + 96) > 0U) return -1f;
+        if (*(int*)((byte*)s + 1244) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 96) > 0U) return -1f;
         float value;
         if (*(int*)((byte*)s + 1232 + 864) != 0 && *(ushort*)((byte*)s + 1232 + 6) != 0)
         {
@@ -2830,7 +2849,7 @@ internal partial class Module1
     internal unsafe static float GetQualityResult(ScoringManager* s)
     {
         float value;
-        if (*(int*)((byte*)s + 92 + 12) == 6 && *(ushort*)((byte*)s + 92 + 4) == 0)
+        if (*(int*)((byte*)s + 92 + 12) == (int)AlgorithmEnum.SessionBased && *(ushort*)((byte*)s + 92 + 4) == 0)
             value = -1f;
         else if (*(int*)((byte*)s + 92 + 916) == 0 && *(int*)((byte*)s + 92 + 920) == 0)
             value = -1f;
@@ -2845,30 +2864,30 @@ internal partial class Module1
     /// Each counter is raised before its matching update so every update sees a count of at least
     /// 1.
     /// </summary>
-    internal unsafe static void AddCompressionSummary(ScoringManager* s, std.k* percentageOfCompressionsWithinEachDepthBin,
-        std.k* percentageOfCompressionsWithinEachRateBin, float flowFraction, float numAvgCompPerSet, float depthMean,
+    internal unsafe static void AddCompressionSummary(ScoringManager* s, std.ByteVector* percentageOfCompressionsWithinEachDepthBin,
+        std.ByteVector* percentageOfCompressionsWithinEachRateBin, float flowFraction, float numAvgCompPerSet, float depthMean,
         float depthStd, float rateMean, float rateStd)
     {
         CompressionScore* compression = (CompressionScore*)((byte*)s + 92);
         *(short*)((byte*)compression + 4) = (short)(*(ushort*)((byte*)compression + 4) + 1);
-        ng(compression, percentageOfCompressionsWithinEachDepthBin, depthMean, depthStd);
+        AddDepthSummary(compression, percentageOfCompressionsWithinEachDepthBin, depthMean, depthStd);
         *(short*)((byte*)compression + 6) = (short)(*(ushort*)((byte*)compression + 6) + 1);
-        ni(compression, percentageOfCompressionsWithinEachRateBin, rateMean, rateStd);
+        AddRateSummary(compression, percentageOfCompressionsWithinEachRateBin, rateMean, rateStd);
         *(short*)((byte*)compression + 10) = (short)(*(ushort*)((byte*)compression + 10) + 1);
         AddCompressionsPerSet(compression, numAvgCompPerSet);
         AddFlowFraction(compression, flowFraction);
     }
 
     /// <summary>
-    /// Rounds a reduction percentage under the same byte at 4. While tr's value lies between 97 and
-    /// 100, a reduction above 0 and below 1 shows as 1, so a small nonzero deduction never displays
-    /// as 0.
+    /// Rounds a reduction percentage under the same byte at 4. While the value
+    /// GetCompressionOverallRaw returns lies between 97 and 100, a reduction above 0 and below 1
+    /// shows as 1, so a small nonzero deduction never displays as 0.
     /// </summary>
     internal unsafe static float RoundCompressionReduction(ScoringManager* s, float value)
     {
         if (*(byte*)((byte*)s + 4) != 0)
         {
-            float total = tr(s);
+            float total = GetCompressionOverallRaw(s);
             if (total > 97f && total < 100.0 && value < 1f && value > 0f) return 1f;
             float result;
             if (value < 0f)
@@ -2887,12 +2906,12 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same rule as RoundCompressionReduction, but gated on the value tq returns.
+    /// Same rule as RoundCompressionReduction, but gated on the value GetVentilationOverallRaw returns.
     /// </summary>
     internal unsafe static float RoundVentilationReduction(ScoringManager* s, float value)
     {
         if (*(byte*)((byte*)s + 4) == 0) return value;
-        float total = tq(s);
+        float total = GetVentilationOverallRaw(s);
         if (total > 97f && total < 100.0 && value < 1f && value > 0f) return 1f;
         float result;
         if (value < 0f)
@@ -2909,14 +2928,14 @@ internal partial class Module1
 
     /// <summary>
     /// Rounds a 0..100 score for display only when the byte at 4 of the manager is set; otherwise
-    /// the raw value is returned. While the value tr returns lies strictly between 97 and 100, a
-    /// score just under 100 is shown as 99, never 100.
+    /// the raw value is returned. While the value GetCompressionOverallRaw returns lies strictly
+    /// between 97 and 100, a score just under 100 is shown as 99, never 100.
     /// </summary>
     internal unsafe static float RoundCompressionScore(ScoringManager* s, float value)
     {
         if (*(byte*)((byte*)s + 4) != 0)
         {
-            float total = tr(s);
+            float total = GetCompressionOverallRaw(s);
             if (total > 97f && total < 100.0 && value > 99f && value < 100.0) return 99f;
             float result;
             if (value < 0f)
@@ -2938,13 +2957,13 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same rule as RoundCompressionScore, but gated on the value tq returns.
+    /// Same rule as RoundCompressionScore, but gated on the value GetVentilationOverallRaw returns.
     /// </summary>
     internal unsafe static float RoundVentilationScore(ScoringManager* s, float value)
     {
         if (*(byte*)((byte*)s + 4) != 0)
         {
-            float total = tq(s);
+            float total = GetVentilationOverallRaw(s);
             if (total > 97f && total < 100.0 && value > 99f && value < 100.0) return 99f;
             float result;
             if (value < 0f)
@@ -2966,12 +2985,12 @@ internal partial class Module1
     /// <summary>
     /// Shifting right by 4 gives the element count from a byte span of 16-byte events.
     /// </summary>
-    internal unsafe static uint CompressionEventCount(std.be* s)
+    internal unsafe static uint CompressionEventCount(std.CompressionEventVector* s)
     {
         return (uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 4);
     }
 
-    internal unsafe static CompressionEvent_t* CompressionEventAt(std.be* s, uint _Pos)
+    internal unsafe static CompressionEvent_t* CompressionEventAt(std.CompressionEventVector* s, uint _Pos)
     {
         if (_Pos >= (uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 4)) _invalid_parameter_noinfo();
         return (CompressionEvent_t*)((int)(_Pos * 16u) + *(int*)((byte*)s + 12));
@@ -2980,57 +2999,57 @@ internal partial class Module1
     /// <summary>
     /// Ventilation events are 12 bytes, so the span is divided, not shifted.
     /// </summary>
-    internal unsafe static uint VentilationEventCount(std.bf* s)
+    internal unsafe static uint VentilationEventCount(std.VentilationEventVector* s)
     {
         return (uint)((*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12)) / 12);
     }
 
-    internal unsafe static VentilationEvent_t* VentilationEventAt(std.bf* s, uint _Pos)
+    internal unsafe static VentilationEvent_t* VentilationEventAt(std.VentilationEventVector* s, uint _Pos)
     {
         if (_Pos >= (uint)((*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12)) / 12)) _invalid_parameter_noinfo();
         return (VentilationEvent_t*)((int)(_Pos * 12u) + *(int*)((byte*)s + 12));
     }
 
-    internal unsafe static uint FloatCount(std.bg* s)
+    internal unsafe static uint FloatCount(std.FloatVector* s)
     {
         return (uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 2);
     }
 
-    internal unsafe static float* FloatAt(std.bg* s, uint _Pos)
+    internal unsafe static float* FloatAt(std.FloatVector* s, uint _Pos)
     {
         if (_Pos >= (uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 2)) _invalid_parameter_noinfo();
         return (float*)((int)(_Pos * 4u) + *(int*)((byte*)s + 12));
     }
 
-    internal unsafe static std.bb* ErrorPairsBegin(std.bh* s, std.bb* t)
+    internal unsafe static std.ErrorPairIterator* ErrorPairsBegin(std.ErrorPairVector* s, std.ErrorPairIterator* result)
     {
         ErrorValuePair_t* first = (ErrorValuePair_t*)*(int*)((byte*)s + 12);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)first <= (uint)*(int*)((byte*)s + 16))) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)first;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)first;
+        return result;
     }
 
-    internal unsafe static std.bb* ErrorPairsEnd(std.bh* s, std.bb* t)
+    internal unsafe static std.ErrorPairIterator* ErrorPairsEnd(std.ErrorPairVector* s, std.ErrorPairIterator* result)
     {
         ErrorValuePair_t* last = (ErrorValuePair_t*)*(int*)((byte*)s + 16);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)*(int*)((byte*)s + 12) <= (uint)last)) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)last;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)last;
+        return result;
     }
 
     /// <summary>
     /// Error pairs are 8 bytes: an int error type and a float score.
     /// </summary>
-    internal unsafe static uint ErrorPairCount(std.bh* s)
+    internal unsafe static uint ErrorPairCount(std.ErrorPairVector* s)
     {
         return unchecked((uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 3));
     }
 
-    internal unsafe static ErrorValuePair_t* ErrorPairAt(std.bh* s, uint _Pos)
+    internal unsafe static ErrorValuePair_t* ErrorPairAt(std.ErrorPairVector* s, uint _Pos)
     {
         if (_Pos >= (uint)(*(int*)((byte*)s + 16) - *(int*)((byte*)s + 12) >> 3)) _invalid_parameter_noinfo();
         return (ErrorValuePair_t*)((int)(_Pos * 8u) + *(int*)((byte*)s + 12));
@@ -3051,7 +3070,7 @@ internal partial class Module1
         delete((void*)*(int*)s);
     }
 
-    internal unsafe static void DestroyProxy(std.bo* s)
+    internal unsafe static void DestroyProxy(std.ErrorPairVectorBase* s)
     {
         delete((void*)*(int*)s);
     }
@@ -3060,7 +3079,7 @@ internal partial class Module1
     /// Frees the block at begin when there is one and then zeroes all three pointers, so a second
     /// call finds begin null and frees nothing.
     /// </summary>
-    internal unsafe static void ClearVector(std.be* s)
+    internal unsafe static void ClearVector(std.CompressionEventVector* s)
     {
         uint first = (uint)*(int*)((byte*)s + 12);
         if (first != 0U) delete((void*)first);
@@ -3074,7 +3093,7 @@ internal partial class Module1
         delete((void*)*(int*)s);
     }
 
-    internal unsafe static void ClearVector(std.bf* s)
+    internal unsafe static void ClearVector(std.VentilationEventVector* s)
     {
         uint first = (uint)*(int*)((byte*)s + 12);
         if (first != 0U) delete((void*)first);
@@ -3088,7 +3107,7 @@ internal partial class Module1
         delete((void*)*(int*)s);
     }
 
-    internal unsafe static void ClearVector(std.bg* s)
+    internal unsafe static void ClearVector(std.FloatVector* s)
     {
         uint first = (uint)*(int*)((byte*)s + 12);
         if (first != 0U) delete((void*)first);
@@ -3102,7 +3121,7 @@ internal partial class Module1
         delete((void*)*(int*)s);
     }
 
-    internal unsafe static uint ErrorPairCapacity(std.bh* s)
+    internal unsafe static uint ErrorPairCapacity(std.ErrorPairVector* s)
     {
         uint first = (uint)*(int*)((byte*)s + 12);
         int result;
@@ -3119,65 +3138,65 @@ internal partial class Module1
         return (uint)result;
     }
 
-    internal unsafe static std.bc* ErrorPairsBegin(std.bh* s, std.bc* t)
+    internal unsafe static std.ErrorPairConstIterator* ErrorPairsBegin(std.ErrorPairVector* s, std.ErrorPairConstIterator* result)
     {
         ErrorValuePair_t* first = (ErrorValuePair_t*)*(int*)((byte*)s + 12);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)first <= (uint)*(int*)((byte*)s + 16))) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)first;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)first;
+        return result;
     }
 
-    internal unsafe static std.bc* ErrorPairsEnd(std.bh* s, std.bc* t)
+    internal unsafe static std.ErrorPairConstIterator* ErrorPairsEnd(std.ErrorPairVector* s, std.ErrorPairConstIterator* result)
     {
         ErrorValuePair_t* last = (ErrorValuePair_t*)*(int*)((byte*)s + 16);
-        *(int*)t = 0;
+        *(int*)result = 0;
         if (!((uint)*(int*)((byte*)s + 12) <= (uint)last)) _invalid_parameter_noinfo();
-        *(int*)t = *(int*)s;
-        *(int*)((byte*)t + 4) = (int)last;
-        return t;
+        *(int*)result = *(int*)s;
+        *(int*)((byte*)result + 4) = (int)last;
+        return result;
     }
 
     /// <summary>
     /// 536870911 is the largest element count whose byte size, at 8 bytes per pair, fits in 32
     /// bits.
     /// </summary>
-    internal unsafe static uint ErrorPairMaxSize(std.bh* s)
+    internal unsafe static uint ErrorPairMaxSize(std.ErrorPairVector* s)
     {
         return 536870911U;
     }
 
     /// <summary>
-    /// The pointers are cleared first so a zero request, or an exception from xr or xw, leaves an
-    /// empty vector. Begin sits at 12, end at 16 and capacity end at 20. A request of 0 allocates
-    /// nothing and returns false.
+    /// The pointers are cleared first so a zero request, or an exception from ThrowVectorTooLong or
+    /// Allocate, leaves an empty vector. Begin sits at 12, end at 16 and capacity end at 20. A
+    /// request of 0 allocates nothing and returns false.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool ReserveErrorPairs(std.bh* s, uint _Capacity)
+    internal unsafe static bool ReserveErrorPairs(std.ErrorPairVector* s, uint _Capacity)
     {
         *(int*)((byte*)s + 12) = 0;
         *(int*)((byte*)s + 16) = 0;
         *(int*)((byte*)s + 20) = 0;
         if (_Capacity == 0U) return false;
-        // Above the maximum, xr is called before any allocation.
+        // Above the maximum, ThrowVectorTooLong is called before any allocation.
         if (536870911U < _Capacity)
         {
-            xr();
+            ThrowVectorTooLong();
         }
 
-        ErrorValuePair_t* pairs = xw((std.bl*)((byte*)s + 8), _Capacity);
+        ErrorValuePair_t* pairs = Allocate((std.ErrorPairAllocator*)((byte*)s + 8), _Capacity);
         *(int*)((byte*)s + 12) = (int)pairs;
         *(int*)((byte*)s + 16) = (int)pairs;
         *(int*)((byte*)s + 20) = (int)_Capacity * 8 + (int)pairs;
         return true;
     }
 
-    internal unsafe static void DestroyVectorRange(std.bh* s, ErrorValuePair_t* _First, ErrorValuePair_t* _Last)
+    internal unsafe static void DestroyVectorRange(std.ErrorPairVector* s, ErrorValuePair_t* _First, ErrorValuePair_t* _Last)
     {
     }
 
-    internal unsafe static void ClearVector(std.bh* s)
+    internal unsafe static void ClearVector(std.ErrorPairVector* s)
     {
         uint first = (uint)*(int*)((byte*)s + 12);
         if (first != 0U) delete((void*)first);
@@ -3186,7 +3205,7 @@ internal partial class Module1
         *(int*)((byte*)s + 20) = 0;
     }
 
-    internal unsafe static std.bo* ConstructProxy(std.bo* s, std.bl* _Al)
+    internal unsafe static std.ErrorPairVectorBase* ConstructProxy(std.ErrorPairVectorBase* s, std.ErrorPairAllocator* _Al)
     {
         void* memory = @new(4U);
         std._Aux_cont* result;
@@ -3211,7 +3230,7 @@ internal partial class Module1
             // The block is freed only if the try is left without setting the flag.
             if (!constructed)
             {
-                delete((void*)auxiliary, memory);
+                delete(auxiliary, memory);
             }
         }
 
@@ -3224,23 +3243,23 @@ internal partial class Module1
         delete((void*)*(int*)s);
     }
 
-    internal unsafe static std.bl* ConstructAllocator(std.bl* s)
+    internal unsafe static std.ErrorPairAllocator* ConstructAllocator(std.ErrorPairAllocator* s)
     {
         return s;
     }
 
     [SpecialName]
-    internal unsafe static std.bl* AssignAllocator(std.bl* s, std.bl* t)
+    internal unsafe static std.ErrorPairAllocator* AssignAllocator(std.ErrorPairAllocator* s, std.ErrorPairAllocator* t)
     {
         return s;
     }
 
-    internal unsafe static void Deallocate(std.bl* s, ErrorValuePair_t* _Ptr, uint count)
+    internal unsafe static void Deallocate(std.ErrorPairAllocator* s, ErrorValuePair_t* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
-    internal unsafe static std.bb* ConstructErrorPairIterator(std.bb* s, ErrorValuePair_t* _Ptr,
+    internal unsafe static std.ErrorPairIterator* ConstructErrorPairIterator(std.ErrorPairIterator* s, ErrorValuePair_t* _Ptr,
         std._Container_base_aux* _Pvector)
     {
         *(int*)s = 0;
@@ -3255,45 +3274,47 @@ internal partial class Module1
         return s;
     }
 
-    internal unsafe static std.bb* AdvanceIterator(std.bb* s, int _Off)
+    internal unsafe static std.ErrorPairIterator* AdvanceIterator(std.ErrorPairIterator* s, int _Off)
     {
-        yk((std.bc*)s, _Off);
+        AdvanceIterator((std.ErrorPairConstIterator*)s, _Off);
         return s;
     }
 
-    internal unsafe static void DestroyVectorRange(std.be* s, CompressionEvent_t* _First, CompressionEvent_t* _Last)
+    internal unsafe static void DestroyVectorRange(std.CompressionEventVector* s, CompressionEvent_t* _First,
+        CompressionEvent_t* _Last)
     {
     }
 
-    internal unsafe static void Deallocate(std.bt* s, CompressionEvent_t* _Ptr, uint count)
+    internal unsafe static void Deallocate(std.CompressionEventAllocator* s, CompressionEvent_t* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
-    internal unsafe static void Deallocate(std.bw* s, std._Aux_cont* _Ptr, uint count)
+    internal unsafe static void Deallocate(std.AuxContainerAllocator* s, std._Aux_cont* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
-    internal unsafe static void DestroyVectorRange(std.bf* s, VentilationEvent_t* _First, VentilationEvent_t* _Last)
-    {
-    }
-
-    internal unsafe static void Deallocate(std.bx* s, VentilationEvent_t* _Ptr, uint count)
-    {
-        delete((void*)_Ptr);
-    }
-
-    internal unsafe static void DestroyVectorRange(std.bg* s, float* _First, float* _Last)
+    internal unsafe static void DestroyVectorRange(std.VentilationEventVector* s, VentilationEvent_t* _First,
+        VentilationEvent_t* _Last)
     {
     }
 
-    internal unsafe static void Deallocate(std.cb* s, float* _Ptr, uint count)
+    internal unsafe static void Deallocate(std.VentilationEventAllocator* s, VentilationEvent_t* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
-    internal unsafe static std.bs* ConstructProxy(std.bs* s, std.bl* _Al)
+    internal unsafe static void DestroyVectorRange(std.FloatVector* s, float* _First, float* _Last)
+    {
+    }
+
+    internal unsafe static void Deallocate(std.FloatAllocator* s, float* _Ptr, uint count)
+    {
+        delete(_Ptr);
+    }
+
+    internal unsafe static std.bs* ConstructProxy(std.bs* s, std.ErrorPairAllocator* _Al)
     {
         void* memory = @new(4U);
         std._Aux_cont* result;
@@ -3317,7 +3338,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)auxiliary, memory);
+                delete(auxiliary, memory);
             }
         }
 
@@ -3325,13 +3346,13 @@ internal partial class Module1
         return s;
     }
 
-    internal unsafe static uint AllocatorMaxSize(std.bl* s)
+    internal unsafe static uint AllocatorMaxSize(std.ErrorPairAllocator* s)
     {
         return 536870911U;
     }
 
-    internal unsafe static std.bc* ConstructErrorPairIterator(std.bc* s, ErrorValuePair_t* _Ptr,
-        std._Container_base_aux* _Pvector)
+    internal unsafe static std.ErrorPairConstIterator* ConstructErrorPairIterator(std.ErrorPairConstIterator* s,
+        ErrorValuePair_t* _Ptr, std._Container_base_aux* _Pvector)
     {
         *(int*)s = 0;
         if (_Pvector == null || (uint)*(int*)((byte*)_Pvector + 12) > (uint)_Ptr ||
@@ -3350,7 +3371,7 @@ internal partial class Module1
     /// the invalid-parameter handler is called. The byte difference shifted right by 3 gives a
     /// count of 8-byte pairs.
     /// </summary>
-    internal unsafe static int IteratorDistance(std.bc* s, std.bc* _Right)
+    internal unsafe static int IteratorDistance(std.ErrorPairConstIterator* s, std.ErrorPairConstIterator* _Right)
     {
         uint container = (uint)*(int*)s;
         int hasContainer;
@@ -3363,7 +3384,7 @@ internal partial class Module1
             hasContainer = 1;
         }
 
-        if (hasContainer == 0 || ((int)container == *(int*)_Right ? 1 : 0) == 0) _invalid_parameter_noinfo();
+        if (hasContainer == 0 || (int)container != *(int*)_Right) _invalid_parameter_noinfo();
         return *(int*)((byte*)s + 4) - *(int*)((byte*)_Right + 4) >> 3;
     }
 
@@ -3398,9 +3419,10 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void InsertErrorPairs(std.bh* s, std.bc _Where, std.bb _First, std.bb _Last)
+    internal unsafe static void InsertErrorPairs(std.ErrorPairVector* s, std.ErrorPairConstIterator _Where,
+        std.ErrorPairIterator _First, std.ErrorPairIterator _Last)
     {
-        zh(s, _Where, _First, _Last, default(std.forward_iterator_tag));
+        InsertErrorPairs(s, _Where, _First, _Last, default(std.forward_iterator_tag));
     }
 
     internal unsafe static ushort* MinUShort(ushort* _Left, ushort* _Right)
@@ -3418,28 +3440,31 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static void DestroyRange(ErrorValuePair_t* _First, ErrorValuePair_t* _Last, std.bl* _Al)
+    internal unsafe static void DestroyRange(ErrorValuePair_t* _First, ErrorValuePair_t* _Last, std.ErrorPairAllocator* _Al)
     {
     }
 
-    internal unsafe static void DestroyRange(CompressionEvent_t* _First, CompressionEvent_t* _Last, std.bt* _Al)
+    internal unsafe static void DestroyRange(CompressionEvent_t* _First, CompressionEvent_t* _Last,
+        std.CompressionEventAllocator* _Al)
     {
     }
 
-    internal unsafe static void DestroyRange(VentilationEvent_t* _First, VentilationEvent_t* _Last, std.bx* _Al)
+    internal unsafe static void DestroyRange(VentilationEvent_t* _First, VentilationEvent_t* _Last,
+        std.VentilationEventAllocator* _Al)
     {
     }
 
-    internal unsafe static void DestroyRange(float* _First, float* _Last, std.cb* _Al)
+    internal unsafe static void DestroyRange(float* _First, float* _Last, std.FloatAllocator* _Al)
     {
     }
 
-    internal unsafe static std.bw* ConvertAllocator(std.bw* s, std.bl* t)
+    internal unsafe static std.AuxContainerAllocator* ConvertAllocator(std.AuxContainerAllocator* s, std.ErrorPairAllocator* t)
     {
         return s;
     }
 
-    internal unsafe static std.random_access_iterator_tag* IteratorCategory(std.random_access_iterator_tag* s, std.bb* t)
+    internal unsafe static std.random_access_iterator_tag* IteratorCategory(std.random_access_iterator_tag* s,
+        std.ErrorPairIterator* t)
     {
         return s;
     }
@@ -3457,77 +3482,71 @@ internal partial class Module1
 
     internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(ErrorValuePair_t** s, ErrorValuePair_t** t)
     {
-        std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    internal unsafe static void DestroyRange(ErrorValuePair_t* _First, ErrorValuePair_t* _Last, std.bl* _Al,
+    internal unsafe static void DestroyRange(ErrorValuePair_t* _First, ErrorValuePair_t* _Last, std.ErrorPairAllocator* _Al,
         std._Nonscalar_ptr_iterator_tag tag)
     {
     }
 
     internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(CompressionEvent_t** s, CompressionEvent_t** t)
     {
-        std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    internal unsafe static void DestroyRange(CompressionEvent_t* _First, CompressionEvent_t* _Last, std.bt* _Al,
-        std._Nonscalar_ptr_iterator_tag tag)
+    internal unsafe static void DestroyRange(CompressionEvent_t* _First, CompressionEvent_t* _Last,
+        std.CompressionEventAllocator* _Al, std._Nonscalar_ptr_iterator_tag tag)
     {
     }
 
     internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(VentilationEvent_t** s, VentilationEvent_t** t)
     {
-        std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    internal unsafe static void DestroyRange(VentilationEvent_t* _First, VentilationEvent_t* _Last, std.bx* _Al,
-        std._Nonscalar_ptr_iterator_tag tag)
+    internal unsafe static void DestroyRange(VentilationEvent_t* _First, VentilationEvent_t* _Last,
+        std.VentilationEventAllocator* _Al, std._Nonscalar_ptr_iterator_tag tag)
     {
     }
 
     internal unsafe static std._Scalar_ptr_iterator_tag PointerCategory(float** s, float** t)
     {
-        std._Scalar_ptr_iterator_tag result = default(std._Scalar_ptr_iterator_tag);
-        return result;
+        return default(std._Scalar_ptr_iterator_tag);
     }
 
-    internal unsafe static void DestroyRange(float* _First, float* _Last, std.cb* _Al, std._Scalar_ptr_iterator_tag tag)
+    internal unsafe static void DestroyRange(float* _First, float* _Last, std.FloatAllocator* _Al, std._Scalar_ptr_iterator_tag tag)
     {
     }
 
     internal unsafe static std._Undefined_move_tag MoveCategory(ErrorValuePair_t** s)
     {
-        std._Undefined_move_tag result = default(std._Undefined_move_tag);
-        return result;
+        return default(std._Undefined_move_tag);
     }
 
-    internal unsafe static void DestroyElement(std.bt* s, CompressionEvent_t* _Ptr)
+    internal unsafe static void DestroyElement(std.CompressionEventAllocator* s, CompressionEvent_t* _Ptr)
     {
     }
 
-    internal unsafe static void DestroyElement(std.bx* s, VentilationEvent_t* _Ptr)
+    internal unsafe static void DestroyElement(std.VentilationEventAllocator* s, VentilationEvent_t* _Ptr)
     {
     }
 
-    internal unsafe static void DestroyElement(std.bl* s, ErrorValuePair_t* _Ptr)
+    internal unsafe static void DestroyElement(std.ErrorPairAllocator* s, ErrorValuePair_t* _Ptr)
     {
     }
 
-    internal unsafe static ErrorValuePair_t* UncheckedBase(std.bc* _It)
+    internal unsafe static ErrorValuePair_t* UncheckedBase(std.ErrorPairConstIterator* _It)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)_It + 4);
     }
 
-    internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(std.bc* s, ErrorValuePair_t** t)
+    internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(std.ErrorPairConstIterator* s, ErrorValuePair_t** t)
     {
-        std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    internal unsafe static ErrorValuePair_t* UncheckedBase(std.bb* _It)
+    internal unsafe static ErrorValuePair_t* UncheckedBase(std.ErrorPairIterator* _It)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)_It + 4);
     }
@@ -3550,24 +3569,24 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static ErrorValuePair_t* UncheckedBase(std.bc* _It,
+    internal unsafe static ErrorValuePair_t* UncheckedBase(std.ErrorPairConstIterator* _It,
         std._Different_checked_iterator_base_type_tag tag)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)_It + 4);
     }
 
-    internal unsafe static ErrorValuePair_t* UncheckedBase(std.bb* _It,
+    internal unsafe static ErrorValuePair_t* UncheckedBase(std.ErrorPairIterator* _It,
         std._Different_checked_iterator_base_type_tag tag)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)_It + 4);
     }
 
-    internal unsafe static ErrorValuePair_t* IteratorPointer(std.bb* s)
+    internal unsafe static ErrorValuePair_t* IteratorPointer(std.ErrorPairIterator* s)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)s + 4);
     }
 
-    internal unsafe static int IteratorDistance(std.bb* s, std.bc* _Right)
+    internal unsafe static int IteratorDistance(std.ErrorPairIterator* s, std.ErrorPairConstIterator* _Right)
     {
         uint container = (uint)*(int*)s;
         int hasContainer;
@@ -3580,19 +3599,18 @@ internal partial class Module1
             hasContainer = 1;
         }
 
-        if (hasContainer == 0 || ((int)container == *(int*)_Right ? 1 : 0) == 0) _invalid_parameter_noinfo();
+        if (hasContainer == 0 || (int)container != *(int*)_Right) _invalid_parameter_noinfo();
         return *(int*)((byte*)s + 4) - *(int*)((byte*)_Right + 4) >> 3;
     }
 
-    internal unsafe static ErrorValuePair_t* IteratorPointer(std.bc* s)
+    internal unsafe static ErrorValuePair_t* IteratorPointer(std.ErrorPairConstIterator* s)
     {
         return (ErrorValuePair_t*)*(int*)((byte*)s + 4);
     }
 
-    internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(std.bb* s, ErrorValuePair_t** t)
+    internal unsafe static std._Nonscalar_ptr_iterator_tag PointerCategory(std.ErrorPairIterator* s, ErrorValuePair_t** t)
     {
-        std._Nonscalar_ptr_iterator_tag result = default(std._Nonscalar_ptr_iterator_tag);
-        return result;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     internal unsafe static float GetSigmoidScale(Sigmoid_S_Shape* s)
@@ -3761,13 +3779,13 @@ internal partial class Module1
             uint inflationLower = (uint)*(int*)((byte*)rhs + 892);
             if (inflationLower != 0U)
             {
-                abm(inflationLower, (ScoringSetting**)((byte*)s + 892));
+                AssignSetting(inflationLower, (ScoringSetting**)((byte*)s + 892));
             }
 
             uint inflationUpper = (uint)*(int*)((byte*)rhs + 896);
             if (inflationUpper != 0U)
             {
-                abm(inflationUpper, (ScoringSetting**)((byte*)s + 896));
+                AssignSetting(inflationUpper, (ScoringSetting**)((byte*)s + 896));
             }
         }
 
@@ -3791,8 +3809,10 @@ internal partial class Module1
 
     internal unsafe static void ApplyInflationGuideline(VentilationScore* s, ScoringVentilationGuideline_t* gl)
     {
-        *(int*)((byte*)s + 892) = oz((ScoreBase*)s, *(int*)((byte*)s + 892), (ScoringSettingLower_t*)((byte*)gl + 128));
-        *(int*)((byte*)s + 896) = pa((ScoreBase*)s, *(int*)((byte*)s + 896), (ScoringSettingUpper_t*)((byte*)gl + 144));
+        *(int*)((byte*)s + 892) = ConstructLowerSetting((ScoreBase*)s, *(int*)((byte*)s + 892),
+            (ScoringSettingLower_t*)((byte*)gl + 128));
+        *(int*)((byte*)s + 896) = ConstructUpperSetting((ScoreBase*)s, *(int*)((byte*)s + 896),
+            (ScoringSettingUpper_t*)((byte*)gl + 144));
     }
 
     internal unsafe static void AddVolume(VentilationScore* s, short volume)
@@ -3865,17 +3885,17 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Bit 0 of t decides whether the manager's memory is freed after tb runs.
+    /// Bit 0 of flags decides whether the manager's memory is freed after DestroyScoringManager runs.
     /// </summary>
-    internal unsafe static void* DeleteScoringManager(ScoringManager* s, uint t)
+    internal unsafe static void* DeleteScoringManager(ScoringManager* s, uint flags)
     {
-        tb(s);
-        if ((t & 1U) != 0U)
+        DestroyScoringManager(s);
+        if ((flags & 1U) != 0U)
         {
-            delete((void*)s);
+            delete(s);
         }
 
-        return (void*)s;
+        return s;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -3945,9 +3965,10 @@ internal partial class Module1
     internal static bool NeedsInitialization()
     {
         int needed;
-        // Initialisation is needed when acp holds and ip is clear, or when acq holds, ir is clear
-        // and native startup has not begun.
-        if ((acp() && !ip) || (acq() && !ir && __native_startup_state == __enative_startup_state.__uninitialized))
+        // Initialisation is needed when per-process initializers have not run yet, or when native
+        // ones have not run yet and native startup has not begun.
+        if ((HasPerProcessInitializers() && !perProcessInitialized) ||
+            (HasNativeInitializers() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
         {
             needed = 1;
         }
@@ -3962,7 +3983,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsInitialized()
     {
-        return iq;
+        return defaultDomainEntered;
     }
 
     internal static void ResetModuleInitialized()
@@ -3982,35 +4003,35 @@ internal partial class Module1
 
     internal static void ResetAppDomainInitState()
     {
-        appDomainInitState = b.Progress.State.Uninitialized;
+        appDomainInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetVtableInitState()
     {
-        vtableInitState = b.Progress.State.Uninitialized;
+        vtableInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetProcessInitState()
     {
-        processInitState = b.Progress.State.Uninitialized;
+        processInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetNativeInitState()
     {
-        nativeInitState = b.Progress.State.Uninitialized;
+        nativeInitState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
-    internal unsafe static void InitializeDefaultDomain(b.LanguageSupport* s)
+    internal unsafe static void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* s)
     {
-        SetHandleMessage((cu*)s, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        act();
+        SetHandleMessage((gcroot*)s, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        DefaultDomainInitialize();
     }
 
     [DebuggerStepThrough]
-    internal unsafe static void RegisterUnloadEvents(b.LanguageSupport* s)
+    internal unsafe static void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* s)
     {
-        SetHandleMessage((cu*)s, "The C++ module failed to load during registration for the unload events.\n");
-        afk(new EventHandler(DomainUnload));
+        SetHandleMessage((gcroot*)s, "The C++ module failed to load during registration for the unload events.\n");
+        AddUnloadHandler(new EventHandler(DomainUnload));
     }
 
     internal static void RunAppExitCallback()
@@ -4020,20 +4041,20 @@ internal partial class Module1
 
     /// <summary>
     /// Clears the startup flags. _cexit runs and the startup state returns to uninitialised only
-    /// when jb was set.
+    /// when nativeInitializedFromCctor was set.
     /// </summary>
     internal unsafe static int ExitCallback(void* cookie)
     {
         _exit_callback();
-        ip = false;
-        if (jb)
+        perProcessInitialized = false;
+        if (nativeInitializedFromCctor)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            jb = false;
+            nativeInitializedFromCctor = false;
         }
 
-        ir = false;
+        nativeInitialized = false;
         return 0;
     }
 
@@ -4047,36 +4068,37 @@ internal partial class Module1
     {
         if (moduleInitialized != 0 && Interlocked.Exchange(ref exitCallbackRun, 1) == 0)
         {
-            // The decrement comes first, but adl runs after the exit callback and only for the
-            // caller that brought the count to zero.
-            bool lastReference = Interlocked.Decrement(ref it) == 0;
+            // The decrement comes first, but DefaultDomainUninitialize runs after the exit callback
+            // and only for the caller that brought the count to zero.
+            bool lastReference = Interlocked.Decrement(ref domainCount) == 0;
             _app_exit_callback();
             if (lastReference)
             {
-                adl();
+                DefaultDomainUninitialize();
             }
         }
     }
 
     /// <summary>
-    /// A failure during cleanup goes to afj together with the exception that started it.
+    /// A failure during cleanup goes to ThrowNestedModuleLoadException together with the exception
+    /// that started it.
     /// </summary>
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal unsafe static void Cleanup(b.LanguageSupport* s, Exception innerException)
+    internal unsafe static void Cleanup(CrtImplementationDetails.LanguageSupport* s, Exception innerException)
     {
         try
         {
-            bool lastReference = Interlocked.Decrement(ref it) == 0;
+            bool lastReference = Interlocked.Decrement(ref domainCount) == 0;
             RunAppExitCallback();
             if (lastReference)
             {
-                adl();
+                DefaultDomainUninitialize();
             }
         }
         catch (Exception exception)
         {
-            afj(innerException, exception);
+            ThrowNestedModuleLoadException(innerException, exception);
         }
     }
 
@@ -4086,13 +4108,13 @@ internal partial class Module1
     /// </summary>
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal unsafe static void InitializeLanguageSupport(b.LanguageSupport* s)
+    internal unsafe static void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* s)
     {
         bool incremented = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            SetHandleMessage((cu*)s, "The C++ module failed to load.\n");
+            SetHandleMessage((gcroot*)s, "The C++ module failed to load.\n");
             // The increment sits in a finally of an empty try, so an asynchronous abort cannot
             // fall between the increment and the flag. Cleanup undoes the increment only when it
             // really happened.
@@ -4102,11 +4124,11 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref it);
+                Interlocked.Increment(ref domainCount);
                 incremented = true;
             }
 
-            adi(s);
+            RunInitializationStages(s);
         }
         catch (Exception exception)
         {
@@ -4115,20 +4137,22 @@ internal partial class Module1
                 Cleanup(s, exception);
             }
 
-            // afh receives the stage message last stored on the handle and the exception.
-            afh(GetHandleMessage((cu*)s), exception);
+            // ThrowModuleLoadException receives the stage message last stored on the handle and the
+            // exception.
+            ThrowModuleLoadException(GetHandleMessage((gcroot*)s), exception);
         }
     }
 
-    internal unsafe static b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* s)
+    internal unsafe static CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(
+        CrtImplementationDetails.LanguageSupport* s)
     {
-        AllocHandle((cu*)s);
+        AllocHandle((gcroot*)s);
         return s;
     }
 
-    internal unsafe static void DestroyLanguageSupport(b.LanguageSupport* s)
+    internal unsafe static void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport* s)
     {
-        FreeHandle((cu*)s);
+        FreeHandle((gcroot*)s);
     }
 
     /// <summary>
@@ -4136,7 +4160,7 @@ internal partial class Module1
     /// assumes a 32-bit process.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static cu* AllocHandle(cu* s)
+    internal unsafe static gcroot* AllocHandle(gcroot* s)
     {
         IntPtr handle = (IntPtr)GCHandle.Alloc(null);
         *(int*)s = (int)handle.ToPointer();
@@ -4147,7 +4171,7 @@ internal partial class Module1
     /// The handle must come from AllocHandle and be freed once; the field is zeroed afterwards.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static void FreeHandle(cu* s)
+    internal unsafe static void FreeHandle(gcroot* s)
     {
         IntPtr value = new IntPtr(*(int*)s);
         GCHandle gcHandle = (GCHandle)value;
@@ -4159,7 +4183,7 @@ internal partial class Module1
     /// Requires AllocHandle to have run, since it reads the handle back from the field.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static cu* SetHandleMessage(cu* s, string message)
+    internal unsafe static gcroot* SetHandleMessage(gcroot* s, string message)
     {
         IntPtr value = new IntPtr(*(int*)s);
         GCHandle gcHandle = (GCHandle)value;
@@ -4167,7 +4191,7 @@ internal partial class Module1
         return s;
     }
 
-    internal unsafe static string GetHandleMessage(cu* s)
+    internal unsafe static string GetHandleMessage(gcroot* s)
     {
         IntPtr value = new IntPtr(*(int*)s);
         GCHandle gcHandle = (GCHandle)value;
@@ -4176,7 +4200,7 @@ internal partial class Module1
 
     internal unsafe static sbyte* RuntimeErrorWhat(std.runtime_error* s)
     {
-        return afg((std.j*)((byte*)s + 12));
+        return GetStringChars((std.basic_string*)((byte*)s + 12));
     }
 
     /// <summary>
@@ -4215,15 +4239,15 @@ internal partial class Module1
             }
             finally
             {
-                afn(lockId);
+                EnterRuntimeLock(lockId);
                 locked = true;
             }
 
-            while (kg != null)
+            while (facetListHead != null)
             {
-                std._Fac_node* node = kg;
+                std._Fac_node* node = facetListHead;
                 // The next pointer is read before the node is deleted.
-                kg = (std._Fac_node*)*(int*)kg;
+                facetListHead = (std._Fac_node*)*(int*)facetListHead;
                 DeleteFacetNode(node, 1U);
             }
         }
@@ -4231,23 +4255,23 @@ internal partial class Module1
         {
             if (locked)
             {
-                afo(lockId);
+                ExitRuntimeLock(lockId);
             }
         }
     }
 
     /// <summary>
-    /// Bit 0 of t decides whether the node's memory is freed after aeh runs.
+    /// Bit 0 of flags decides whether the node's memory is freed after DestroyFacetNode runs.
     /// </summary>
-    internal unsafe static void* DeleteFacetNode(std._Fac_node* s, uint t)
+    internal unsafe static void* DeleteFacetNode(std._Fac_node* s, uint flags)
     {
-        aeh(s);
-        if ((t & 1U) != 0U)
+        DestroyFacetNode(s);
+        if ((flags & 1U) != 0U)
         {
-            delete((void*)s);
+            delete(s);
         }
 
-        return (void*)s;
+        return s;
     }
 
     /// <summary>
@@ -4256,7 +4280,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void RegisterFacet(std.locale.facet* s)
     {
-        if (kg == null)
+        if (facetListHead == null)
         {
             _AtModuleExit_m(&_Fac_tidy_m);
         }
@@ -4270,7 +4294,7 @@ internal partial class Module1
         {
             if (node != null)
             {
-                *(int*)node = (int)kg;
+                *(int*)node = (int)facetListHead;
                 *(int*)((byte*)node + 4) = (int)s;
                 result = node;
                 constructed = true;
@@ -4285,12 +4309,12 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)node);
+                delete(node);
             }
         }
 
         // A null from @new leaves the list head null, dropping the earlier nodes from the list.
-        kg = result;
+        facetListHead = result;
     }
 
     [SpecialName]
@@ -4318,7 +4342,7 @@ internal partial class Module1
     internal unsafe static void SetLockObject(object value)
     {
         lockHandle = null;
-        aen(value);
+        SetAtExitLock(value);
     }
 
     [DebuggerStepThrough]
@@ -4326,7 +4350,7 @@ internal partial class Module1
     internal static bool IsLockInitialized()
     {
         int initialized;
-        if (aeo() == null)
+        if (GetAtExitLock() == null)
         {
             initialized = 0;
         }
@@ -4349,7 +4373,7 @@ internal partial class Module1
         {
             object value = new object();
             lockHandle = null;
-            aen(value);
+            SetAtExitLock(value);
             lockRefCount = 0;
         }
 
@@ -4359,24 +4383,24 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static void ReleaseLockReference()
     {
-        // The lock is released through aep when the last reference goes.
+        // The lock is released through ClearAtExitLock when the last reference goes.
         lockRefCount -= 1;
         if (lockRefCount == 0)
         {
-            aep();
+            ClearAtExitLock();
         }
     }
 
     [DebuggerStepThrough]
     internal static void EnterLock()
     {
-        Monitor.Enter(aeo());
+        Monitor.Enter(GetAtExitLock());
     }
 
     [DebuggerStepThrough]
     internal static void ExitLock()
     {
-        Monitor.Exit(aeo());
+        Monitor.Exit(GetAtExitLock());
     }
 
     [DebuggerStepThrough]
@@ -4387,7 +4411,7 @@ internal partial class Module1
         bool result = false;
         if (IsLockInitialized())
         {
-            Monitor.Enter(aeo());
+            Monitor.Enter(GetAtExitLock());
             result = true;
         }
 
@@ -4401,7 +4425,7 @@ internal partial class Module1
         bool result = false;
         if (IsLockInitialized())
         {
-            Monitor.Exit(aeo());
+            Monitor.Exit(GetAtExitLock());
             result = true;
         }
 
@@ -4422,7 +4446,7 @@ internal partial class Module1
         lockRefCount -= 1;
         if (lockRefCount == 0)
         {
-            aep();
+            ClearAtExitLock();
         }
     }
 
@@ -4434,12 +4458,12 @@ internal partial class Module1
     internal unsafe static int _initatexit_m()
     {
         int result = 0;
-        if (InitializeLock() == true)
+        if (InitializeLock())
         {
             IntPtr intPtr = Marshal.AllocHGlobal(128);
-            ls = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
-            lt = ls;
-            lr = 32U;
+            __onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32U;
             result = 1;
         }
 
@@ -4453,7 +4477,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal unsafe static int _initatexit_app_domain()
     {
-        if (InitializeLock() == true)
+        if (InitializeLock())
         {
             IntPtr intPtr = Marshal.AllocHGlobal(128);
             __onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
@@ -4467,7 +4491,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     /// <summary>

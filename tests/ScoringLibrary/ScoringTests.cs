@@ -35,13 +35,13 @@ namespace Tests.ScoringLibrary
             Assert.InRange(good.getCompressionScore(), 99f, 100f);
             Assert.InRange(good.getCPRScore(), 99f, 100f);
             Assert.InRange(good.getDepthScore(), 99f, 100f);
-            Assert.Equal(0, good.getWorstErrorEnum());
+            Assert.Equal((int)ErrorTypeEnum.NoError, good.getWorstErrorEnum());
 
             ScoringManagerWrapper shallow = Scored(0, true, 80, 38, 60, 4, 550);
             Assert.True(shallow.getCompressionScore() < 80f);
             Assert.True(shallow.getCPRScore() < good.getCPRScore() - 15f);
             Assert.True(shallow.getDepthScore() < 80f);
-            Assert.Equal(1, shallow.getWorstErrorEnum()); // CompressionTooShallow
+            Assert.Equal((int)ErrorTypeEnum.CompressionTooShallow, shallow.getWorstErrorEnum());
         }
 
         [Fact]
@@ -49,8 +49,8 @@ namespace Tests.ScoringLibrary
         {
             ScoringSettingLower_t block;
             Module1.FillSettingBlock(&block, 40, 50, 1f);
-            ScoringSetting* lower = (ScoringSetting*)Module1.oz(null, 0, &block);
-            ScoringSetting* upper = (ScoringSetting*)Module1.pa(null, 0, (ScoringSettingUpper_t*)&block);
+            ScoringSetting* lower = (ScoringSetting*)Module1.ConstructLowerSetting(null, 0, &block);
+            ScoringSetting* upper = (ScoringSetting*)Module1.ConstructUpperSetting(null, 0, (ScoringSettingUpper_t*)&block);
 
             Assert.Equal(0f, Module1.EvaluateSetting(lower, 30f));
             Assert.Equal(0f, Module1.EvaluateSetting(lower, 40f));
@@ -78,7 +78,7 @@ namespace Tests.ScoringLibrary
             {
                 ScoreBase scores = default(ScoreBase);
                 ScoreBase* s = &scores;
-                *(int*)((byte*)s + 852) = Module1.oz(s, 0, &block);
+                *(int*)((byte*)s + 852) = Module1.ConstructLowerSetting(s, 0, &block);
                 Module1.SetMovingAverage(s, window);
                 Assert.Equal(0.25f, Module1.UpdateReduction(s, null, 0.25f, 3, 0f));
                 Assert.Equal(0.25f, Module1.UpdateReduction(s, (ScoringSetting*)*(int*)((byte*)s + 852), 0.25f, 0, 0f));
@@ -122,7 +122,7 @@ namespace Tests.ScoringLibrary
             VentilationScore* v = (VentilationScore*)((byte*)plain.manager + 1232);
             ScoringSettingLower_t block;
             Module1.FillSettingBlock(&block, 40, 50, 1f);
-            *(int*)((byte*)v + 892) = Module1.oz((ScoreBase*)v, *(int*)((byte*)v + 892), &block);
+            *(int*)((byte*)v + 892) = Module1.ConstructLowerSetting((ScoreBase*)v, *(int*)((byte*)v + 892), &block);
             for (int i = 0; i < 3; i++)
             {
                 Module1.IncrementInflationCount(v);
@@ -166,7 +166,7 @@ namespace Tests.ScoringLibrary
             Assert.Equal(95f, compressionOnly.getCPRScore(), 1);
             Assert.Equal(-1f, compressionOnly.getCompressionScore());
             Assert.Equal(-1f, compressionOnly.getVentilationScore());
-            Assert.Equal(7, compressionOnly.getWorstErrorEnum()); // FlowFractionTooLow
+            Assert.Equal((int)ErrorTypeEnum.FlowFractionTooLow, compressionOnly.getWorstErrorEnum());
             Assert.Equal(100f, Scored(0, true, 70, 55, 60, 4, 550).getFlowFractionScore());
 
             // Ventilations alone: the CPR score is the ventilation score, too little volume the error.
@@ -175,7 +175,7 @@ namespace Tests.ScoringLibrary
             Assert.InRange(ventilationScore, 35f, 45f);
             Assert.Equal(-1f, ventilationOnly.getCompressionScore());
             Assert.Equal(-1f, ventilationOnly.getFlowFractionScore());
-            Assert.Equal(10, ventilationOnly.getWorstErrorEnum()); // VentilationVolumeTooLow
+            Assert.Equal((int)ErrorTypeEnum.VentilationVolumeTooLow, ventilationOnly.getWorstErrorEnum());
         }
 
         [Fact]
